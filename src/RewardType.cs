@@ -1,0 +1,9 @@
+/// <summary>
+/// Rewards types.
+/// </summary>
+public enum RewardType {
+	Gold, 
+	Cash, 
+	Fans,
+	XP
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Concrete pooled type used by the non-generic PrefabPoolManager.
+/// </summary>
+public class SimplePooledObject : PooledObject<SimplePooledObject>
+{
+}

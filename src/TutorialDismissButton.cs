@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class TutorialDismissButton : MonoBehaviour
+{
+	public void OnClick()
+    {
+    }
+}

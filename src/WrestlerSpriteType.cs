@@ -1,0 +1,7 @@
+/// <summary>
+/// Wrestler sprite type.
+/// </summary>
+public enum WrestlerSpriteType {
+	Puck,
+	FullBody
+}

@@ -1,0 +1,5 @@
+namespace com.mobileapptracking {
+	internal class MATExterns {
+	
+	}
+}
