@@ -101,13 +101,13 @@ public class AOEAttack : Ability {
 			wrestlerIdentifier = readFrom.ReadInt32 ();
 		}
 
-		public override RecordedTurn.EventData.SerializedDataType DataType {
+		public override SerializedDataType DataType {
 			get {
 				return GetSerializedDataType ();
 			}
 		}
 
-		public static RecordedTurn.EventData.SerializedDataType GetSerializedDataType () {
+		public static SerializedDataType GetSerializedDataType () {
 			return SerializedDataType.TriggerAOE;
 		}
 

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Brameren;
 using UnityEngine;
-using MetaGame;
+using static MetaGame;
 using System.Collections.Generic;
 
 /// <summary>

@@ -74,13 +74,13 @@ public class AerialIncludingMulti : Ability {
 			cornerIdx = readFrom.ReadByte ();
 		}
 
-		public override RecordedTurn.EventData.SerializedDataType DataType {
+		public override SerializedDataType DataType {
 			get {
 				return GetSerializedDataType ();
 			}
 		}
 
-		public static RecordedTurn.EventData.SerializedDataType GetSerializedDataType () {
+		public static SerializedDataType GetSerializedDataType () {
 			return SerializedDataType.GotoTurnbuckle;
 		}
 
@@ -120,13 +120,13 @@ public class AerialIncludingMulti : Ability {
 			targetWrestlerIdentifier = readFrom.ReadInt32 ();
 		}
 
-		public override RecordedTurn.EventData.SerializedDataType DataType {
+		public override SerializedDataType DataType {
 			get {
 				return GetSerializedDataType ();
 			}
 		}
 
-		public static RecordedTurn.EventData.SerializedDataType GetSerializedDataType () {
+		public static SerializedDataType GetSerializedDataType () {
 			return SerializedDataType.ReleaseFromTurnbuckle;
 		}
 

@@ -877,5 +877,6 @@ public class Arena : MonoBehaviour
     public enum Mode
     {
         Normal,
+        SPARAO,
     }
 }

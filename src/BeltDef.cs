@@ -1,6 +1,6 @@
 using Brameren;
 using UnityEngine;
-using MetaGame;
+using static MetaGame;
 
 /// <summary>
 /// Belt row. The large sprite depends only on tier, so belts of the same tier share it.

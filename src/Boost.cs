@@ -78,13 +78,13 @@ public class Boost : Ability {
 			activeWrestlerIdentifier = readFrom.ReadInt32 ();
 		}
 
-		public override RecordedTurn.EventData.SerializedDataType DataType {
+		public override SerializedDataType DataType {
 			get {
 				return GetSerializedDataType ();
 			}
 		}
 
-		public static RecordedTurn.EventData.SerializedDataType GetSerializedDataType () {
+		public static SerializedDataType GetSerializedDataType () {
 			return SerializedDataType.TriggerBoost;
 		}
 

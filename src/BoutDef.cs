@@ -1,7 +1,7 @@
 using Brameren;
 using UnityEngine;
 using System.Collections.Generic;
-using MetaGame;
+using static MetaGame;
 
 public class UnlockedMatchBout
 {
@@ -222,10 +222,10 @@ public class BoutDef : MetaDef
             {
                 // While this bout is the running round, the flag captured for that round wins, so
                 // the rewards don't switch to replay values in the middle of the round.
-                if (MetaGame.MetaGame.round != null && MetaGame.MetaGame.round.bout == this)
-                    return MetaGame.MetaGame.round.playedBoutBefore;
+                if (MetaGame.round != null && MetaGame.round.bout == this)
+                    return MetaGame.round.playedBoutBefore;
 
-                var lastPlayedBoutDef = MetaGame.MetaGame.player.lastBossBout;
+                var lastPlayedBoutDef = MetaGame.player.lastBossBout;
 
                 if (lastPlayedBoutDef == null)
                     return false;

@@ -1,4 +1,4 @@
-using MetaGame;
+using static MetaGame;
 using UnityEngine;
 using Brameren;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
-using MetaGame;
+using static MetaGame;
 
 public class DuplicatedWrestler : MonoBehaviour 
 {

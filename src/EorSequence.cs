@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using Brameren;
 using Brameren.Localization;
-using MetaGame;
+using static MetaGame;
 using SA.Analytics.Google;
 
 
@@ -55,7 +55,7 @@ public class EorSequence : MonoBehaviour
 		screenHelper.onBackButton = OnBackButton;
 
 		// debugMode takes the win path so the screen can run with no round data.
-		if (debugMode || (MetaGame.MetaGame.round != null && MetaGame.MetaGame.round.win))
+		if (debugMode || (MetaGame.round != null && MetaGame.round.win))
 		{
 			OnWin ();
 		}
@@ -70,7 +70,7 @@ public class EorSequence : MonoBehaviour
         }
         else
         {
-            TextDef.Apply(matchName, MetaGame.MetaGame.round.match.nameEn);
+            TextDef.Apply(matchName, MetaGame.round.match.nameEn);
         }
 		
 		this.wrestlers = new List<WrestlerCard> ();
@@ -82,13 +82,13 @@ public class EorSequence : MonoBehaviour
 		}
 		else
 		{
-			for (int i=0; i<MetaGame.MetaGame.round.tagTeam.wrestlers.Length; ++i)
+			for (int i=0; i<MetaGame.round.tagTeam.wrestlers.Length; ++i)
 			{
 				// Empty tag-team slots are skipped, so panel indices follow the filled slots in
 				// order.
-				if (MetaGame.MetaGame.round.tagTeam.wrestlers[i] != null)
+				if (MetaGame.round.tagTeam.wrestlers[i] != null)
 				{
-					this.wrestlers.Add (MetaGame.MetaGame.round.tagTeam.wrestlers[i]);
+					this.wrestlers.Add (MetaGame.round.tagTeam.wrestlers[i]);
 				}
 			}
 		}
@@ -147,7 +147,7 @@ public class EorSequence : MonoBehaviour
 		Time.timeScale			= 1f;
 		
 		// Clearing the current match after a boss bout keeps the map from reopening it.
-		if (!this.debugMode && MetaGame.MetaGame.round.bout.type == BoutType.Boss)
+		if (!this.debugMode && MetaGame.round.bout.type == BoutType.Boss)
 			Map.currentMatch = null;
 
 		ScreenFader.instance.FadeToBlack (delegate
@@ -174,11 +174,11 @@ public class EorSequence : MonoBehaviour
 		{
 		case ScoreElement.Cash:
             this.cash.gameObject.SetActive(true);
-            this.cash.counter.color = (!this.debugMode && MetaGame.MetaGame.round.earnedCash == 0) ? this.noRewardColor : Color.white;
-            this.cash.StartCounter (0, this.debugMode ? 100 : MetaGame.MetaGame.round.earnedCash, delegate
+            this.cash.counter.color = (!this.debugMode && MetaGame.round.earnedCash == 0) ? this.noRewardColor : Color.white;
+            this.cash.StartCounter (0, this.debugMode ? 100 : MetaGame.round.earnedCash, delegate
             {
                 OnScoreElementDone(type, done);
-                if(this.debugMode || MetaGame.MetaGame.round.earnedCash > 0) {
+                if(this.debugMode || MetaGame.round.earnedCash > 0) {
                     // play sound here
                     UIAudio.instance.eorEarnedCash.Play(null, null);
                 }
@@ -192,9 +192,9 @@ public class EorSequence : MonoBehaviour
 		case ScoreElement.RankPanel:
 			// Starts the panel at the rank held before this match, e.g. level 7 with 2 levels
 			// earned shows 5.
-			this.rankPanel.SetLevel (this.debugMode ? 0 : MetaGame.MetaGame.player.level - MetaGame.MetaGame.round.earnedPlayerLevels, 0);
+			this.rankPanel.SetLevel (this.debugMode ? 0 : MetaGame.player.level - MetaGame.round.earnedPlayerLevels, 0);
 			this.rankPanel.gameObject.SetActive (true);
-			int		currentShownRank = this.debugMode ? 2 : MetaGame.MetaGame.player.level - MetaGame.MetaGame.round.earnedPlayerLevels;
+			int		currentShownRank = this.debugMode ? 2 : MetaGame.player.level - MetaGame.round.earnedPlayerLevels;
 			if (this.debugMode)
 			{
 				rankPanel.ExecuteAnimation(3, 0, 1, 0.5f, 0.2f, 230,new EorXPPanel.Callback(
@@ -212,14 +212,14 @@ public class EorSequence : MonoBehaviour
 			else
 			{
 				// XP before the match is current XP minus what was earned, e.g. 1200 - 300 = 900.
-				int		fromXp	= MetaGame.MetaGame.player.xp - MetaGame.MetaGame.round.earnedPlayerXp;
-				int		toXp	= MetaGame.MetaGame.player.xp;
-				this.rankPanel.ExecuteAnimation ( MetaGame.MetaGame.player.level
+				int		fromXp	= MetaGame.player.xp - MetaGame.round.earnedPlayerXp;
+				int		toXp	= MetaGame.player.xp;
+				this.rankPanel.ExecuteAnimation ( MetaGame.player.level
 												, 0
-												, MetaGame.MetaGame.round.earnedPlayerLevels
-				                                , MetaGame.MetaGame.meta.levelsPlayer.LevelXpFraction (fromXp)
-												, MetaGame.MetaGame.meta.levelsPlayer.LevelXpFraction (toXp)
-												, MetaGame.MetaGame.round.earnedPlayerXp
+												, MetaGame.round.earnedPlayerLevels
+				                                , MetaGame.meta.levelsPlayer.LevelXpFraction (fromXp)
+												, MetaGame.meta.levelsPlayer.LevelXpFraction (toXp)
+												, MetaGame.round.earnedPlayerXp
 												, new EorXPPanel.Callback(
 				()=>
 				{
@@ -258,10 +258,10 @@ public class EorSequence : MonoBehaviour
 	{
 		if (index < wrestlers.Count)
 		{
-			MetaGame.MetaGame.Round.IWrestlerResult	eorw = null;
-			if (MetaGame.MetaGame.round != null)
+			MetaGame.Round.IWrestlerResult	eorw = null;
+			if (MetaGame.round != null)
 			{
-				foreach (var wr in MetaGame.MetaGame.round.wrestlerResults)
+				foreach (var wr in MetaGame.round.wrestlerResults)
 				{
 					if (wr.card == wrestlers[index])
 					{
@@ -276,9 +276,9 @@ public class EorSequence : MonoBehaviour
 				return;
 			}
 			UIAudio.instance.eorWrestlerSlideIn.Play (null, null);
-			bool		mvp			= this.debugMode ? true				: MetaGame.MetaGame.round.mvp == wrestlers[index];
-			BoutDef		bout		= this.debugMode ? null				: MetaGame.MetaGame.round.bout;
-			bool		win			= this.debugMode ? true				: MetaGame.MetaGame.round.win;
+			bool		mvp			= this.debugMode ? true				: MetaGame.round.mvp == wrestlers[index];
+			BoutDef		bout		= this.debugMode ? null				: MetaGame.round.bout;
+			bool		win			= this.debugMode ? true				: MetaGame.round.win;
 			this.eorWrestlers[index].gameObject.SetActive (true);
 			this.eorWrestlers[index].SetEorWrestler (win, eorw, bout, index, mvp, delegate (WrestlerCard w, BoutDef b)
 			{
@@ -289,8 +289,8 @@ public class EorSequence : MonoBehaviour
                 // Once tapped to fast-forward, level-ups do not pause the bar or show the dialog.
                 if(!this.aftermathShown)
 			    {
-                WrestlerCard	newW	= this.debugMode ? null : MetaGame.MetaGame.meta.GetWrestlerForLevel (eorWrestler.wrestler, newLevel);
-				WrestlerCard	oldW	= this.debugMode ? null : MetaGame.MetaGame.meta.GetWrestlerForLevel (eorWrestler.wrestler, newLevel - 1);
+                WrestlerCard	newW	= this.debugMode ? null : MetaGame.meta.GetWrestlerForLevel (eorWrestler.wrestler, newLevel);
+				WrestlerCard	oldW	= this.debugMode ? null : MetaGame.meta.GetWrestlerForLevel (eorWrestler.wrestler, newLevel - 1);
 				// The XP bar stays paused until the dialog is closed.
 				eorWrestlers[index].xpPanel.PauseAnimation (true);
 
@@ -332,16 +332,16 @@ public class EorSequence : MonoBehaviour
 		if(!debugMode)
 		{
 			// get the rank reward
-			bool unlimitedSlots = MetaGame.MetaGame.player.maxWrestlers == -1;
-			bool slotTagged = MetaGame.MetaGame.meta.levelsPlayer.IsLevelTagged(newRank, "wrestlerslot");
+			bool unlimitedSlots = MetaGame.player.maxWrestlers == -1;
+			bool slotTagged = MetaGame.meta.levelsPlayer.IsLevelTagged(newRank, "wrestlerslot");
 			if(!unlimitedSlots)
-			    belts = MetaGame.MetaGame.meta.levelsPlayer.IsLevelTagged(newRank, "wrestlerslot") ? 1:0;
+			    belts = MetaGame.meta.levelsPlayer.IsLevelTagged(newRank, "wrestlerslot") ? 1:0;
             // With unlimited slots, a slot-tagged rank gives 2 gold instead of a belt.
-            goldReward = (unlimitedSlots && slotTagged) ? 2 : MetaGame.MetaGame.meta.levelsPlayer.GetRewardForType(newRank, "gold");
+            goldReward = (unlimitedSlots && slotTagged) ? 2 : MetaGame.meta.levelsPlayer.GetRewardForType(newRank, "gold");
 		}
         // Earned slots are shown as the reward only when slots are limited; otherwise the gold
         // amount is shown.
-        int slotReward = (debugMode) ? 3 : (MetaGame.MetaGame.round.earnedWrestlerSlots>0 && MetaGame.MetaGame.player.maxWrestlers != -1) ? MetaGame.MetaGame.round.earnedWrestlerSlots : goldReward;
+        int slotReward = (debugMode) ? 3 : (MetaGame.round.earnedWrestlerSlots>0 && MetaGame.player.maxWrestlers != -1) ? MetaGame.round.earnedWrestlerSlots : goldReward;
 		bool won = (debugMode) ? true : belts == 0;
 
 		// Rank-ups still play their sound when fast-forwarding but skip the dialog and pause.

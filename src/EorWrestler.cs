@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Brameren;
 using Brameren.Localization;
-using MetaGame;
+using static MetaGame;
 
 
 public class EorWrestler : MonoBehaviour
@@ -32,7 +32,7 @@ public class EorWrestler : MonoBehaviour
 	private Callback animationDone;
 	private LevelUpCallback			levelUp;
 	
-	public void SetEorWrestler(bool roundWon, MetaGame.MetaGame.Round.IWrestlerResult eorw, BoutDef b, int index, bool mostValuedPlayer, Callback onAnimationDone = null, LevelUpCallback onLevelUp = null)
+	public void SetEorWrestler(bool roundWon, MetaGame.Round.IWrestlerResult eorw, BoutDef b, int index, bool mostValuedPlayer, Callback onAnimationDone = null, LevelUpCallback onLevelUp = null)
 	{
 		this.isMostValuePlayer = mostValuedPlayer;
 		currentDelay = mvpDelay;
@@ -57,11 +57,11 @@ public class EorWrestler : MonoBehaviour
 		int earnedXp = 0;
 		// Earned XP is looked up by the card's slot in the tag team; 0 if the card is not found
 		// there.
-		for(int j=0;j<MetaGame.MetaGame.round.tagTeam.wrestlers.Length;++j)
+		for(int j=0;j<MetaGame.round.tagTeam.wrestlers.Length;++j)
 		{
-			if(MetaGame.MetaGame.round.tagTeam.wrestlers[j] == eorw.card)
+			if(MetaGame.round.tagTeam.wrestlers[j] == eorw.card)
 			{
-				earnedXp = MetaGame.MetaGame.round.earnedWrestlerXp[j];
+				earnedXp = MetaGame.round.earnedWrestlerXp[j];
 			}
 		}
 		int fromXp = eorw.card.xp - earnedXp;

@@ -1,7 +1,7 @@
 using Brameren;
 using UnityEngine;
 using System.Collections.Generic;
-using MetaGame;
+using static MetaGame;
 using SimpleJSON;
 using System.Collections;
 
@@ -77,10 +77,10 @@ public class GachaPackDef : MetaDef
 
     public static GachaPackDef FindById(int id)
     {
-        for (int t = 0; t < MetaGame.MetaGame.meta.gachaPacks.Count; t++)
+        for (int t = 0; t < MetaGame.meta.gachaPacks.Count; t++)
         {
-            if (MetaGame.MetaGame.meta.gachaPacks[t].id == id)
-                return MetaGame.MetaGame.meta.gachaPacks[t];
+            if (MetaGame.meta.gachaPacks[t].id == id)
+                return MetaGame.meta.gachaPacks[t];
         }
 
         return null;
@@ -92,20 +92,20 @@ public class GachaPackDef : MetaDef
         string type = multi ? costTypeMulti : costType;
 
         // Any cost type other than "gold", in any letter case, is checked against cash.
-        return (type.ToLower() == "gold") ? amount <= MetaGame.MetaGame.player.gold : amount <= MetaGame.MetaGame.player.cash;
+        return (type.ToLower() == "gold") ? amount <= MetaGame.player.gold : amount <= MetaGame.player.cash;
     }
 
     private void LoadImage(string url, LoadImageCb cb)
     {
         // A cached texture runs the callback at once, before Load returns.
-        Texture2D texture = MetaGame.MetaGame.meta.GetTextureFromCache(url);
+        Texture2D texture = MetaGame.meta.GetTextureFromCache(url);
         if (texture != null)
         {
             cb.Invoke(texture);
             return;
         }
 
-        MetaGame.MetaGame.meta.StartCoroutine(DoLoadImage(url, cb));
+        MetaGame.meta.StartCoroutine(DoLoadImage(url, cb));
     }
 
     private IEnumerator DoLoadImage(string url, LoadImageCb cb)
@@ -114,6 +114,6 @@ public class GachaPackDef : MetaDef
         yield return www;
         cb.Invoke(www.texture);
 
-        MetaGame.MetaGame.meta.AddTextureToCache(storeImageUrl, www.texture);
+        MetaGame.meta.AddTextureToCache(storeImageUrl, www.texture);
     }
 }

@@ -1,4 +1,4 @@
-using MetaGame;
+using static MetaGame;
 using Brameren;
 using System.Collections.Generic;
 using SimpleJSON;
@@ -69,7 +69,7 @@ public class HouseAdDef : MetaDef
 	{
 		get {
 			// Check for seen
-			var houseAdsDS = MetaGame.MetaGame.meta.userData.GetSection("houseAds");
+			var houseAdsDS = MetaGame.meta.userData.GetSection("houseAds");
 			var seen = new Dictionary<string, int>();
 			houseAdsDS.Get("seen", seen);
 			
@@ -84,7 +84,7 @@ public class HouseAdDef : MetaDef
 	{
 		get {
 			// Check for opened
-			var houseAdsDS = MetaGame.MetaGame.meta.userData.GetSection("houseAds");
+			var houseAdsDS = MetaGame.meta.userData.GetSection("houseAds");
 			var opened = new List<int>();
 			houseAdsDS.Get("opened", opened);
 			
@@ -122,31 +122,31 @@ public class HouseAdDef : MetaDef
 					if (kvp.Value[0] == '>')
 					{
 						int.TryParse(kvp.Value.Substring(1), out level);
-                        if (MetaGame.MetaGame.player.level <= level)
+                        if (MetaGame.player.level <= level)
 							return false;
 					}
 					else if (kvp.Value[0] == '<')
 					{
 						int.TryParse(kvp.Value.Substring(1), out level);
-                        if (MetaGame.MetaGame.player.level >= level)
+                        if (MetaGame.player.level >= level)
 							return false;
 					}
 					else if (kvp.Value[0] == '=')
 					{
 						int.TryParse(kvp.Value.Substring(1), out level);
-                        if (MetaGame.MetaGame.player.level != level)
+                        if (MetaGame.player.level != level)
 							return false;
 					}
 					else
 					{
 						int.TryParse(kvp.Value, out level);
-                        if (MetaGame.MetaGame.player.level < level)
+                        if (MetaGame.player.level < level)
 							return false;
 					}
 				}
 				else if (kvp.Key == "purchases")
 				{
-                    if (MetaGame.MetaGame.player.iaps == 0)
+                    if (MetaGame.player.iaps == 0)
 						return false;
 				}
 				else if (kvp.Key == "abtest")
@@ -155,10 +155,10 @@ public class HouseAdDef : MetaDef
 					// exists.
 					string[] parts = kvp.Value.Split(new char[]{'.'});
 					
-					if (!MetaGame.MetaGame.meta.messenger.abTests.ContainsKey(parts[0]))
+					if (!MetaGame.meta.messenger.abTests.ContainsKey(parts[0]))
 						return false;
 					
-					if (parts.Length == 2 && MetaGame.MetaGame.meta.messenger.abTests[parts[0]] != parts[1])
+					if (parts.Length == 2 && MetaGame.meta.messenger.abTests[parts[0]] != parts[1])
 						return false;
 				}
                 else if (kvp.Key != "none")
@@ -169,7 +169,7 @@ public class HouseAdDef : MetaDef
 			{
                 // Gacha ads wait until the Bout3Played tutorial gate is cleared, unless the
                 // tutorial is skipped.
-                if(kvp.Key == "gacha" && !MetaGame.MetaGame.tutorial.skipTutorial && !MetaGame.MetaGame.tutorial.IsGateCleared(TutorialGate.Bout3Played))
+                if(kvp.Key == "gacha" && !MetaGame.tutorial.skipTutorial && !MetaGame.tutorial.IsGateCleared(TutorialGate.Bout3Played))
                     return false;
 			}
 
@@ -197,7 +197,7 @@ public class HouseAdDef : MetaDef
 
 	public void MarkAsSeen()
 	{
-		var houseAdsDS = MetaGame.MetaGame.meta.userData.GetSection("houseAds");
+		var houseAdsDS = MetaGame.meta.userData.GetSection("houseAds");
 		var seen = new Dictionary<string, int>();
 		houseAdsDS.Get("seen", seen);
 
@@ -208,7 +208,7 @@ public class HouseAdDef : MetaDef
 
 	public void MarkAsOpened()
 	{
-		var houseAdsDS = MetaGame.MetaGame.meta.userData.GetSection("houseAds");
+		var houseAdsDS = MetaGame.meta.userData.GetSection("houseAds");
 		var opened = new List<int>();
 		houseAdsDS.Get("opened", opened);
 		if (!opened.Contains(id))

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MetaGame;
+using static MetaGame;
 
 public interface IGamesMaster {
 	List<Team> Teams { get; }

@@ -97,11 +97,15 @@ public class InfoCardTabController : MonoBehaviour
 	/// <summary>
 	/// Replaces the list with just this card, so paging shows "1 of 1" with no arrows.
 	/// </summary>
-	public static void SetWrestler(WrestlerCard w)
+	public static void SetWrestler(WrestlerCard w, ScreenManager.LoadCallback onShown = null)
 	{
 		wrestlers = new List<WrestlerCard>();
 		inspectingWrestler = w;
 		wrestlers.Add(w);
+		if (onShown != null)
+		{
+			MetaGame.screens.ShowTab("infocard", onShown);
+		}
 	}
 
 	/// <summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using Brameren;
-using MetaGame;
+using static MetaGame;
 
 /// <summary>
 /// One XP column per curve id. Each CSV row adds a level holding the total XP at which that level

@@ -1,6 +1,6 @@
 using Brameren;
 using UnityEngine;
-using MetaGame;
+using static MetaGame;
 using Brameren.ReportGenerator;
 using SimpleJSON;
 

@@ -37,7 +37,7 @@ public class MapSelectedWidget : MonoBehaviour {
     /// Shows a stage: a locked stage swaps in the locked title, lock description and background,
     /// and hides team power. Rewards depend on the match lock, not the stage lock.
     /// </summary>
-    public void SetSelectedWidget(MatchDef matchDef, BoutDef boutDef, string progressText, bool _hasBoutselection) {
+    public void SetSelectedWidget(MatchDef matchDef, BoutDef boutDef, string progressText = "", bool _hasBoutselection = false) {
         bool isLocked = MetaGame.player.ShowBoutAsLocked(boutDef);
 
         string titleText = isLocked ? "LOCATION LOCKED" : boutDef.nameEn;

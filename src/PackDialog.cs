@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
-using Brameren.IAP;
+using static Brameren.IAP;
 
 /// <summary>
 /// Popup for one promotion pack. The static promotionPack must be set before the object is enabled,

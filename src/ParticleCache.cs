@@ -25,7 +25,7 @@ public class ParticleCache
 
 	static Dictionary<GameObject, ParticleCache> cacheHolder;
 
-  public static ParticleCache CacheForPrefab(ParticleSystem prefabParticles, int maxCount)
+  public static ParticleCache CacheForPrefab(ParticleSystem prefabParticles, int maxCount = 10)
   {
     return CacheForPrefab(prefabParticles.gameObject, maxCount);
   }
@@ -108,7 +108,7 @@ public class ParticleCache
 
     #region Public interface
   
-  internal ParticleSystem Spawn(Vector3 pos, Quaternion rot, bool autoRecycle, bool autoPlay, System.Action recycleCallback = null)
+  internal ParticleSystem Spawn(Vector3 pos, Quaternion rot, bool autoRecycle = true, bool autoPlay = true, System.Action recycleCallback = null)
   {
     if(_count == 0 && _maxCount == 0)
       Debug.LogErrorf("ParticleCache: Particle cache doesn't look initialized!");

@@ -35,7 +35,8 @@ public class PickWrestlerFilter : MonoBehaviour
 		Role,
 		Alignment,
 		Fans,
-		KnockedOut
+		KnockedOut,
+		Recent
 	}
 
 	#endregion

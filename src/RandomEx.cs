@@ -55,7 +55,7 @@ public static class RandomEx
   /// Returns an index with probability proportional to its weight. It returns 0 if all weights are
   /// zero or the array is empty.
   /// </summary>
-  public static int WeightedChoice(float[] weights)
+  public static int WeightedChoice(this float[] weights)
   {
     float total = 0;
     for (int i = 0; i < weights.Length; i++) {

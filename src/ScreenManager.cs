@@ -354,7 +354,7 @@ public class ScreenManager
         return tabStack.Count > 0;
     }
 
-    public void PushStack(string id, LoadCallback cb)
+    public void PushStack(string id, LoadCallback cb = null)
     {
         tabStack.Add(new TabMeta(id, cb));
     }

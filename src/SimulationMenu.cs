@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using UnityEngine.UI;
-using Debug=Debug;
 using IO = System.IO;
 using System.Text;
 using UEObject = UnityEngine.Object;
@@ -19,7 +18,6 @@ using EditorSimulation = Simulation;
 using EditorSimulationMenu = SimulationMenu;
 using EditorSimulationSettings = SimulationSettings;
 using EditorWrestlerCard = WrestlerCard;
-using WrestlerContainer = WrestlerContainer;
 
 /// <summary>
 /// Developer screen for configuring and launching automated play runs; settings persist in

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Debug = Debug;
 
 public abstract class SimulationScenarioBase : UnityEngine.ScriptableObject
 {

@@ -193,7 +193,7 @@ public class Team : MonoBehaviour
 
 
 
-	public Wrestler GetRandomWrestler( bool onlyLiving, Wrestler otherThanMe = null )
+	public Wrestler GetRandomWrestler( bool onlyLiving = true, Wrestler otherThanMe = null )
 	{
 		var wc = GetWrestlerCount( onlyLiving );
 		if( wc == 0 )

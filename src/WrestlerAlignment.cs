@@ -4,5 +4,7 @@ using System;
 public enum WrestlerAlignment {
     Heel,
     Face,
-    Neutral
+    Neutral,
+    Baby,
+    None
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Brameren;
 using Brameren.Localization;
-using MetaGame;
+using static MetaGame;
 using xpUtil;
 
 public class WrestlerDef : MetaDef, IWrestlerStats
@@ -310,7 +310,7 @@ public class WrestlerDef : MetaDef, IWrestlerStats
 	public	float		knockOutTime
 	{
 		// Grows linearly with tier, e.g. 3 seconds per tier gives 15 seconds at tier 5.
-		get { return MetaGame.MetaGame.meta.knockoutTimePerTier * tier; }
+		get { return MetaGame.meta.knockoutTimePerTier * tier; }
 	}
 	
 	// Stats for this wrestler at a particular level.
@@ -325,11 +325,11 @@ public class WrestlerDef : MetaDef, IWrestlerStats
 			return new Stats
 			{
 				level = level,
-				hp = WrestlerCard.ApplyLevelBonus (def.hp, MetaGame.MetaGame.meta.hpIncreasePerPoint, level),
-				attack = WrestlerCard.ApplyLevelBonus (def.attack, MetaGame.MetaGame.meta.atkIncreasePerPoint, level),
+				hp = WrestlerCard.ApplyLevelBonus (def.hp, MetaGame.meta.hpIncreasePerPoint, level),
+				attack = WrestlerCard.ApplyLevelBonus (def.attack, MetaGame.meta.atkIncreasePerPoint, level),
 				constitution = def.constitution,
 				chargeTime = def.chargeTime,
-				speed = WrestlerCard.ApplyLevelBonus (def.speed, MetaGame.MetaGame.meta.spdIncreasePerPoint, level),
+				speed = WrestlerCard.ApplyLevelBonus (def.speed, MetaGame.meta.spdIncreasePerPoint, level),
 				weight = def.weight,
 				size = def.size,
 				countDownMult = def.countDownMult,
@@ -358,7 +358,7 @@ public class WrestlerDef : MetaDef, IWrestlerStats
 		default:
 			// Puck sprites are indexed directly by the numeric id, so the array must cover every
 			// id in use.
-			return MetaGame.MetaGame.pucks.sprites[int.Parse (this.id)];
+			return MetaGame.pucks.sprites[int.Parse (this.id)];
 		}
 	}
 }

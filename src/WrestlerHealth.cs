@@ -65,7 +65,7 @@ public class WrestlerHealth : MonoBehaviour
         /// <summary>
         /// isBump is accepted but never stored.
         /// </summary>
-        public void Initialise(IAttack attack, Wrestler attacker, Wrestler.DamageType damageType, int attackIdx, AudioSequence impactAudio, bool isAoE, bool isBump, Ability.Context abilityContext, Vector3? direction)
+        public void Initialise(IAttack attack, Wrestler attacker, Wrestler.DamageType damageType, int attackIdx, AudioSequence impactAudio, bool isAoE, bool isBump, Ability.Context abilityContext, Vector3? direction = null)
         {
             this.attack = attack;
             this.attacker = attacker;
@@ -84,7 +84,7 @@ public class WrestlerHealth : MonoBehaviour
         /// The message is borrowed from the pool only for the length of attacker.Hurt, so nothing
         /// may keep it after that call returns.
         /// </summary>
-        public static void Hurt(IAttack attack, Wrestler attacker, Wrestler target, float attackFraction, Wrestler.DamageType damageType, int attackIdx, AudioSequence impactAudio, bool isAoE, bool isBump, Ability.Context abilityContext, Vector3? direction)
+        public static void Hurt(IAttack attack, Wrestler attacker, Wrestler target, float attackFraction, Wrestler.DamageType damageType, int attackIdx, AudioSequence impactAudio, bool isAoE, bool isBump, Ability.Context abilityContext, Vector3? direction = null)
         {
             DamageMessage msg = DamageMessage.GetFromPool();
             msg.Initialise(attack, attacker, damageType, attackIdx, impactAudio, isAoE, isBump, abilityContext, direction);
@@ -321,7 +321,7 @@ public class WrestlerHealth : MonoBehaviour
     /// Applies the amount as given, with no multipliers. A null msg is replaced by a pooled one
     /// that is returned at the end.
     /// </summary>
-    public void ApplyDamageWithoutDiscounting(int amount, DamageMessage msg, bool fromReplay = false)
+    public void ApplyDamageWithoutDiscounting(int amount, DamageMessage msg = null, bool fromReplay = false)
 	{
         bool messageInitAndDestroy = false;
 		if(msg == null)
@@ -428,7 +428,7 @@ public class WrestlerHealth : MonoBehaviour
 	/// amount of zero does nothing. A wrestler already at or above HPMax gains nothing, but the
 	/// number and particles still show the full amount.
 	/// </summary>
-	public void ApplyHeal(int amount, Ability.Context abilityContext, bool showDamageNumber = true)
+	public void ApplyHeal(int amount, Ability.Context abilityContext = null, bool showDamageNumber = true)
 	{
 		if (amount == 0)
 		{

@@ -124,7 +124,7 @@ public class WrestlerReveal : MonoBehaviour
 	{
 		WrestlerDef def = wrestler.def;
 
-        List<WrestlerCard> wrestlers = MetaGame.player.wrestlers;
+        List<WrestlerCard> wrestlers = new List<WrestlerCard>(MetaGame.player.wrestlers);
 
         for (int i = 0; i < wrestlers.Count; ++i)
 			{

@@ -82,7 +82,7 @@ public class MetaTutorial : MonoBehaviour
 		helpers.Remove(helper);
 	}
 
-	public void ClearGate(TutorialGate gate, Action<bool> onComplete)
+	public void ClearGate(TutorialGate gate, Action<bool> onComplete = null)
 	{
 		// AlwaysTrigger is never stored and is reported done at once, so it can fire again and
 		// again.

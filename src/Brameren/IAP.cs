@@ -352,7 +352,7 @@ namespace Brameren
             public int amount;
             public int index;
 
-            public SKU(string sku, string suffix, int amount, string price, string title, string description, float priceAmount, string currencyCode)
+            public SKU(string sku, string suffix, int amount, string price, string title, string description, float priceAmount = 0f, string currencyCode = null)
             {
                 this.sku = sku;
                 this.suffix = suffix;

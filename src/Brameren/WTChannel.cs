@@ -128,7 +128,7 @@ namespace Brameren {
 		bool acceptSession = false;
 		int chunkIndex = 0;
 
-		public void Send(string data) {
+		public void Send(string data = null) {
 			if (!IsSending() && !newSession && !acceptSession) {
 				Debug.LogError("WTChannel: cannot send data when not in sending state");
 				return;

@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Play
+{
+	/// <summary>
+	/// The typed commands: what a player's taps, drags and back key would do, and what the screen shows.
+	/// Words are split at spaces; "double quotes" keep a name with spaces in one word.
+	/// </summary>
+	public class Commands
+	{
+		static readonly CultureInfo inv = CultureInfo.InvariantCulture;
+
+		/// <summary>Runs one line; false on quit.</summary>
+		public bool Execute(string line)
+		{
+			var w = Split(line);
+			if (w.Count == 0 || w[0].StartsWith("#"))
+				return true;
+			Console.WriteLine("> " + line.Trim());
+			try
+			{
+				switch (w[0])
+				{
+					case "wait": Game.Run(float.Parse(w[1], inv)); break;
+					case "frames": Game.Frames(int.Parse(w[1], inv)); break;
+					case "call": Call(w[1], w[2], w[3], w.Skip(4).ToList()); break;
+					case "key":
+						if (w[1] != "escape")
+							throw new ArgumentException("only key escape");
+						EngineHost.PressKey(KeyCode.Escape);
+						Game.Frames(1);
+						break;
+					case "drag": PointerInput.Drag(new Vector2(F(w[1]), F(w[2])), new Vector2(F(w[3]), F(w[4]))); break;
+					case "show": Show(); break;
+					case "quit": return false;
+					default: Console.WriteLine("unknown command: " + w[0]); break;
+				}
+			}
+			catch (Exception e)
+			{
+				if (e is TargetInvocationException)
+					e = e.InnerException;
+				Console.WriteLine("error: " + e);
+			}
+			return true;
+		}
+
+		static float F(string s)
+		{
+			return float.Parse(s, inv);
+		}
+
+		static List<string> Split(string line)
+		{
+			var words = new List<string>();
+			var word = new StringBuilder();
+			bool quoted = false, any = false;
+			foreach (char c in line + " ")
+			{
+				if (c == '"')
+				{
+					quoted = !quoted;
+					any = true;
+				}
+				else if (char.IsWhiteSpace(c) && !quoted)
+				{
+					if (any)
+						words.Add(word.ToString());
+					word.Clear();
+					any = false;
+				}
+				else
+				{
+					word.Append(c);
+					any = true;
+				}
+			}
+			return words;
+		}
+
+		/// <summary>The handler a button wired to OBJECT's COMPONENT.METHOD would call, private ones too.</summary>
+		static void Call(string obj, string component, string method, List<string> args)
+		{
+			var go = Find(obj);
+			if (go == null)
+				throw new ArgumentException("no object " + obj);
+			var c = go.GetComponents<Component>().FirstOrDefault(x => x.GetType().Name == component || x.GetType().FullName == component);
+			if (c == null)
+				throw new ArgumentException(obj + " has no " + component);
+			MethodInfo m = null;
+			for (var t = c.GetType(); t != null && m == null; t = t.BaseType)
+				m = t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+					.FirstOrDefault(x => x.Name == method && x.GetParameters().Length >= args.Count && x.GetParameters().Skip(args.Count).All(p => p.IsOptional));
+			if (m == null)
+				throw new ArgumentException(component + " has no " + method + " taking " + args.Count + " arguments");
+			var ps = m.GetParameters();
+			var values = ps.Select((p, i) => i < args.Count ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+			object result = m.Invoke(m.IsStatic ? null : c, values);
+			if (m.ReturnType != typeof(void))
+				Console.WriteLine("= " + result);
+		}
+
+		static object Convert(string s, Type t)
+		{
+			if (t == typeof(string))
+				return s;
+			if (t.IsEnum)
+				return Enum.Parse(t, s, true);
+			if (t == typeof(GameObject))
+				return Find(s);
+			if (typeof(Component).IsAssignableFrom(t))
+				return Find(s).GetComponents<Component>().First(t.IsInstanceOfType);
+			return System.Convert.ChangeType(s, t, inv);
+		}
+
+		/// <summary>
+		/// A GameObject by name or path ("Screen Manager/Dialogs/Maintenance"): an active one as
+		/// GameObject.Find sees it, else the first by that name or path under an active root, searched
+		/// depth first through inactive children too.
+		/// </summary>
+		public static GameObject Find(string name)
+		{
+			var go = name.Contains('/') ? null : GameObject.Find(name);
+			if (go != null)
+				return go;
+			var path = name.Trim('/').Split('/');
+			foreach (var root in Roots())
+			{
+				var t = path.Length > 1 ? (root.name == path[0] ? Path(root, path, 1) : null) : Deep(root, name);
+				if (t != null)
+					return t.gameObject;
+			}
+			return null;
+		}
+
+		static Transform Path(Transform t, string[] path, int i)
+		{
+			for (; t != null && i < path.Length; i++)
+				t = Children(t).FirstOrDefault(c => c.name == path[i]);
+			return t;
+		}
+
+		static Transform Deep(Transform t, string name)
+		{
+			if (t.name == name)
+				return t;
+			return Children(t).Select(c => Deep(c, name)).FirstOrDefault(c => c != null);
+		}
+
+		static IEnumerable<Transform> Children(Transform t)
+		{
+			for (int i = 0; i < t.childCount; i++)
+				yield return t.GetChild(i);
+		}
+
+		static IEnumerable<Transform> Roots()
+		{
+			return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
+		}
+
+		/// <summary>The active scene tree, one object a line, with the text of every active Text.</summary>
+		public static void Show()
+		{
+			foreach (var root in Roots())
+				Show(root, 0);
+		}
+
+		static void Show(Transform t, int depth)
+		{
+			if (!t.gameObject.activeInHierarchy)
+				return;
+			var text = t.GetComponent<Text>();
+			Console.WriteLine(new string(' ', 2 * depth) + t.name + (text != null && text.enabled ? " \"" + text.text.Replace("\n", "\\n") + "\"" : ""));
+			foreach (var c in Children(t))
+				Show(c, depth + 1);
+		}
+	}
+}

@@ -1,0 +1,47 @@
+using Brameren;
+using UnityEngine;
+
+namespace Play
+{
+	public static partial class Scenes
+	{
+		/// <summary>
+		/// Start: Startup, the MetaGame object and the services it is wired to. The services are children
+		/// of the MetaGame object, which keeps itself across scene loads; the user dataset is a root
+		/// because MetaGame keeps it too.
+		/// </summary>
+		static void Start()
+		{
+			new GameObject("Startup").AddComponent<Startup>();
+
+			var go = new GameObject("MetaGame");
+			var meta = go.AddComponent<MetaGame>();
+			var player = go.AddComponent<PlayerProfile>();
+			go.AddComponent<MetaAnalytics>();
+			go.AddComponent<MetaTutorial>();
+
+			meta.messenger = Child(go, "ServerMessenger").AddComponent<ServerMessenger>();
+			meta.userData = Data(new GameObject("UserData"), "user", meta.messenger);
+			meta.tuningData = Data(Child(go, "TuningData"), "tuning", meta.messenger);
+			meta.houseAdsData = Data(Child(go, "HouseAdsData"), "houseads", meta.messenger);
+			player.meta = meta;
+			player.userData = meta.userData;
+
+			meta.iap = Child(go, "IAP").AddComponent<IAP>();
+			meta.iap.userData = meta.userData;
+			meta.facebook = Child(go, "FacebookHelper").AddComponent<FacebookHelper>();
+			Child(go, "TimeHelper").AddComponent<TimeHelper>();
+			Child(go, "Analytics").AddComponent<Analytics>().messenger = meta.messenger;
+
+			new GameObject("Pucks").AddComponent<AssetsHolder>();
+		}
+
+		static Dataset Data(GameObject go, string model, ServerMessenger messenger)
+		{
+			var ds = go.AddComponent<Dataset>();
+			ds.model = model;
+			ds.messenger = messenger;
+			return ds;
+		}
+	}
+}
