@@ -44,11 +44,13 @@ namespace Play
 					default: Console.WriteLine("unknown command: " + w[0]); break;
 				}
 			}
+			catch (TargetInvocationException e)
+			{
+				Console.WriteLine("Exception: " + e.InnerException);
+			}
 			catch (Exception e)
 			{
-				if (e is TargetInvocationException)
-					e = e.InnerException;
-				Console.WriteLine("error: " + e);
+				Console.WriteLine("error: " + e.Message);
 			}
 			return true;
 		}
@@ -128,7 +130,7 @@ namespace Play
 		/// </summary>
 		public static GameObject Find(string name)
 		{
-			var go = name.Contains('/') ? null : GameObject.Find(name);
+			var go = GameObject.Find(name);
 			if (go != null)
 				return go;
 			var path = name.Trim('/').Split('/');
@@ -166,7 +168,10 @@ namespace Play
 			return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
 		}
 
-		/// <summary>The active scene tree, one object a line, with the text of every active Text.</summary>
+		/// <summary>
+		/// The active scene tree: an object a line with the text of its Text when it has an active one;
+		/// children without either, children or text, are listed in [brackets] after their parent.
+		/// </summary>
 		public static void Show()
 		{
 			foreach (var root in Roots())
@@ -175,12 +180,19 @@ namespace Play
 
 		static void Show(Transform t, int depth)
 		{
-			if (!t.gameObject.activeInHierarchy)
-				return;
-			var text = t.GetComponent<Text>();
-			Console.WriteLine(new string(' ', 2 * depth) + t.name + (text != null && text.enabled ? " \"" + text.text.Replace("\n", "\\n") + "\"" : ""));
-			foreach (var c in Children(t))
+			var shown = Children(t).Where(c => c.gameObject.activeInHierarchy).ToList();
+			var leaves = shown.Where(c => Text(c) == null && !Children(c).Any(x => x.gameObject.activeInHierarchy)).ToList();
+			string text = Text(t);
+			Console.WriteLine(new string(' ', 2 * depth) + t.name + (text != null ? " \"" + text.Replace("\n", "\\n") + "\"" : "")
+				+ (leaves.Count > 0 ? " [" + string.Join(", ", leaves.Select(c => c.name)) + "]" : ""));
+			foreach (var c in shown.Except(leaves))
 				Show(c, depth + 1);
+		}
+
+		static string Text(Transform t)
+		{
+			var text = t.GetComponent<Text>();
+			return text != null && text.enabled ? text.text : null;
 		}
 	}
 }

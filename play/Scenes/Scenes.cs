@@ -34,8 +34,7 @@ namespace Play
 		/// <summary>Adds a component by its type name, as a scene file names its scripts (some are internal to the game).</summary>
 		static Component Add(GameObject go, string type)
 		{
-			var t = typeof(MetaGame).Assembly.GetType(type, true);
-			return (Component)typeof(GameObject).GetMethod("AddComponent", System.Type.EmptyTypes).MakeGenericMethod(t).Invoke(go, null);
+			return go.AddComponent(typeof(MetaGame).Assembly.GetType(type, true));
 		}
 	}
 }

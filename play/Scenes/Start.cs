@@ -33,7 +33,21 @@ namespace Play
 			Child(go, "TimeHelper").AddComponent<TimeHelper>();
 			Child(go, "Analytics").AddComponent<Analytics>().messenger = meta.messenger;
 
-			new GameObject("Pucks").AddComponent<AssetsHolder>();
+			new GameObject("Pucks").AddComponent<AssetsHolder>().sprites = PuckSprites();
+		}
+
+		/// <summary>Puck sprites are indexed by wrestler id: a blank one for every id up to the largest in the wrestlers table.</summary>
+		static Sprite[] PuckSprites()
+		{
+			int count = 0, id;
+			var csv = CSVReader.LoadFromFile("wrestlers", null);
+			while (csv.NextLine())
+				if (csv.Get("id", out id, 0))
+					count = System.Math.Max(count, id + 1);
+			var sprites = new Sprite[count];
+			for (int i = 0; i < count; i++)
+				sprites[i] = new Sprite();
+			return sprites;
 		}
 
 		static Dataset Data(GameObject go, string model, ServerMessenger messenger)

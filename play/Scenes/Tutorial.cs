@@ -13,6 +13,9 @@ namespace Play
 			var blockers = Child(go, "Blockers");
 			blockers.AddComponent<RectTransform>();
 			tutorial.blockLeft = Child(blockers, "blockLeft").AddComponent<RectTransform>();
+			tutorial.blockRight = Child(blockers, "blockRight").AddComponent<RectTransform>();
+			tutorial.blockTop = Child(blockers, "blockTop").AddComponent<RectTransform>();
+			tutorial.blockBottom = Child(blockers, "blockBottom").AddComponent<RectTransform>();
 			tutorial.skipTutorial = Child(go, "skipTutorial", false).AddComponent<PopupDialog>();
 		}
 	}

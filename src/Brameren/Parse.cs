@@ -5,11 +5,15 @@ using System.Text;
 
 namespace Brameren {
 
-	public enum ParseToken { Object, Array, String, Number, True, False, Null }
+	/// <summary>
+	/// String is an object's key; a string value is Text.
+	/// </summary>
+	public enum ParseToken { Object, Array, String, Text, Number, True, False, Null }
 
 	/// <summary>
 	/// One JSON value. An object's value is a List of alternating key (String) and value nodes, an
-	/// array's a List of nodes; an integer is a long, a fraction a double, true/false a bool.
+	/// array's a List of nodes; an integer is a long, a fraction a double, true/false a bool. Keys and
+	/// string values have their own tokens, so a scan for keys never takes a value for one.
 	/// </summary>
 	public class ParseNode {
 		public ParseToken token;
@@ -42,9 +46,11 @@ namespace Brameren {
 					pos++;
 				} else {
 					while (true) {
-						list.Add(ReadValue(s, ref pos));
+						var node = ReadValue(s, ref pos);
+						list.Add(node);
 						SkipSpace(s, ref pos);
 						if (c == '{') {
+							node.token = ParseToken.String;
 							Expect(s, ref pos, ':');
 							list.Add(ReadValue(s, ref pos));
 							SkipSpace(s, ref pos);
@@ -60,7 +66,7 @@ namespace Brameren {
 				return new ParseNode { token = c == '{' ? ParseToken.Object : ParseToken.Array, value = list };
 			}
 			if (c == '"') {
-				return new ParseNode { token = ParseToken.String, value = ReadString(s, ref pos) };
+				return new ParseNode { token = ParseToken.Text, value = ReadString(s, ref pos) };
 			}
 			if (Word(s, ref pos, "true")) {
 				return new ParseNode { token = ParseToken.True, value = true };

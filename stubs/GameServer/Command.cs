@@ -224,10 +224,6 @@ namespace GameServer
 		void RoundEnd()
 		{
 			var bout = Bout();
-			if (user.roundStart > 0) {
-				user.playtime += (Server.Now - user.roundStart) / 1000;
-				user.roundStart = 0;
-			}
 			string type = Tables.Get(bout, "type", "Boss");
 			long match = N(args["match"]), code = Code(bout);
 			bool win = N(args["win"]) != 0, quit = N(args["quit"]) != 0;
@@ -284,6 +280,10 @@ namespace GameServer
 				}
 			}
 
+			if (user.roundStart > 0) {
+				user.playtime += (Server.Now - user.roundStart) / 1000;
+				user.roundStart = 0;
+			}
 			if (!win) {
 				return;
 			}

@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using WebSocketSharp;
@@ -29,7 +30,7 @@ namespace GameServer
 		internal readonly Random random = new Random();
 		internal int counter;
 		readonly List<Connection> connections = new List<Connection>();
-		WebSocketServer wss;
+		HttpServer wss;
 
 		public Server(string dataFolder = null)
 		{
@@ -56,8 +57,15 @@ namespace GameServer
 				probe.Stop();
 			}
 			this.port = port;
-			wss = new WebSocketServer(IPAddress.Loopback, port);
+			wss = new HttpServer(IPAddress.Loopback, port);
 			wss.AddWebSocketService<Connection>("/", c => c.server = this);
+			// the client's public-IP check: a plain GET on the same address
+			wss.OnGet += (sender, e) => {
+				var ip = Encoding.UTF8.GetBytes(e.Request.RemoteEndPoint.Address.ToString());
+				e.Response.ContentLength64 = ip.Length;
+				e.Response.OutputStream.Write(ip, 0, ip.Length);
+				e.Response.Close();
+			};
 			wss.Start();
 			return port;
 		}
@@ -101,6 +109,8 @@ namespace GameServer
 				case "gu3session":
 					c.session = p;
 					error = sessionError;
+					// Buckets are numbers: ServerMessenger.ReadAbTests reads the node after every
+					// string of ab, so a string as the last value would throw.
 					if (error == null) {
 						reply["_custom"] = new JsonObject { ["ab"] = data.Json("abtests") };
 					}

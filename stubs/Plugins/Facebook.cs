@@ -6,14 +6,10 @@ namespace Facebook
 	public enum HttpMethod
 	{
 		GET,
-		POST,
-		DELETE,
 	}
 }
 
 public delegate void InitDelegate();
-
-public delegate void HideUnityDelegate(bool isGameShown);
 
 public delegate void FacebookDelegate(FBResult result);
 
@@ -34,8 +30,6 @@ public static class FB
 {
 	const string NotLoggedIn = "not logged in";
 
-	public static bool IsInitialized { get; private set; }
-
 	public static bool IsLoggedIn
 	{
 		get { return false; }
@@ -51,9 +45,8 @@ public static class FB
 		get { return ""; }
 	}
 
-	public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null)
+	public static void Init(InitDelegate onInitComplete)
 	{
-		IsInitialized = true;
 		if (onInitComplete != null)
 		{
 			onInitComplete();

@@ -7,32 +7,22 @@ namespace Vectrosity
 	public enum LineType
 	{
 		Continuous,
-		Discrete,
 	}
 
 	public enum Joins
 	{
-		None,
-		Fill,
 		Weld,
 	}
 
 	public enum EndCap
 	{
-		None,
-		Front,
 		Back,
-		Both,
 	}
 
 	public class VectorLine
 	{
-		public string name;
 		public List<Vector3> points3;
 		public Material material;
-		public float lineWidth;
-		public LineType lineType;
-		public Joins joins;
 		public bool active = true;
 		public bool continuousTexture;
 		public bool smoothColor;
@@ -42,12 +32,8 @@ namespace Vectrosity
 
 		public VectorLine(string name, List<Vector3> points, Material material, float width, LineType lineType, Joins joins)
 		{
-			this.name = name;
 			this.points3 = points;
 			this.material = material;
-			this.lineWidth = width;
-			this.lineType = lineType;
-			this.joins = joins;
 		}
 
 		public static void SetEndCap(string name, EndCap capType, Material material, float offset, Texture2D texture)

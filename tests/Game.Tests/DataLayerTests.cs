@@ -49,6 +49,7 @@ public class DataLayerTests : IDisposable
 		SetField(null, "_ready", false);
 		MetaGame.player = null;
 		peer.Stop();
+		Directory.Delete(dir, true);
 	}
 
 	class Peer : WebSocketBehavior

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.Json;
 using GameServer;
 using Play;
 using UnityEngine;
@@ -20,6 +21,8 @@ public class StartTests : IDisposable
 	{
 		EngineHost.Reset();
 		server.Stop();
+		if (Directory.Exists(dir))
+			Directory.Delete(dir, true);
 	}
 
 	[Fact]
@@ -30,9 +33,10 @@ public class StartTests : IDisposable
 
 		Assert.True(Game.RunUntil(() => GameObject.Find("play") != null, 20));
 		Assert.True(MetaGame.ready);
-		Assert.NotEqual(0, MetaGame.player.wrestlersCount);
-		Assert.NotEqual(0, MetaGame.player.gold);
-		Assert.NotEqual(0, MetaGame.player.cash);
+		var profile = JsonDocument.Parse(File.ReadAllText(Path.Combine(Game.FindTables(), "profile.json"))).RootElement.GetProperty("profile");
+		Assert.Equal(profile.GetProperty("w").GetArrayLength(), MetaGame.player.wrestlersCount);
+		Assert.Equal(profile.GetProperty("gold").GetInt32(), MetaGame.player.gold);
+		Assert.Equal(profile.GetProperty("cash").GetInt32(), MetaGame.player.cash);
 	}
 
 	[Fact]

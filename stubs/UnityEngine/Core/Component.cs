@@ -1,5 +1,4 @@
 // Part of the stand-in of the Unity engine: Component and Behaviour.
-using System;
 
 namespace UnityEngine
 {

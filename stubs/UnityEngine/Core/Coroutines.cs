@@ -29,7 +29,7 @@ namespace UnityEngine
 
 	public class AsyncOperation : YieldInstruction
 	{
-		public bool isDone { get; internal set; }
+		internal bool isDone;
 	}
 
 	internal static partial class Engine

@@ -154,7 +154,6 @@ namespace UnityEngine
 			try {
 				FillPending();
 				Time.frameCount++;
-				Time.unscaledDeltaTime = dt;
 				Time.unscaledTimeValue += dt;
 				Time.deltaTimeValue = dt * Time.timeScale;
 				Time.timeValue += Time.deltaTimeValue;
@@ -322,8 +321,10 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			foreach (GameObject go in objects.ToArray())
-				if (!go.destroyed && go.transformComponent.parentTransform == null) DestroyNow(go);
+			// OnDestroy may make new objects (singletons): they go too
+			for (int i = 0; i < 10 && objects.Count > 0; i++)
+				foreach (GameObject go in objects.ToArray())
+					if (!go.destroyed && go.transformComponent.parentTransform == null) DestroyNow(go);
 			objects.Clear();
 			behaviours.Clear();
 			pendingStart.Clear();
@@ -338,6 +339,7 @@ namespace UnityEngine
 			Application.loadedLevelName = "";
 			Time.Reset();
 			Input.Clear();
+			Physics2DWorld.Reset();
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace UnityEngine.Events
 	[Serializable]
 	public class UnityEvent : UnityEventBase
 	{
-		List<UnityAction> calls = new List<UnityAction>();
+		[NonSerialized] List<UnityAction> calls = new List<UnityAction>();
 		public void AddListener(UnityAction call) { calls.Add(call); }
 		public void RemoveListener(UnityAction call) { calls.Remove(call); }
 		public void Invoke() { foreach (UnityAction call in calls.ToArray()) call(); }
@@ -27,7 +27,7 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
-		List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
+		[NonSerialized] List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) { calls.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in calls.ToArray()) call(arg0); }

@@ -1,7 +1,6 @@
 // Part of the stand-in of the Unity engine: GameObject (components, activation, Find, messages).
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -16,7 +15,6 @@ namespace UnityEngine
 		internal bool dontDestroyOnLoad;
 		internal bool destroying;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, false) { }
 
 		internal GameObject(string name, bool asset)

@@ -45,14 +45,6 @@ namespace UnityEngine
 			return copy;
 		}
 
-		internal Object CloneAsset()
-		{
-			Object copy = (Object)MemberwiseClone();
-			copy.id = ++lastId;
-			copy.objectName = objectName + "(Clone)";
-			return copy;
-		}
-
 		/// <summary>Components of active objects in the scene.</summary>
 		public static T FindObjectOfType<T>() where T : Object
 		{
@@ -83,6 +75,5 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		public string text { get; internal set; }
-		public override string ToString() { return text; }
 	}
 }

@@ -25,7 +25,7 @@ namespace UnityEngine
 			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component)
 				&& t != typeof(ScriptableObject) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if ((f.Attributes & FieldAttributes.NotSerialized) == 0 && (IsEngineType(t) || (f.IsPublic && !f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType))))
+					if (!f.IsDefined(typeof(NonSerializedAttribute), false) && (IsEngineType(t) || (f.IsPublic && !f.IsInitOnly && IsSerializable(f.FieldType))))
 						list.Add(f);
 			fields = list.ToArray();
 			serializedFields[type] = fields;
@@ -35,7 +35,15 @@ namespace UnityEngine
 		static bool IsSerializableClass(Type t)
 		{
 			return t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
-				&& !typeof(Object).IsAssignableFrom(t) && !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>));
+				&& !typeof(Object).IsAssignableFrom(t) && !(t.Namespace ?? "").StartsWith("System");
+		}
+
+		static bool IsSerializable(Type t)
+		{
+			if (t.IsArray) return t.GetArrayRank() == 1 && !t.GetElementType().IsArray && IsSerializable(t.GetElementType());
+			if (IsList(t)) return IsSerializable(t.GetGenericArguments()[0]);
+			return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || IsSerializableClass(t)
+				|| (t.IsValueType && (IsEngineType(t) || t.IsDefined(typeof(SerializableAttribute), false)));
 		}
 
 		static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
@@ -112,7 +120,12 @@ namespace UnityEngine
 		{
 			FillPending(true);
 			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-			if (source == null) return original.CloneAsset();
+			if (source == null) {
+				Object asset = (Object)New(original.GetType());
+				CopyFields(original, asset, new Dictionary<Object, Object>());
+				asset.name = original.name + "(Clone)";
+				return asset;
+			}
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			List<(Component from, Component to)> added = new List<(Component, Component)>();
 			GameObject copy = CopyTree(source, null, map, added);
@@ -174,6 +187,11 @@ namespace UnityEngine
 			if (IsList(t)) {
 				IList copy = (IList)Activator.CreateInstance(t);
 				foreach (object item in (IList)value) copy.Add(CopyValue(item, map, nesting));
+				return copy;
+			}
+			if (value is IDictionary d && t.IsGenericType) {
+				IDictionary copy = (IDictionary)Activator.CreateInstance(t);
+				foreach (DictionaryEntry e in d) copy[e.Key] = CopyValue(e.Value, map, nesting);
 				return copy;
 			}
 			if (IsSerializableClass(t) && nesting < maxNesting) {

@@ -9,16 +9,15 @@ namespace UnityEngine
 		public static float time { get { return Engine.inFixed ? fixedTime : timeValue; } }
 		public static float deltaTime { get { return Engine.inFixed ? fixedDeltaTime : deltaTimeValue; } }
 		public static float unscaledTime { get { return unscaledTimeValue; } }
-		public static float unscaledDeltaTime { get; internal set; }
 		public static float realtimeSinceStartup { get { return unscaledTimeValue; } }
 		public static float fixedTime { get; internal set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
-		public static int frameCount { get; internal set; }
+		internal static int frameCount;
 
 		internal static void Reset()
 		{
-			timeValue = deltaTimeValue = unscaledTimeValue = unscaledDeltaTime = fixedTime = 0;
+			timeValue = deltaTimeValue = unscaledTimeValue = fixedTime = 0;
 			fixedDeltaTime = 0.02f;
 			timeScale = 1f;
 			frameCount = 0;

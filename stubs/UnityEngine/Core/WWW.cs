@@ -37,10 +37,9 @@ namespace UnityEngine
 			});
 		}
 
-		public bool isDone { get { return done; } }
+		internal bool isDone { get { return done; } }
 		public string error { get { return done ? errorText : null; } }
-		public byte[] bytes { get { return done ? data : new byte[0]; } }
-		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
+		public string text { get { return done ? System.Text.Encoding.UTF8.GetString(data) : ""; } }
 		public Texture2D texture { get { return new Texture2D(2, 2); } }
 	}
 }

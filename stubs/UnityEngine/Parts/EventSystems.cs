@@ -14,27 +14,16 @@ namespace UnityEngine.EventSystems
 		internal override void OnEngineDisable() { base.OnEngineDisable(); if (current == this) current = null; }
 	}
 
-	public class BaseEventData
+	public class PointerEventData
 	{
-		public BaseEventData(EventSystem eventSystem) { }
-	}
-
-	public class PointerEventData : BaseEventData
-	{
-		public enum InputButton { Left, Right, Middle }
-
-		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+		public PointerEventData(EventSystem eventSystem) { }
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
-		public InputButton button { get; set; }
 	}
 
 	public interface IEventSystemHandler { }
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
@@ -44,19 +33,18 @@ namespace UnityEngine.EventSystems
 	public static class PointerInput
 	{
 		/// <summary>
-		/// A finger drag from screenFrom to screenTo in screen pixels: pointer down, begin drag, steps drags,
-		/// end drag, pointer up; with screenFrom == screenTo a tap: down, up, click. The events go to the
-		/// handlers on the object under the finger (and up its parents).
+		/// A finger drag from screenFrom to screenTo in screen pixels: pointer down, steps drags, end drag,
+		/// pointer up; with screenFrom == screenTo a tap: down, up. The events go to the handlers on the object
+		/// under the finger (and up its parents).
 		/// </summary>
 		public static void Drag(Vector2 screenFrom, Vector2 screenTo, int steps = 8)
 		{
 			GameObject target = FindTarget(screenFrom);
 			if (target == null)
 				return;
-			var data = new PointerEventData(EventSystem.current) { position = screenFrom, pressPosition = screenFrom, button = PointerEventData.InputButton.Left };
+			var data = new PointerEventData(EventSystem.current) { position = screenFrom };
 			Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
 			if (screenFrom != screenTo) {
-				Send<IBeginDragHandler>(target, h => h.OnBeginDrag(data));
 				for (int i = 1; i <= steps; i++) {
 					Vector2 p = Vector2.Lerp(screenFrom, screenTo, (float)i / steps);
 					data.delta = p - data.position;
@@ -65,11 +53,8 @@ namespace UnityEngine.EventSystems
 				}
 				data.delta = Vector2.zero;
 				Send<IEndDragHandler>(target, h => h.OnEndDrag(data));
-				Send<IPointerUpHandler>(target, h => h.OnPointerUp(data));
-			} else {
-				Send<IPointerUpHandler>(target, h => h.OnPointerUp(data));
-				Send<IPointerClickHandler>(target, h => h.OnPointerClick(data));
 			}
+			Send<IPointerUpHandler>(target, h => h.OnPointerUp(data));
 		}
 
 		// The topmost (last made) active handler whose collider or rectangle holds the point; else the

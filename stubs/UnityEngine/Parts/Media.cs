@@ -31,8 +31,7 @@ namespace UnityEngine
 
 	public class Animation : Behaviour
 	{
-		public bool isPlaying { get; private set; }
-		public bool Play() { isPlaying = true; return true; }
+		public bool Play() { return true; }
 		public void Rewind() { }
 		public void Sample() { }
 	}
@@ -49,9 +48,8 @@ namespace UnityEngine
 		public float duration { get; } = 5f;
 		public int maxParticles { get; set; } = 1000;
 		public float playbackSpeed { get; set; } = 1f;
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { }
+		public void Stop() { }
 		// no particle is ever emitted
 		public int GetParticles(Particle[] particles) { return 0; }
 		public void SetParticles(Particle[] particles, int size) { }

@@ -17,33 +17,23 @@ namespace UnityEngine
 	{
 		internal Vector2 vel, force, simPos, startPos;
 		internal Vector2? moveTarget;
-		internal bool sleeping;
-		internal float restTime;
 
-		public Vector2 velocity { get { return vel; } set { vel = value; if (value != Vector2.zero) WakeUp(); } }
-		public float angularVelocity { get; set; }
+		public Vector2 velocity { get { return vel; } set { vel = value; } }
 		public float mass { get; set; } = 1f;
 		public float drag { get; set; }
-		public float angularDrag { get; set; } = 0.05f;
-		public float gravityScale { get; set; } = 1f;
 		public bool isKinematic { get; set; }
 		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
-		public float rotation { get { return transform.rotation.eulerAngles.z; } set { transform.rotation = Quaternion.Euler(0, 0, value); } }
 
-		public void MovePosition(Vector2 position) { moveTarget = position; WakeUp(); }
+		public void MovePosition(Vector2 position) { moveTarget = position; }
 		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
 		{
 			if (mode == ForceMode2D.Impulse)
 				vel += force / Mathf.Max(mass, 0.0001f);
 			else
 				this.force += force;
-			WakeUp();
 		}
 		// no rotation is simulated, so the force acts as at the centre
 		public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force) { AddForce(force, mode); }
-		public bool IsSleeping() { return sleeping; }
-		public void Sleep() { sleeping = true; vel = Vector2.zero; angularVelocity = 0; }
-		public void WakeUp() { sleeping = false; restTime = 0; }
 
 		internal override void OnEngineEnable() { base.OnEngineEnable(); Physics2DWorld.Add(Physics2DWorld.bodies, this); }
 		internal override void OnEngineDisable() { base.OnEngineDisable(); Physics2DWorld.bodies.Remove(this); }
@@ -54,7 +44,6 @@ namespace UnityEngine
 	{
 		public bool isTrigger { get; set; }
 		public PhysicsMaterial2D sharedMaterial { get; set; }
-		public Vector2 offset { get; set; }
 
 		public Rigidbody2D attachedRigidbody
 		{
@@ -106,16 +95,13 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// What one side of a touching pair is told: collider/rigidbody/gameObject are the other's, otherCollider
-	/// this side's; relativeVelocity is this side's velocity minus the other's before the bounce; the contact
+	/// What one side of a touching pair is told: collider/rigidbody/gameObject are the other's; relativeVelocity is this side's velocity minus the other's before the bounce; the contact
 	/// normal points from the other collider to this one.
 	/// </summary>
 	public class Collision2D
 	{
 		public Collider2D collider { get; internal set; }
-		public Collider2D otherCollider { get; internal set; }
 		public Rigidbody2D rigidbody { get { return collider.attachedRigidbody; } }
-		public Rigidbody2D otherRigidbody { get { return otherCollider.attachedRigidbody; } }
 		public GameObject gameObject { get { return collider.gameObject; } }
 		public Transform transform { get { return collider.transform; } }
 		public Vector2 relativeVelocity { get; internal set; }
@@ -146,28 +132,19 @@ namespace UnityEngine
 	public struct RaycastHit2D
 	{
 		public Collider2D collider { get; internal set; }
-		public Vector2 point { get; internal set; }
 		public Vector2 normal { get; internal set; }
 		public float distance { get; internal set; }
-		public float fraction { get; internal set; }
-		public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
 	}
 
 	public static class Physics2D
 	{
-		public const int IgnoreRaycastLayer = 4;
 		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
 
 		internal static readonly int[] layerCollisionMasks = NewMasks();
 		internal static readonly HashSet<(Collider2D, Collider2D)> ignoredPairs = new HashSet<(Collider2D, Collider2D)>();
 
 		static int[] NewMasks() { var m = new int[32]; for (int i = 0; i < 32; i++) m[i] = -1; return m; }
 
-		// the game's arena is seen from above: its project has no gravity
-		public static Vector2 gravity { get; set; }
 		public static bool raycastsHitTriggers { get; set; } = true;
 
 		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
@@ -181,8 +158,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return (layerCollisionMasks[layer1] & (1 << layer2)) == 0; }
-
 		public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true)
 		{
 			if (ignore) {
@@ -193,23 +168,18 @@ namespace UnityEngine
 			}
 		}
 
-		public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2)
+		internal static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2)
 		{
 			return ignoredPairs.Contains((collider1, collider2)) || ignoredPairs.Contains((collider2, collider1));
 		}
 
-		public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) { return First(Physics2DWorld.Query(Physics2DWorld.Shape.Circle(point, 0), layerMask)); }
 		public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) { return First(Physics2DWorld.Query(Physics2DWorld.Shape.Circle(point, radius), layerMask)); }
 		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) { return Physics2DWorld.Query(Physics2DWorld.Shape.Circle(point, radius), layerMask).ToArray(); }
 		public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers) { return Fill(Physics2DWorld.Query(Physics2DWorld.Shape.Circle(point, radius), layerMask), results); }
 		public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers) { return First(Physics2DWorld.Query(Physics2DWorld.Shape.Area(pointA, pointB), layerMask)); }
 		public static int OverlapAreaNonAlloc(Vector2 pointA, Vector2 pointB, Collider2D[] results, int layerMask = DefaultRaycastLayers) { return Fill(Physics2DWorld.Query(Physics2DWorld.Shape.Area(pointA, pointB), layerMask), results); }
 
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return First(Physics2DWorld.Cast(origin, 0, direction, distance, layerMask)); }
-		public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Physics2DWorld.Cast(origin, 0, direction, distance, layerMask).ToArray(); }
-		public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return First(Physics2DWorld.Cast(origin, radius, direction, distance, layerMask)); }
 		public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Physics2DWorld.Cast(origin, radius, direction, distance, layerMask).ToArray(); }
-		public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) { return First(Physics2DWorld.Cast(start, 0, end - start, (end - start).magnitude, layerMask)); }
 
 		static T First<T>(List<T> list) { return list.Count > 0 ? list[0] : default(T); }
 		static int Fill(List<Collider2D> list, Collider2D[] results) { int n = System.Math.Min(list.Count, results.Length); list.CopyTo(0, results, 0, n); return n; }

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	/// <summary>
-	/// Plain 2D physics: circles and (oriented) boxes, linear motion only. Each step integrates the awake
-	/// dynamic bodies (forces, gravity, drag as Box2D damps: v *= 1/(1+dt*drag)), pushes overlapping pairs apart
+	/// Plain 2D physics: circles and (oriented) boxes, linear motion only, no gravity (the arena is seen from
+	/// above). Each step integrates the dynamic bodies (forces, drag as Box2D damps: v *= 1/(1+dt*drag)), pushes overlapping pairs apart
 	/// with an impulse using the larger bounciness of the two, holds distance joints, then tells both sides of
 	/// each touching pair (OnCollision*2D / OnTrigger*2D, to the collider's object and its body's object).
 	/// Colliders without a body are static walls; kinematic bodies move by their velocity and are not pushed.
@@ -18,9 +18,17 @@ namespace UnityEngine
 		internal static readonly List<Joint2D> joints = new List<Joint2D>();
 		static Dictionary<(Collider2D, Collider2D), bool> touching = new Dictionary<(Collider2D, Collider2D), bool>();
 
-		const float sleepSpeed = 0.01f, timeToSleep = 0.5f;
-
 		internal static void Add<T>(List<T> list, T item) { if (!list.Contains(item)) list.Add(item); }
+
+		/// <summary>Back to the project's settings (for EngineHost.Reset).</summary>
+		internal static void Reset()
+		{
+			touching.Clear();
+			Physics2D.ignoredPairs.Clear();
+			for (int i = 0; i < 32; i++)
+				Physics2D.layerCollisionMasks[i] = -1;
+			Physics2D.raycastsHitTriggers = true;
+		}
 
 		internal sealed class Shape
 		{
@@ -57,8 +65,7 @@ namespace UnityEngine
 					sy *= p.localScale.y;
 				}
 				sx = Math.Abs(sx); sy = Math.Abs(sy);
-				Quaternion q = t.rotation;
-				Vector2 center = (Vector2)t.position + (Vector2)(q * new Vector3(c.offset.x * sx, c.offset.y * sy, 0));
+				Vector2 center = t.position;
 				var s = new Shape { collider = c, body = body, rel = body != null ? center - body.simPos : center };
 				var circle = c as CircleCollider2D;
 				if (circle != null) {
@@ -67,7 +74,7 @@ namespace UnityEngine
 				} else {
 					Vector2 size = ((BoxCollider2D)c).size;
 					s.half = new Vector2(size.x * sx, size.y * sy) / 2;
-					Vector2 axis = q * Vector3.right;
+					Vector2 axis = t.rotation * Vector3.right;
 					s.u = axis.sqrMagnitude > 1e-8f ? axis.normalized : Vector2.right;
 				}
 				return s;
@@ -222,23 +229,10 @@ namespace UnityEngine
 					b.simPos += b.velocity * dt;
 					continue;
 				}
-				if (b.sleeping)
-					continue;
-				Vector2 v = b.velocity + (Physics2D.gravity * b.gravityScale + b.force / Math.Max(b.mass, 0.0001f)) * dt;
+				Vector2 v = b.vel + b.force * (dt / Math.Max(b.mass, 0.0001f));
 				b.force = Vector2.zero;
-				v *= 1f / (1f + dt * b.drag);
-				b.angularVelocity *= 1f / (1f + dt * b.angularDrag);
-				b.vel = v;
+				b.vel = v *= 1f / (1f + dt * b.drag);
 				b.simPos += v * dt;
-				if (b.angularVelocity != 0)
-					b.rotation += b.angularVelocity * dt;
-				if (v.magnitude < sleepSpeed && Math.Abs(b.angularVelocity) < 2f) {
-					b.restTime += dt;
-					if (b.restTime >= timeToSleep)
-						b.Sleep();
-				} else {
-					b.restTime = 0;
-				}
 			}
 		}
 
@@ -248,8 +242,8 @@ namespace UnityEngine
 			float ia = InvMass(a), ib = InvMass(b), sum = ia + ib;
 			if (sum <= 0)
 				return;
-			if (a != null && ia > 0) { a.simPos -= c.normal * (c.depth * ia / sum); a.WakeUp(); }
-			if (b != null && ib > 0) { b.simPos += c.normal * (c.depth * ib / sum); b.WakeUp(); }
+			if (ia > 0) a.simPos -= c.normal * (c.depth * ia / sum);
+			if (ib > 0) b.simPos += c.normal * (c.depth * ib / sum);
 			float vn = Vector2.Dot(Velocity(b) - Velocity(a), c.normal);
 			if (vn >= 0)
 				return;
@@ -288,8 +282,8 @@ namespace UnityEngine
 				Send(b, "OnTrigger" + phase, a);
 				return;
 			}
-			var ca = new Collision2D { collider = b, otherCollider = a, relativeVelocity = relative, contacts = new ContactPoint2D[0] };
-			var cb = new Collision2D { collider = a, otherCollider = b, relativeVelocity = -relative, contacts = new ContactPoint2D[0] };
+			var ca = new Collision2D { collider = b, relativeVelocity = relative, contacts = new ContactPoint2D[0] };
+			var cb = new Collision2D { collider = a, relativeVelocity = -relative, contacts = new ContactPoint2D[0] };
 			if (c.HasValue) {
 				ca.contacts = new[] { new ContactPoint2D { point = c.Value.point, normal = -c.Value.normal } };
 				cb.contacts = new[] { new ContactPoint2D { point = c.Value.point, normal = c.Value.normal } };
@@ -324,7 +318,7 @@ namespace UnityEngine
 			return found;
 		}
 
-		// A ray (radius 0) or a circle swept along direction; hits sorted by distance, one starting inside a
+		// A circle swept along direction; hits sorted by distance, one starting inside a
 		// collider hits it at distance 0.
 		internal static List<RaycastHit2D> Cast(Vector2 origin, float radius, Vector2 direction, float distance, int layerMask)
 		{
@@ -338,11 +332,7 @@ namespace UnityEngine
 				Vector2 n;
 				if (!CastAt(s, origin, radius, dir, out t, out n) || t > distance)
 					continue;
-				Vector2 at = origin + dir * t;
-				hits.Add(new RaycastHit2D {
-					collider = c, distance = t, normal = n, point = at - n * radius,
-					fraction = float.IsInfinity(distance) || distance <= 0 ? 0 : t / distance
-				});
+				hits.Add(new RaycastHit2D { collider = c, distance = t, normal = n });
 			}
 			hits.Sort((x, y) => x.distance.CompareTo(y.distance));
 			return hits;

@@ -75,6 +75,7 @@ namespace UnityEngine
 		}
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class Canvas : Behaviour
 	{
 		public Camera worldCamera { get; set; }
