@@ -32,14 +32,16 @@ namespace Play
 					case "wait": Game.Run(float.Parse(w[1], inv)); break;
 					case "frames": Game.Frames(int.Parse(w[1], inv)); break;
 					case "call": Call(w[1], w[2], w[3], w.Skip(4).ToList()); break;
+					case "click": Click(w[1]); break;
 					case "key":
-						if (w[1] != "escape")
-							throw new ArgumentException("only key escape");
-						EngineHost.PressKey(KeyCode.Escape);
+						if (w[1] != "escape" && w[1] != "tab")
+							throw new ArgumentException("only key escape or tab");
+						EngineHost.PressKey(w[1] == "tab" ? KeyCode.Tab : KeyCode.Escape);
 						Game.Frames(1);
 						break;
 					case "drag": PointerInput.Drag(new Vector2(F(w[1]), F(w[2])), new Vector2(F(w[3]), F(w[4]))); break;
 					case "show": Show(); break;
+					case "server": Server(w[1], w.Skip(2).ToList()); break;
 					case "quit": return false;
 					default: Console.WriteLine("unknown command: " + w[0]); break;
 				}
@@ -88,6 +90,42 @@ namespace Play
 			return words;
 		}
 
+		/// <summary>
+		/// A command to the game server as the debug menu sends them (server "debug add wrestler" id=4):
+		/// ARGS are NAME=VALUE, a VALUE that is not a JSON number, array or object goes as a string.
+		/// </summary>
+		static void Server(string command, List<string> args)
+		{
+			MetaGame.meta.userData.Execute(command, json =>
+			{
+				foreach (string arg in args)
+				{
+					string name = arg.Substring(0, arg.IndexOf('=')), value = arg.Substring(name.Length + 1);
+					if (value.Length > 0 && ("[{-".Contains(value[0]) || char.IsDigit(value[0])))
+						json.Name(name).Verbatim(value);
+					else
+						json.Name(name).Value(value);
+				}
+			}, (err, result, changes) => Console.WriteLine(command + ": " + (err ?? "ok")));
+		}
+
+		/// <summary>A tap on OBJECT's Button: everything the scene wired to its onClick runs.</summary>
+		static void Click(string obj)
+		{
+			var go = Find(obj);
+			var button = go != null ? go.GetComponent<Button>() : null;
+			if (button == null)
+				throw new ArgumentException("no button " + obj);
+			try
+			{
+				button.onClick.Invoke();
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("Exception: " + e);
+			}
+		}
+
 		/// <summary>The handler a button wired to OBJECT's COMPONENT.METHOD would call, private ones too.</summary>
 		static void Call(string obj, string component, string method, List<string> args)
 		{
@@ -120,6 +158,14 @@ namespace Play
 				return Find(s);
 			if (typeof(Component).IsAssignableFrom(t))
 				return Find(s).GetComponents<Component>().First(t.IsInstanceOfType);
+			// what the squad selection would hand on: a bout as MATCH/BOUT (1-based, as the debug menu
+			// takes them), the player's selected squad, no callback
+			if (s == "null" && !t.IsValueType)
+				return null;
+			if (t == typeof(BoutDef))
+				return BoutDef.Find(int.Parse(s.Split('/')[0]) - 1, int.Parse(s.Split('/')[1]) - 1);
+			if (t == typeof(TagTeamCard) && s == "selected")
+				return MetaGame.player.selectedTagTeam;
 			return System.Convert.ChangeType(s, t, inv);
 		}
 

@@ -204,6 +204,7 @@ public class Wrestler : MonoBehaviour
 		rigidbody.drag = SingletonClass<DebugSettings>.instance.drag;
 		SingletonClass<DebugSettings>.instance.FixMaterial(this);
 		health.Initialise(stats, isBoss);
+		health.onDeath += LeavePlay;
 
 		if (flingReleaseParticlePrefab != null)
 		{
@@ -462,6 +463,20 @@ public class Wrestler : MonoBehaviour
 		{
 			puck.HideCountdownActive();
 		}
+		CountdownActivatedChanged();
+	}
+
+	/// <summary>
+	/// The AI arms its special without the puck's armed effect, which only a player's toggle shows.
+	/// </summary>
+	void ArmCountdown()
+	{
+		usingCountdown = true;
+		CountdownActivatedChanged();
+	}
+
+	void CountdownActivatedChanged()
+	{
 		if (onCountdownActivatedChanged != null)
 		{
 			onCountdownActivatedChanged(this, usingCountdown);
@@ -611,7 +626,7 @@ public class Wrestler : MonoBehaviour
 	{
 		if (hasCountdownAttack && charge <= 0 && !usingCountdown)
 		{
-			TogglePlayerCountdown(false);
+			ArmCountdown();
 		}
 		Vector2 fling = usingCountdown ? countdownAbility.GetFlingVector(this) : FindFlingVectorForBumpAttack();
 		AnimateArrow(fling, () => OnFlung(fling, false), "AutoFling");
@@ -1137,6 +1152,16 @@ public class Wrestler : MonoBehaviour
 			}
 		};
 		puck.ReenterLeft();
+	}
+
+	/// <summary>
+	/// A knocked-out wrestler leaves play: nothing touches it until it re-enters the ring, when the
+	/// puck puts its layer and collider back (Puck.OnReentryComplete).
+	/// </summary>
+	void LeavePlay()
+	{
+		SetLayer(LayerUtils.LayerDisposal);
+		physicsCollider.enabled = false;
 	}
 
 	public void MakeNotDead()

@@ -19,7 +19,13 @@ namespace Play
 			foreach (var t in typeof(Ability).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Ability)) && !t.IsAbstract))
 			{
 				var ability = EngineHost.CreatePrefab(t.Name);
-				ability.AddComponent(t);
+				var countdown = ability.AddComponent(t) as CountdownAbility;
+				// a countdown ability flings with its own bump attack
+				if (countdown != null)
+				{
+					countdown.bumpAttack = ability.AddComponent<StandardBumpAttack>();
+					countdown.bumpAttack.attackId = t.Name;
+				}
 				EngineHost.RegisterResource(t.Name, ability);
 			}
 		}

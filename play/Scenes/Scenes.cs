@@ -18,9 +18,31 @@ namespace Play
 			EngineHost.RegisterScene("main2", Main2);
 			EngineHost.RegisterScene("tabstartscreen", TabStartScreen);
 			EngineHost.RegisterScene("tutorial", Tutorial);
-			EngineHost.RegisterScene("tabmap", () => Tab("map"));
-			EngineHost.RegisterScene("tabsquadselection", () => Tab("squadselection"));
+			EngineHost.RegisterScene("tabsettings", SettingsTab);
+			EngineHost.RegisterScene("tabcredits", CreditsTab);
+			EngineHost.RegisterScene("tabfacebook", FacebookTab);
+			EngineHost.RegisterScene("tabdebug", DebugTab);
+			EngineHost.RegisterScene("tabvisualise", VisualiseTab);
+			EngineHost.RegisterScene("tabexportart", ExportArtTab);
+			DebugSettingsPrefabs();
+			EngineHost.RegisterScene("tabmap", TabMap);
+			EngineHost.RegisterScene("tabsquadselection", TabSquadSelection);
+			EngineHost.RegisterScene("tabdlg_pickwrestler", TabPickWrestler);
+			EngineHost.RegisterScene("tabinfocard", TabInfoCard);
+			EngineHost.RegisterScene("infocard", InfoCardScreen);
+			EngineHost.RegisterScene("tabalignmentselection", AlignmentSelectionTab);
+			EngineHost.RegisterScene("tabpromotionstinger", PromotionStingerScreen);
+			EngineHost.RegisterScene("tabbelts", BeltsTab);
+			EngineHost.RegisterScene("tabstore_consumables", StoreConsumablesTab);
+			EngineHost.RegisterScene("tabstore_buyconsumables", StoreBuyConsumablesTab);
 			Prefabs();
+			ArenaScene.Register();
+			EngineHost.RegisterScene("tabeor", TabEor);
+			EngineHost.RegisterScene("tabgacha", TabGacha);
+			EngineHost.RegisterScene("tabgacha_reveal", TabGachaReveal);
+			EngineHost.RegisterScene("tabdailyreward", DailyRewardTab);
+			EngineHost.RegisterScene("tabwrestler_reveal", TabWrestlerReveal);
+			EngineHost.RegisterScene("tabrewardinbox", TabRewardInbox);
 		}
 
 		static GameObject Child(GameObject parent, string name, bool active = true)

@@ -34,6 +34,16 @@ namespace Play
 			Child(go, "Analytics").AddComponent<Analytics>().messenger = meta.messenger;
 
 			new GameObject("Pucks").AddComponent<AssetsHolder>().sprites = PuckSprites();
+
+			// The mixer, with the channels the game settings set, and the music player it hands the UI music to.
+			var mixer = new GameObject("Mixer").AddComponent<Mixer>();
+			mixer.uiMusicTag = "UIMusic";
+			mixer.minigameMusicTag = "MinigameMusic";
+			mixer.channels = System.Array.ConvertAll(new[] { "UIMusic", "UIJingle", "UIEffects", "MinigameMusic", "MinigameJingle", "MinigameEffects", "Commentary" },
+				tag => new Mixer.Channel { tag = tag });
+			var music = new GameObject("MusicManager");
+			music.AddComponent<AudioSource>();
+			Add(music, "MusicManager");
 		}
 
 		/// <summary>Puck sprites are indexed by wrestler id: a blank one for every id up to the largest in the wrestlers table.</summary>

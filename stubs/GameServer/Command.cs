@@ -220,7 +220,8 @@ namespace GameServer
 		}
 
 		// Rewards of bouts.csv (replay ones for a beaten Boss bout; a part of them for a loss, none for
-		// quitting) to the profile and the squad's cards; the squad's boosts are spent.
+		// quitting) to the profile and the squad's cards, with the fans the client reports for each (its
+		// knock-outs and MVP fans); the squad's boosts are spent.
 		void RoundEnd()
 		{
 			var bout = Bout();
@@ -247,10 +248,6 @@ namespace GameServer
 				var boost = i < boosts.Count ? data.Row("consumables", "id", Server.Str(boosts[i])) : null;
 				Add(w, "xp", (long)(xp * double.Parse(Tables.Get(boost, "xp mult", "1"), CultureInfo.InvariantCulture)));
 				Add(w, "fans", (long)(((i < earned.Count ? N(earned[i]) : 0) + fans) * double.Parse(Tables.Get(boost, "extra fans mult", "1"), CultureInfo.InvariantCulture)));
-			}
-			JsonObject mvp;
-			if (!quit && s.TryGetValue("w_" + N(args["mvp"]), out mvp)) {
-				Add(mvp, "fans", (long)C("mvp fans"));
 			}
 			foreach (var id in args["ko"] as JsonArray ?? new JsonArray()) {
 				var w = Card(id);

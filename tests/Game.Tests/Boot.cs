@@ -20,11 +20,15 @@ public sealed class Booted : IDisposable
 		EngineHost.Reset();
 		typeof(MetaGame).GetField("_ready", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		StartScreen.alreadyIniatialized = false;
+		MetaGame.round = null;
+		PackDialog.timesShown = 0;
+		foreach (var name in new[] { "returnTabId", "returnScreenId" })
+			typeof(ScreenManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		server.sessionError = sessionError;
 		server.Start();
 		Game.Boot(server.url, dir);
 		if (toStartScreen)
-			Assert.True(Game.RunUntil(() => MetaGame.ready && GameObject.Find("play") != null, 20), "the start screen shows its play button");
+			Assert.True(Game.RunUntil(() => GameObject.Find("play") != null && MetaGame.ready, 20), "the start screen shows its play button");
 	}
 
 	public void Dispose()

@@ -173,6 +173,7 @@ namespace UnityEngine
 				RunStarts();
 				CallAll("Update");
 				ResumeCoroutines(Phase.AfterUpdate);
+				Animator.UpdateAll(Time.deltaTime);
 				CallAll("LateUpdate");
 				ResumeCoroutines(Phase.EndOfFrame);
 				ProcessDestroys();

@@ -345,6 +345,7 @@ namespace UnityEngine
 	public class AnimationCurve
 	{
 		public Keyframe[] keys = new Keyframe[0];
+		public AnimationCurve() { }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 		public int length { get { return keys.Length; } }
 		public Keyframe this[int index] { get { return keys[index]; } }

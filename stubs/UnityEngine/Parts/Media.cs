@@ -1,4 +1,4 @@
-// Part of the stand-in of the Unity engine: animators, animations, particles and audio; they record what was asked, nothing plays.
+// Part of the stand-in of the Unity engine: animators, animations, particles and audio; they record what was asked, nothing is drawn or heard (an animator's clips only keep time and send their events).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,17 +10,85 @@ namespace UnityEngine
 		public bool IsName(string name) { return this.name != null && (this.name == name || name.EndsWith("." + this.name)); }
 	}
 
+	/// <summary>A function an animation clip calls on its object (by SendMessage) when its time is reached.</summary>
+	public class AnimationEvent
+	{
+		public float time { get; set; }
+		public string functionName { get; set; }
+	}
+
+	/// <summary>A clip has only its length and its events here (nothing is drawn).</summary>
+	public class AnimationClip : Object
+	{
+		public float length { get; set; }
+		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+	}
+
+	/// <summary>An animator's states, one a clip, named as their clip; the first is the default state.</summary>
+	public class RuntimeAnimatorController : Object
+	{
+		public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+	}
+
 	/// <summary>
-	/// Holds the state last played and the parameters set; there are no clips, so no state advances or
-	/// fires an event by itself.
+	/// Holds the state last played and the parameters set. With a controller, the default state starts when the
+	/// animator is enabled and Play starts the state of that name; the state's clip runs on scaled time after
+	/// Update and sends its events to the animator's object as it passes them (then holds its last frame).
+	/// Triggers and parameters change no state.
 	/// </summary>
 	public class Animator : Behaviour
 	{
 		[System.NonSerialized] readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 		[System.NonSerialized] readonly HashSet<string> triggers = new HashSet<string>();
+		static readonly List<Animator> playing = new List<Animator>();
 		AnimatorStateInfo state;
+		AnimationClip clip;
+		float clipTime;
 
-		public void Play(string stateName) { state = new AnimatorStateInfo { name = stateName }; }
+		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+		public void Play(string stateName)
+		{
+			state = new AnimatorStateInfo { name = stateName };
+			Begin(runtimeAnimatorController == null ? null : System.Array.Find(runtimeAnimatorController.animationClips, c => c.name == stateName));
+		}
+
+		void Begin(AnimationClip clip)
+		{
+			this.clip = clip;
+			clipTime = -1f;
+			if (clip != null) {
+				state.length = clip.length;
+				if (isActiveAndEnabled && !playing.Contains(this)) playing.Add(this);
+			}
+		}
+
+		internal override void OnEngineEnable()
+		{
+			base.OnEngineEnable();
+			if (runtimeAnimatorController != null && runtimeAnimatorController.animationClips.Length > 0) {
+				AnimationClip first = runtimeAnimatorController.animationClips[0];
+				state = new AnimatorStateInfo { name = first.name };
+				Begin(first);
+			}
+		}
+
+		internal override void OnEngineDisable() { base.OnEngineDisable(); playing.Remove(this); }
+
+		/// <summary>Advances every playing clip by the frame's time (the engine calls this after Update).</summary>
+		internal static void UpdateAll(float dt)
+		{
+			foreach (Animator a in playing.ToArray()) {
+				if (!playing.Contains(a)) continue;
+				AnimationClip c = a.clip;
+				float from = a.clipTime, to = a.clipTime < 0 ? 0 : Mathf.Min(a.clipTime + dt, c.length);
+				a.clipTime = to;
+				if (to >= c.length) playing.Remove(a);
+				foreach (AnimationEvent e in c.events)
+					if (e.time > from && e.time <= to && a.clip == c && !a.destroyed) a.gameObject.SendMessage(e.functionName, null, SendMessageOptions.DontRequireReceiver);
+			}
+		}
+
 		public void Play(int stateNameHash) { state = new AnimatorStateInfo { name = "#" + stateNameHash }; }
 		public void SetTrigger(string name) { triggers.Add(name); }
 		public void SetBool(string name, bool value) { parameters[name] = value; }
