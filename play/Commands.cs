@@ -150,6 +150,8 @@ namespace Play
 
 		static object Convert(string s, Type t)
 		{
+			if (s == "null" && !t.IsValueType)
+				return null;
 			if (t == typeof(string))
 				return s;
 			if (t.IsEnum)
@@ -159,9 +161,7 @@ namespace Play
 			if (typeof(Component).IsAssignableFrom(t))
 				return Find(s).GetComponents<Component>().First(t.IsInstanceOfType);
 			// what the squad selection would hand on: a bout as MATCH/BOUT (1-based, as the debug menu
-			// takes them), the player's selected squad, no callback
-			if (s == "null" && !t.IsValueType)
-				return null;
+			// takes them), the player's selected squad
 			if (t == typeof(BoutDef))
 				return BoutDef.Find(int.Parse(s.Split('/')[0]) - 1, int.Parse(s.Split('/')[1]) - 1);
 			if (t == typeof(TagTeamCard) && s == "selected")

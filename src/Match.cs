@@ -68,7 +68,7 @@ public class Match : MonoBehaviour, IMatchController
 
 	public bool canFling
 	{
-		get { return activeWrestler && !roundOver && !activeWrestler.flung && !activeWrestler.isAI && !activeWrestler.isRemote; }
+		get { return activeWrestler && activeWrestler.isActive && !roundOver && !activeWrestler.flung && !activeWrestler.isAI && !activeWrestler.isRemote; }
 	}
 
 	public bool isPlayerFlingInProgress
@@ -684,8 +684,8 @@ public class Match : MonoBehaviour, IMatchController
 	}
 
 	/// <summary>
-	/// Reports the bout (the MVP is the player's wrestler that dealt most damage and wins the MVP
-	/// fans) and goes back to the metagame.
+	/// Reports the bout (the MVP is the player's wrestler that dealt most damage, if any did, and wins
+	/// the MVP fans) and goes back to the metagame.
 	/// </summary>
 	void FinishBout(MetaGame.Round.ResultType result)
 	{
@@ -697,7 +697,7 @@ public class Match : MonoBehaviour, IMatchController
 			if (r != null)
 			{
 				r.damage = w.damageInflictedOnOthers;
-				if (!w.isRemote && (best == null || r.damage > best.damage))
+				if (!w.isRemote && r.damage > (best == null ? 0 : best.damage))
 				{
 					best = r;
 				}

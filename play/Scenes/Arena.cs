@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -11,7 +12,8 @@ namespace Play
 	/// on one object, Attacks, Pickups, Tray, Stingers, PauseMenu, ContinueGameDialog and the HUD; and
 	/// the prefabs they use (the wrestler, the bump attack, the speech bubble, the damage number).
 	/// World units are screen pixels: the camera sees the 1080x1920 screen centred on the ring.
-	/// Later work adds to it: a field below for each thing a builder method hands to the scene.
+	/// To add to it (abilities, pickups, gimmicks, replays): set the further fields in the method that builds
+	/// their object; a field left null becomes a blank placeholder, as for a scene saved without it.
 	/// </summary>
 	public static class ArenaScene
 	{
@@ -231,7 +233,7 @@ namespace Play
 			stingers.roundIntroStinger = Stinger(go, "RoundIntroStinger", null, Clip("round 1", roundBannerTime), Clip("round 2", roundBannerTime), Clip("round 3", roundBannerTime));
 			stingers.playerTurnStinger = Stinger(go, "PlayerTurnStinger", "YOUR TURN", Clip("banner", bannerTime));
 			stingers.aiTurnStinger = Stinger(go, "AITurnStinger", "OPPONENT'S TURN", Clip("banner", bannerTime));
-			stingers.dragAnywhereStinger = Stinger(go, "DragAnywhereStinger", "DRAG ANYWHERE", Clip("banner-stinger-appear", bannerTime), Clip("banner-stinger-dismiss", bannerTime));
+			stingers.dragAnywhereStinger = Stinger(go, "DragAnywhereStinger", "DRAG ANYWHERE", Clip("banner-stinger-appear", bannerTime, null), Clip("banner-stinger-dismiss", bannerTime));
 			return stingers;
 		}
 
@@ -254,10 +256,13 @@ namespace Play
 			return stinger;
 		}
 
-		/// <summary>A clip of that length whose last frame calls OnAnimationComplete.</summary>
+		/// <summary>A clip of that length whose last frame calls OnAnimationComplete (or the function named; null: none).</summary>
 		static AnimationClip Clip(string name, float length, string function = "OnAnimationComplete")
 		{
-			return new AnimationClip { name = name, length = length, events = new[] { new AnimationEvent { time = length, functionName = function } } };
+			var clip = new AnimationClip { name = name, length = length };
+			if (function != null)
+				clip.events = new[] { new AnimationEvent { time = length, functionName = function } };
+			return clip;
 		}
 
 		static PauseMenu PauseMenu(GameObject hud, Match match)
@@ -269,6 +274,8 @@ namespace Play
 			pause.screenHelper.backButtonAction = ScreenHelper.Action.Custom;
 			pause.pauseMenu = Inactive(go, "Menu");
 			pause.matchTitle = Go(pause.pauseMenu, "MatchTitle").AddComponent<Text>();
+			Button(pause.pauseMenu, "Continue", pause.OnContinue);
+			Button(pause.pauseMenu, "Quit", pause.ShowQuitDialog);
 			pause.quitDialog = Popup(go, "QuitDialog");
 			return pause;
 		}
@@ -285,6 +292,10 @@ namespace Play
 			Go(dialog.free, "FreeText").AddComponent<Text>().text = "FREE";
 			dialog.errorPopup = Popup(go, "ErrorPopup");
 			dialog.insufficientFunds = Inactive(go, "InsufficientFunds").AddComponent<InsufficientFunds>();
+			Button(go, "Comeback", dialog.OnAccept);
+			dialog.giveUpButton = Button(go, "GiveUp", dialog.OnDismiss);
+			dialog.giveUpText = Go(dialog.giveUpButton.gameObject, "GiveUpText").AddComponent<Text>();
+			dialog.giveUpText.text = "GIVE UP";
 			return go;
 		}
 
@@ -294,6 +305,8 @@ namespace Play
 			var popup = go.AddComponent<PopupDialog>();
 			popup.titleText = Go(go, "Title").AddComponent<Text>();
 			popup.message = Go(go, "Message").AddComponent<Text>();
+			Button(go, "Yes", popup.OnRightButton);
+			Button(go, "No", popup.OnLeftButton);
 			return popup;
 		}
 
@@ -412,6 +425,14 @@ namespace Play
 			shaker.curve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.05f, 0.1f), new Keyframe(0.3f, 0));
 			shaker.orthoganalCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.3f, 0));
 			return shaker;
+		}
+
+		/// <summary>A button wired to its handler, as the scene wires its onClick.</summary>
+		static Button Button(GameObject parent, string name, UnityAction onClick)
+		{
+			var button = Go(parent, name).AddComponent<Button>();
+			button.onClick.AddListener(onClick);
+			return button;
 		}
 
 		/// <summary>A screen-space canvas: world units are screen pixels there.</summary>

@@ -4,23 +4,18 @@ using UnityEngine.UI;
 namespace Play
 {
 	/// <summary>
-	/// Stands for a page's open and close clips: when the animator's OpenScreen flips, the clip's
-	/// last animation event (OnOpenAnimationDone / OnCloseAnimationDone) reaches the handler.
+	/// Stands for a page's open and close clips: the frame after the handler starts one, the clip's last
+	/// animation event (OnOpenAnimationDone / OnCloseAnimationDone) reaches the handler.
 	/// </summary>
 	public class ScreenClips : MonoBehaviour
 	{
 		public UIAnimationHandler handler;
-		bool open;
 
 		void Update()
 		{
-			bool now = handler.animator.GetBool("OpenScreen");
-			if (now == open)
-				return;
-			open = now;
-			if (now)
+			if (handler.isOpening)
 				handler.OnOpenAnimationDone();
-			else
+			if (handler.isClosing)
 				handler.OnCloseAnimationDone();
 		}
 	}

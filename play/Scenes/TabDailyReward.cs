@@ -6,10 +6,10 @@ namespace Play
 	public static partial class Scenes
 	{
 		/// <summary>
-		/// tabdailyreward (the map's sponsor button opens tab "dailyreward": the tab of TabDailyReward, as
-		/// tabstartscreen is StartScreen's): the board of 42 gifts (each a "gift" prefab under list), the gifts
-		/// left by kind and the board's wrestler, the free gifts left or the time to the next, the price of
-		/// another gift and of a new board, and the store popups for paying.
+		/// tabdailyreward (the map's sponsor button opens tab "dailyreward": the scene is the class's name in lower
+		/// case, as TabFacebook's tab "facebook" is tabfacebook): the board of 42 gifts (each a "gift" prefab under
+		/// list), the gifts left by kind and the board's wrestler, the free gifts left or the time to the next,
+		/// the price of another gift and of a new board, and the store popups for paying.
 		/// </summary>
 		static void DailyRewardTab()
 		{

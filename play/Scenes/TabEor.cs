@@ -16,6 +16,7 @@ namespace Play
 			go.AddComponent<Canvas>();
 			var eor = go.AddComponent<EorSequence>();
 			eor.screenHelper = go.AddComponent<ScreenHelper>();
+			eor.screenHelper.backButtonAction = ScreenHelper.Action.Custom;
 			eor.resultHeader = Child(go, "Result").AddComponent<Text>();
 			eor.matchName = Child(go, "MatchName").AddComponent<Text>();
 			eor.cash = Counter(go, "Cash", "CASH +");
@@ -37,8 +38,10 @@ namespace Play
 			eor.rankupDialog.rewardValue = Child(eor.rankupDialog.gameObject, "Reward").AddComponent<Text>();
 			eor.wrestlerLevelUpDialog = EorDialog<WrestlerLevelUpDialog>(go, "WrestlerLevelUpDialog");
 			eor.wrestlerLevelUpDialog.level = Child(eor.wrestlerLevelUpDialog.gameObject, "Level").AddComponent<Text>();
+			eor.wrestlerLevelUpDialog.wrestlerContainer = Child(eor.wrestlerLevelUpDialog.gameObject, "Wrestler").AddComponent<WrestlerContainer>();
 			eor.beltDialog = EorDialog<BeltDialog>(go, "BeltDialog");
 			eor.tapArea = Child(go, "TapArea").AddComponent<Button>();
+			eor.tapArea.onClick.AddListener(eor.OnTap);
 		}
 
 		static AnimatedCounter Counter(GameObject parent, string name, string prefix)
@@ -64,6 +67,7 @@ namespace Play
 			var dialog = Child(parent, name, false).AddComponent<T>();
 			dialog.titleText = Child(dialog.gameObject, "Title").AddComponent<Text>();
 			dialog.message = Child(dialog.gameObject, "Message").AddComponent<Text>();
+			Child(dialog.gameObject, "OK").AddComponent<Button>().onClick.AddListener(dialog.OnRightButton);
 			return dialog;
 		}
 	}

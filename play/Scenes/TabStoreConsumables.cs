@@ -22,7 +22,7 @@ namespace Play
 			Wire(store, "errorServer", Child(go, "errorServer", false));
 			Wire(store, "inProgressDialog", Child(go, "inProgressDialog", false));
 			Wire(store, "haveNone", Child(go, "haveNone", false));
-			Wire(store, "selectBoostTutorial", Hidden<TutorialHelper>(go, "selectBoostTutorial"));
+			StoreConsumablesTutorial(store);
 		}
 	}
 }

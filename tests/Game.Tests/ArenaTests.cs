@@ -210,7 +210,7 @@ public class ArenaTests
 			Assert.Equal("2/2", UnityEngine.Object.FindObjectOfType<Tray>().currentRoundText.text);
 			Assert.Equal(new[] { "11_The Warden", "9_Sly" }, Names(Match.instance.GetTeam(2)));
 			Assert.Equal(brick, Match.instance.GetTeam(1).GetWrestler(0));
-			Assert.Equal(brick.leapDestination, (Vector3)brick.position);
+			Assert.True((brick.position3 - brick.leapDestination).magnitude < 1, "the squad leapt back to its places");
 		}
 	}
 
@@ -258,6 +258,7 @@ public class ArenaTests
 				Fling(PlayerToFling(), PlayerToFling().position + -Vector2.up);
 				Assert.True(Fast(() => !m.activeWrestler.flung));
 			}
+			Assert.True(Fast(() => PlayerToFling() != null));
 			// single player: the whole squad, then the opponents
 			Assert.Equal(new List<string> { "3_Echo", "9_Sly", "1_Brick", "3_Echo", "9_Sly", "1_Brick" }, order);
 

@@ -21,7 +21,10 @@ public sealed class Booted : IDisposable
 		typeof(MetaGame).GetField("_ready", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		StartScreen.alreadyIniatialized = false;
 		MetaGame.round = null;
+		SquadSelection.boutDef = null;
 		PackDialog.timesShown = 0;
+		Map.currentMatch = Map.lastRecordedLastUnlockedMatch = null;
+		typeof(Map).GetField("lastSelectedBout", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, BoutType.Boss);
 		foreach (var name in new[] { "returnTabId", "returnScreenId" })
 			typeof(ScreenManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		server.sessionError = sessionError;

@@ -335,16 +335,59 @@ public class ToolsTests
 				Assert.Equal(1f, DebugSettings.instance.standardTimeRate);
 				panel.Delete();
 				Assert.False(File.Exists(file));
-
-				// the art check lists one button per in-game character, by artist
-				menu.OnOpenVisualiseMenu();
-				Assert.True(Shows("visualise"));
-				Assert.Equal(new[] { "Art Team A - brick", "Art Team A - echo", "Art Team A - sly", "Art Team B - glitz", "Art Team B - viper", "Art Team B - tank" },
-					Commands.Find("inGamePanel").GetComponentsInChildren<Text>().Select(t => t.text));
 			}
 			finally
 			{
 				DebugSettings.instance = null;
+			}
+		}
+	}
+
+	[Fact]
+	public void TheArtToolsListTheCharactersExportTheCardsAndDebugTheCardScale()
+	{
+		using (new Booted())
+		{
+			string[] exported = { "puck001.png", "characterbrick.png" };
+			try
+			{
+				Call(start, "StartScreen", "OnOpenDevTools");
+				Assert.True(Shows("debug"));
+				var menu = Commands.Find("DebugMenu").GetComponent<DebugMenu>();
+
+				// one button per in-game character, by artist
+				menu.OnOpenVisualiseMenu();
+				Assert.True(Shows("visualise"));
+				Assert.Equal(new[] { "Art Team A - brick", "Art Team A - echo", "Art Team A - sly", "Art Team B - glitz", "Art Team B - viper", "Art Team B - tank" },
+					Commands.Find("inGamePanel").GetComponentsInChildren<Text>().Select(t => t.text));
+
+				// the export photographs the card and its puck on the infocard screen, then closes it
+				MetaGame.screens.LoadPreviousTab();
+				Assert.True(Shows("debug"));
+				menu.OnOpenExportArt();
+				Assert.True(Shows("exportart"));
+				var export = Commands.Find("Canvas(tabexportart)").GetComponent<ExportArtScreen>();
+				export.idFrom.text = export.idTo.text = "1";
+				export.Export();
+				Assert.True(Game.RunUntil(() => exported.All(File.Exists) && MetaGame.screens.currentScreenId == null, 5));
+
+				// the scale debugger picks a wrestler for the screen; with the scale tool on, it shows the squad's first
+				DebugMenu.showFullBodyScaleParameter = true;
+				Call("scaleDebugger", "InfoCardScaleDebugger", "SelectWrestler");
+				Assert.True(Shows("dlg_pickwrestler"));
+				Call("card(Clone)", "PickWrestlerAvatarButton", "OnClick");
+				Assert.True(Game.RunUntil(() => MetaGame.screens.currentScreenId == "infocard", 5));
+				Assert.NotNull(InfoCard.wrestlerCard);
+				var debugger = Commands.Find("scaleDebugger").GetComponent<InfoCardScaleDebugger>();
+				Assert.Same(MetaGame.player.tagTeams[0].wrestlers[0], typeof(FullBodyWrestler).GetField("wrestler", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(debugger.wrestlerCard));
+			}
+			finally
+			{
+				DebugMenu.showFullBodyScaleParameter = false;
+				InfoCard.wrestlerCard = null;
+				MetaGame.infoCardWrestlers = null;
+				foreach (var file in exported)
+					File.Delete(file);
 			}
 		}
 	}
