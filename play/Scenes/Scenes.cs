@@ -43,6 +43,8 @@ namespace Play
 			EngineHost.RegisterScene("tabdailyreward", DailyRewardTab);
 			EngineHost.RegisterScene("tabwrestler_reveal", TabWrestlerReveal);
 			EngineHost.RegisterScene("tabrewardinbox", TabRewardInbox);
+			EngineHost.RegisterScene("tabsimulation", SimulationTab);
+			SimulationScenarios();
 		}
 
 		static GameObject Child(GameObject parent, string name, bool active = true)

@@ -19,7 +19,7 @@ namespace Play
 		/// <summary>
 		/// The puck prefab the infocard screen shows in visualise mode (the art export photographs it): a UI
 		/// puck with its health bar and death animation. Its wrestler, health and shaker are empty
-		/// references in a scene; the stand-in fills empty ones, so they point at destroyed ones.
+		/// references in a scene.
 		/// </summary>
 		static Puck VisualisePuck(GameObject screen)
 		{
@@ -30,11 +30,8 @@ namespace Play
 			var bar = Child(go, "healthBar");
 			bar.AddComponent<RectTransform>();
 			puck.healthBar = bar.AddComponent<HealthBar>();
-			var missing = Child(screen, "missing", false);
-			puck.wrestler = death.wrestler = missing.AddComponent<Wrestler>();
-			puck.health = missing.AddComponent<WrestlerHealth>();
-			puck.puckShaker = missing.AddComponent<ObjectShaker>();
-			Object.Destroy(missing);
+			EngineHost.LeaveEmpty(puck, "wrestler", "health", "puckShaker");
+			EngineHost.LeaveEmpty(death, "wrestler");
 			return puck;
 		}
 

@@ -156,8 +156,8 @@ namespace Play
 			helper.enableObjects = new[] { panel };
 			helper.disableObjectsOnComplete = new[] { panel };
 			helper.dismissWithButton = dismiss;
-			helper.tapButton = dismiss ? button : Missing<Button>();
-			helper.nextHelper = Missing<TutorialHelper>();
+			helper.tapButton = dismiss ? button : null;
+			EngineHost.LeaveEmpty(helper, "tapButton", "nextHelper");
 			return helper;
 		}
 
@@ -174,14 +174,6 @@ namespace Play
 		static void StepFlags(TutorialHelper helper, params string[] flags)
 		{
 			StepCondition<FlagSetCondition>(helper).flags = flags;
-		}
-
-		/// <summary>A reference left empty in a saved scene: Unity's missing object, equal to null (a blank would be filled in).</summary>
-		static T Missing<T>() where T : Component
-		{
-			var c = EngineHost.CreatePrefab("None").AddComponent<T>();
-			Object.Destroy(c.gameObject);
-			return c;
 		}
 	}
 }

@@ -8,6 +8,7 @@ namespace UnityEngine
 		internal bool deferred;        // added by a scene builder: life cycle waits until the builder returns
 		internal bool engineEnabled;   // enabled and on an active object: OnEnable/OnEngineEnable done
 		internal int fillDepth;        // placeholder nesting, for the scene "deserialisation"
+		internal System.Collections.Generic.HashSet<string> emptyFields; // left empty in the scene: not filled
 
 		public GameObject gameObject { get; internal set; }
 		public Transform transform { get { return gameObject.transform; } }

@@ -17,6 +17,12 @@ namespace UnityEngine
 		/// <summary>An asset GameObject: in no scene, no life cycle, not found by Find; Instantiate copies it into the scene.</summary>
 		public static GameObject CreatePrefab(string name) { return new GameObject(name, true); }
 
+		/// <summary>Fields that the scene leaves empty ("None"): they stay null instead of getting a blank placeholder.</summary>
+		public static void LeaveEmpty(Component component, params string[] fields)
+		{
+			(component.emptyFields ??= new System.Collections.Generic.HashSet<string>()).UnionWith(fields);
+		}
+
 		/// <summary>One frame: time, fixed steps (physics), Update, coroutines, LateUpdate, end-of-frame destroys, pending scene loads.</summary>
 		public static void Frame(float dt = 1f / 60f) { Engine.Frame(dt); }
 

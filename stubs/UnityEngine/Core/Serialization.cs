@@ -72,7 +72,7 @@ namespace UnityEngine
 		static void Fill(object target, Component owner, int nesting)
 		{
 			foreach (FieldInfo f in SerializedFields(target.GetType())) {
-				if (f.GetValue(target) != null || IsEngineType(f.DeclaringType)) continue;
+				if (f.GetValue(target) != null || IsEngineType(f.DeclaringType) || target == owner && owner.emptyFields != null && owner.emptyFields.Contains(f.Name)) continue;
 				object blank = Blank(f.FieldType, f.Name, owner, nesting);
 				if (blank != null) f.SetValue(target, blank);
 			}
