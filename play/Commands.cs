@@ -34,11 +34,15 @@ namespace Play
 					case "call": Call(w[1], w[2], w[3], w.Skip(4).ToList()); break;
 					case "click": Click(w[1]); break;
 					case "key":
-						if (w[1] != "escape" && w[1] != "tab")
-							throw new ArgumentException("only key escape or tab");
-						EngineHost.PressKey(w[1] == "tab" ? KeyCode.Tab : KeyCode.Escape);
+						if (w[1] != "escape" && w[1] != "tab" && w[1] != "ctrl+space")
+							throw new ArgumentException("only key escape, tab or ctrl+space");
+						if (w[1] == "ctrl+space")
+							EngineHost.PressKey(KeyCode.LeftControl);
+						EngineHost.PressKey(w[1] == "tab" ? KeyCode.Tab : w[1] == "escape" ? KeyCode.Escape : KeyCode.Space);
 						Game.Frames(1);
 						break;
+					// a switch of the debug settings (DebugSettings.instance), as its settings.gd holds it: debug recordAllMoves true
+					case "debug": typeof(DebugSettings).GetField(w[1]).SetValue(DebugSettings.instance, Convert(w[2], typeof(DebugSettings).GetField(w[1]).FieldType)); break;
 					case "drag": PointerInput.Drag(new Vector2(F(w[1]), F(w[2])), new Vector2(F(w[3]), F(w[4]))); break;
 					case "show": Show(); break;
 					case "server": Server(w[1], w.Skip(2).ToList()); break;
@@ -116,6 +120,11 @@ namespace Play
 			var button = go != null ? go.GetComponent<Button>() : null;
 			if (button == null)
 				throw new ArgumentException("no button " + obj);
+			if (!button.interactable)
+			{
+				Console.WriteLine(obj + " is not interactable: the tap does nothing");
+				return;
+			}
 			try
 			{
 				button.onClick.Invoke();
@@ -166,6 +175,9 @@ namespace Play
 				return BoutDef.Find(int.Parse(s.Split('/')[0]) - 1, int.Parse(s.Split('/')[1]) - 1);
 			if (t == typeof(TagTeamCard) && s == "selected")
 				return MetaGame.player.selectedTagTeam;
+			// a consumable by its id (data/consumables.csv), as a boost button hands it on
+			if (t == typeof(ConsumableDef))
+				return MetaGame.meta.consumables[s];
 			return System.Convert.ChangeType(s, t, inv);
 		}
 

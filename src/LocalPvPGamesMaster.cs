@@ -21,7 +21,10 @@ public class LocalPvPGamesMaster : GamesMasterBase
         _match.SetupScenario(SingletonComponent<BoutProgress>.instance.roundDef.scenario);
 
         Player1Team = bout.SetupPlayerWrestlers(_match, 1, "1p");
+        bout.playerTeam = null;
         Player2Team = bout.SetupPlayerWrestlers(_match, 2, "2p");
+        bout.opposingTeam = Player2Team;
+        bout.playerTeam = Player1Team;
 
         _teams.Clear();
         _teams.Add(Player1Team);

@@ -166,6 +166,10 @@ public class Match : MonoBehaviour, IMatchController
 		{
 			gamesMaster = new PvPGamesMaster(this);
 		}
+		else if (SingletonComponent<BoutProgress>.instance.boutDef.type == BoutType.PvP)
+		{
+			gamesMaster = new LocalPvPGamesMaster(this);
+		}
 		else
 		{
 			gamesMaster = new SinglePlayerGamesMaster(this);
@@ -190,6 +194,17 @@ public class Match : MonoBehaviour, IMatchController
 				w.health.onDeath += () => OnPlayerWrestlerDied(w);
 			}
 		});
+		// The other player's move is here already (PvP, also when resuming): the wrestlers take their
+		// places at once and that move, played back, is the first turn.
+		if (replayController.IsPvP && replayController.HaveTurnData)
+		{
+			EachWrestler(true, (Wrestler w) => { w.SetPosition(w.leapDestination); w.SetLayer(LayerUtils.LayerDefault); });
+			if (onSetupComplete != null)
+			{
+				onSetupComplete();
+			}
+			return;
+		}
 
 		bool bossRound = progress.IsBossRound;
 		List<Team> teams = gamesMaster.Teams;
@@ -284,7 +299,8 @@ public class Match : MonoBehaviour, IMatchController
 
 	void NextTurn()
 	{
-		if (roundOver)
+		// (a received move that started playing while the round was still being set up is the turn)
+		if (roundOver || replayController.IsReplaying)
 		{
 			return;
 		}
@@ -432,6 +448,15 @@ public class Match : MonoBehaviour, IMatchController
 		if (onTurnComplete != null)
 		{
 			onTurnComplete(w);
+		}
+		// A replayed move (the other player's, or the debug replay) hands out the next turn once its
+		// playback is over, so the replay controller still sees the mover active when it finishes.
+		if (replayController.IsReplaying)
+		{
+			Action next = null;
+			next = () => { replayController.onReplayComplete -= next; CheckRoundCompletion(); };
+			replayController.onReplayComplete += next;
+			return;
 		}
 		CheckRoundCompletion();
 	}

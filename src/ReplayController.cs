@@ -356,7 +356,7 @@ public class ReplayController : MonoBehaviour
                 // Collisions are synced at once, in addition to the per-FixedUpdate sync, so the
                 // contact step is captured in the same frame.
                 w.onCollision += (Collision2D col) => { if(_stateMachine.State == FSMState.Recording) { Sync(w); } };
-                w.health.onHealthChanged += (wh, health, msg) => { if(_stateMachine.State == FSMState.Recording) { Record(new HealthEventData(recordingContext, wh.wrestler, msg.attack.AttackId, msg.attackPos.Value)); } };
+                w.health.onHealthChanged += (wh, health, msg) => { if(_stateMachine.State == FSMState.Recording) { Record(new HealthEventData(recordingContext, wh.wrestler, msg == null || msg.attack == null ? "" : msg.attack.AttackId ?? "", msg == null ? wh.wrestler.position3 : msg.attackPos.Value)); } };
             });
         // A Goodbye is sent only outside a recording, so it never lands inside an open turn
         // transmission.

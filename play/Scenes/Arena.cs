@@ -25,6 +25,11 @@ namespace Play
 				new[] { "player1", "player2", "player3", "ai1", "ai2", "ai3", "referee" },
 				new[] { new Vector2(-200, -200), new Vector2(0, -250), new Vector2(200, -200),
 					new Vector2(-200, 200), new Vector2(0, 250), new Vector2(200, 200), new Vector2(300, 0) }),
+			// the PvP bouts' seats: player 1 below, player 2 above
+			("pvp",
+				new[] { "1p1", "1p2", "1p3", "2p1", "2p2", "2p3" },
+				new[] { new Vector2(-200, -200), new Vector2(0, -250), new Vector2(200, -200),
+					new Vector2(-200, 200), new Vector2(0, 250), new Vector2(200, 200) }),
 		};
 		// animation lengths (seconds): turn and round banners, the entrance jumps, a puck's re-entry
 		public static float bannerTime = 1f, roundBannerTime = 1.5f, enterTime = 0.6f, leapTime = 0.5f, reentryTime = 1f;
@@ -62,12 +67,14 @@ namespace Play
 			arena.abilityTutorialHelper = Go(hud, "AbilityTutorialHelper").AddComponent<AbilityTutorialHelper>();
 			arena.abilityTutorialHelper.toolTips = match.toolTips;
 			arena.abilityTutorialHelper.tray = tray;
+			EngineHost.LeaveEmpty(arena.abilityTutorialHelper, "nextHelper");
 			match.pauseMenu = PauseMenu(hud, match);
 			match.continueDialog = ContinueDialog(hud);
 			for (int i = 0; i < 3; i++)
 				WrestlerButton(hud, i);
 			arena.playerHealthBar = Go(hud, "PlayerHealthBar").AddComponent<HealthBar>();
 			DragSurface(match);
+			ArenaContent.Build(arena);
 		}
 
 		/// <summary>Wrestlers leave play on the disposal and out-of-ring layers, and nothing touches the UI layer's panels.</summary>

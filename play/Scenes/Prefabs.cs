@@ -28,6 +28,7 @@ namespace Play
 				}
 				EngineHost.RegisterResource(t.Name, ability);
 			}
+			ArenaContent.Register();
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace Play
 			menu.maxContinuesSlider = SimSlider(go, "maxContinuesSlider", 0, 10);
 			var preset = Child(go, "presetNameInput");
 			menu.presetNameInput = preset.AddComponent<InputField>();
-			menu.presetText = Child(preset, "Text").AddComponent<Text>();
+			menu.presetText = Child(preset, "presetText").AddComponent<Text>();
 			menu.simulateButton = Child(go, "simulateButton").AddComponent<Button>();
 			menu.simulateButton.onClick.AddListener(menu.OnSimulateButton);
 		}

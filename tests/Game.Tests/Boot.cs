@@ -27,6 +27,8 @@ public sealed class Booted : IDisposable
 		typeof(Map).GetField("lastSelectedBout", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, BoutType.Boss);
 		foreach (var name in new[] { "returnTabId", "returnScreenId" })
 			typeof(ScreenManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(SimulationMenu).GetField("allScenarios", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		DebugSettings.instance = null;
 		server.sessionError = sessionError;
 		server.Start();
 		Game.Boot(server.url, dir);

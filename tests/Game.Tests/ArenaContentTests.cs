@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Play;
+using UnityEngine;
+using Xunit;
+
+// What the rounds, wrestlers and cards name, in bouts started from the start against the server stand-in:
+// abilities, boosts, pickups, gimmicks, scenarios and bosses (data/bouts.csv 2/7-2/12).
+public class ArenaContentTests
+{
+	// ------------------------------------------------------------------ helpers
+
+	/// <summary>A bout as the squad selection starts it (the tutorial bouts are done first); returns once the first turn is up.</summary>
+	static void PlayBout(int match, int bout)
+	{
+		SingletonClass<DebugSettings>.instance.autoPlay = false;
+		foreach (var gate in new[] { TutorialGate.Bout1Played, TutorialGate.Bout2Played, TutorialGate.Bout3Played })
+			MetaGame.tutorial.ClearGate(gate);
+		Assert.True(Game.RunUntil(() => MetaGame.tutorial.IsGateCleared(TutorialGate.Bout3Played), 10));
+		MetaGame.meta.StartBout(BoutDef.Find(match - 1, bout - 1), MetaGame.player.selectedTagTeam, false, null, null);
+		Assert.True(Game.RunUntil(() => Match.instance != null, 10), "round begin is answered and the arena loads");
+		Assert.True(Fast(() => Match.instance.activeWrestler != null, 20), "the first turn");
+	}
+
+	/// <summary>Frames as fast as they run; true once done.</summary>
+	static bool Fast(Func<bool> done, float seconds = 120)
+	{
+		for (int i = 0; i < seconds / Game.dt && !done(); i++)
+			EngineHost.Frame(Game.dt);
+		return done();
+	}
+
+	static Wrestler Find(string name)
+	{
+		return UnityEngine.Object.FindObjectsOfType<Wrestler>().First(w => w.name.EndsWith("_" + name));
+	}
+
+	/// <summary>Both teams play by themselves until every label is seen in a speech bubble; the labels seen.</summary>
+	static HashSet<string> AutoplayUntilBubbles(params string[] labels)
+	{
+		SingletonClass<DebugSettings>.instance.autoPlay = true;
+		var seen = new HashSet<string>();
+		Fast(() => {
+			foreach (var b in UnityEngine.Object.FindObjectsOfType<AbilitiesSpeechBubble>())
+				foreach (var t in b.GetComponentsInChildren<UnityEngine.UI.Text>())
+					seen.Add(t.text);
+			return labels.All(seen.Contains);
+		}, 90);
+		SingletonClass<DebugSettings>.instance.autoPlay = false;
+		return seen;
+	}
+
+	/// <summary>A pickup of the spawner's, put down on w (as a spawn lands it in the ring).</summary>
+	static Pickup Drop(GameObject prefab, Wrestler w)
+	{
+		var pickups = UnityEngine.Object.FindObjectOfType<Pickups>();
+		var pickup = (Pickup)typeof(Pickups).GetMethod("AddPickup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pickups, new object[] { prefab, false });
+		Assert.NotNull(pickup);
+		pickup.transform.position = w.position3;
+		return pickup;
+	}
+
+	// ------------------------------------------------------------------ jobs
+
+	[Theory]
+	// Brick Wall (Power Move, Second Wind), Bright Echo (Aerial, Hype Man), King Viper (Combo, Boost)
+	[InlineData(7, new[] { "Boost", "Hype Man", "Combo" })]
+	// The Warden (Jump Attack, Shockwave), Queen Kong (Final Fury, Slingshot), Oracle (Foresight, Countdown, Weak Spot)
+	[InlineData(9, new[] { "Shockwave", "Slingshot", "Countdown" })]
+	public void AbilitiesTriggerByTheirRulesAndShowTheirSpeechBubbles(int bout, string[] labels)
+	{
+		using (new Booted())
+		{
+			PlayBout(2, bout);
+			var seen = AutoplayUntilBubbles(labels);
+			Assert.True(labels.All(seen.Contains), "seen: " + string.Join(", ", seen));
+		}
+	}
+
+	[Fact]
+	public void AnAIWrestlerPrefersToBumpATeammateWhoseShockwaveWouldHitFoes()
+	{
+		using (new Booted())
+		{
+			PlayBout(2, 9);
+			// AOEAttack: bumping its holder (The Warden) is worth the attacker's attack per wrestler in the wave's reach
+			Wrestler warden = Find("The Warden"), queen = Find("Queen Kong"), brick = Find("Brick");
+			var aoe = Resources.Load<AOEAttack>("AOEAttack");
+			brick.transform.position = queen.position3 + new Vector3(100, 0, 0);
+			Fast(() => true, 0.1f);
+			float worth = aoe.GetTargetAbilityHolderDesirabilityAdjustment(queen, warden);
+			Assert.True(worth >= queen.attack * aoe.damageMultiplier, "worth " + worth);
+			Assert.Equal(0f, worth % (queen.attack * aoe.damageMultiplier));
+			Assert.Equal(0f, aoe.GetTargetAbilityHolderDesirabilityAdjustment(brick, warden));
+		}
+	}
+
+	[Fact]
+	public void AProteinShakeRaisesItsWrestlersAttackAndIsSpent()
+	{
+		using (new Booted())
+		{
+			var protein = MetaGame.meta.consumables["protein"];
+			bool consumed = false;
+			MetaGame.meta.Consume(protein.id, ok => consumed = ok);
+			Assert.True(Game.RunUntil(() => consumed, 10), "the server spends the shake");
+			// as the squad page's boost assignment leaves it: the card carries its boost into the bout
+			var card = MetaGame.player.selectedTagTeam.wrestlers[0];
+			card.consumable = protein;
+			MetaGame.player.SaveSquad();
+			Assert.Equal(0, MetaGame.player.consumablesInventory["protein"]);
+			PlayBout(2, 10);
+			Wrestler brick = Find("Brick");
+			Assert.Equal(Mathf.RoundToInt(card.def.attack * protein.attackMult), brick.attack);
+			Assert.NotNull(brick.GetComponentInChildren<AttackBoostEffect>());
+		}
+	}
+
+	[Fact]
+	public void PickupsHealThrowCharmAndPay()
+	{
+		using (new Booted())
+		{
+			PlayBout(2, 10);
+			var pickups = UnityEngine.Object.FindObjectOfType<Pickups>();
+			Wrestler viper = Find("Viper"), brick = Find("Brick");
+			// a heart: its strength (health pickup strengths, first ripeness) to the toucher, the teammate strength to his team
+			viper.health.SetHitPointsNoReadability(10);
+			brick.health.SetHitPointsNoReadability(10);
+			Drop(pickups.healthPickupPrefab, viper);
+			Assert.True(Fast(() => viper.health.hitPoints > 10, 2), "the heart heals");
+			// data/constants.csv: health pickup strengths 30,20,10; teammate strengths 15,10,5
+			Assert.Equal(10 + (int)(viper.health.HPMax * 0.30f + 0.5f), viper.health.hitPoints);
+			Assert.Equal(10 + (int)(brick.health.HPMax * 0.15f + 0.5f), brick.health.hitPoints);
+			// a charm: a foe misses its next turns
+			Drop(pickups.charmPickupPrefab, viper);
+			Assert.True(Fast(() => { bool charmed = false; Match.instance.GetTeam(2).EachWrestler(true, w => charmed |= w.turnsToMiss == 3); return charmed; }, 2), "a foe is charmed");
+			// money: the bout pays out
+			int cash = MetaGame.round.earnedCash;
+			Drop(pickups.moneyPickupPrefab, viper);
+			Assert.True(Fast(() => MetaGame.round.earnedCash == cash + 1000, 2), "the money is paid");
+			// a chair: thrown at a foe
+			int foes = Match.instance.GetTeam(2).HitPoints;
+			Drop(pickups.chairPickupPrefab, viper);
+			Assert.True(Fast(() => Match.instance.GetTeam(2).HitPoints < foes, 10), "the chair hits a foe");
+		}
+	}
+
+	[Fact]
+	public void GimmickArgumentsAreParsedFromTheConfigurationSpec()
+	{
+		var args = new Dictionary<string, string>();
+		Assert.Equal("gimmicks", BoutProgress.ParseGimmickSpec("gimmicks(hits=2; damage = 30;hits=3)", args));
+		Assert.Equal("3", args["hits"]);
+		Assert.Equal("30", args["damage"]);
+		Assert.Equal("plain", BoutProgress.ParseGimmickSpec("plain", args));
+	}
+
+	[Fact]
+	public void GimmicksComeFromTheRoundsConfigurationsAndTheNextRoundSwapsTheRing()
+	{
+		using (new Booted())
+		{
+			PlayBout(2, 12);
+			Arena arena = Arena.instance;
+			// round 1: gimmicks(hits=2) and the referee
+			Assert.Equal(2, arena.barriers.GetComponentInChildren<BreakableBarrier>().hits);
+			Assert.Single(arena.barriers.GetComponentsInChildren<Barrier>(), b => !(b is BreakableBarrier));
+			Assert.Equal(120, arena.barriers.GetComponentInChildren<Rope>().damage);
+			Assert.NotNull(arena.barriers.GetComponentInChildren<DamageZone>());
+			Assert.NotNull(arena.pickupLayer.GetComponentInChildren<Pickup>());
+			Assert.True(arena.referee.activeSelf);
+			// a wrestler flung through the flaming rope is burnt
+			Wrestler sly = Find("Sly");
+			int before = sly.health.hitPoints;
+			sly.transform.position = arena.barriers.GetComponentInChildren<Rope>().ropeEnds[0].transform.position;
+			Assert.True(Fast(() => sly.health.hitPoints < before, 2), "the rope burns");
+			// round 2 (the turn played out by autoplay): the ring swap scenario and a knockout round
+			SingletonClass<DebugSettings>.instance.autoPlay = true;
+			Match.instance.GetTeam(2).EachWrestler(true, w => w.health.Die());
+			Assert.True(Game.RunUntil(() => SingletonComponent<BoutProgress>.instance.roundNumber == 1, 30), "the next round");
+			Assert.True(Fast(() => arena.ring.sprite != null && arena.ring.sprite.name == "ring_cage", 10), "the ring's new art");
+			Assert.True(Fast(() => Match.instance.activeWrestler != null, 30), "the round starts after the scenario");
+			SingletonClass<DebugSettings>.instance.autoPlay = false;
+		}
+	}
+
+	[Fact]
+	public void ABossComesInWithItsBannerAndMultipliersAndALostBoutKeepsTheKnockouts()
+	{
+		using (new Booted())
+		{
+			PlayBout(2, 11);
+			Wrestler warden = Find("The Warden"), sly = Find("Sly");
+			Assert.True(warden.isBoss);
+			Assert.False(sly.isBoss);
+			Assert.True(SingletonComponent<BoutProgress>.instance.IsBossRound);
+			// the boss's health by the hp boss multiplier, the others' by the AI one
+			Assert.True(warden.health.HPMax >= warden.def.hp * SingletonClass<DebugSettings>.instance.hpBossMultiplier);
+			// the turn played out by autoplay, the squad knocked out (the health panels' debug Die)
+			SingletonClass<DebugSettings>.instance.autoPlay = true;
+			Match.instance.GetTeam(1).EachWrestler(true, w => w.health.Die());
+			Assert.True(Fast(() => Match.instance.continueDialog.activeSelf, 30), "the continue is offered");
+			SingletonClass<DebugSettings>.instance.autoPlay = false;
+			EngineHost.PressKey(KeyCode.Escape);
+			Assert.True(Game.RunUntil(() => GameObject.Find("Canvas(tabeor)") != null, 20), "the bout is lost");
+			foreach (var card in MetaGame.round.tagTeam.wrestlers)
+				Assert.True(card.knockedOut);
+		}
+	}
+}
