@@ -186,7 +186,6 @@ public class Match : MonoBehaviour, IMatchController
 		BoutProgress progress = SingletonComponent<BoutProgress>.instance;
 
 		gamesMaster.SetupTeams();
-		progress.SetupGimmicks(this);
 		EachWrestler(false, (Wrestler w) => {
 			if (w.card != null && !w.isRemote && !wrestlerResults.Exists(r => r.card == w.card))
 			{
@@ -199,6 +198,7 @@ public class Match : MonoBehaviour, IMatchController
 		if (replayController.IsPvP && replayController.HaveTurnData)
 		{
 			EachWrestler(true, (Wrestler w) => { w.SetPosition(w.leapDestination); w.SetLayer(LayerUtils.LayerDefault); });
+			progress.SetupGimmicks(this);
 			if (onSetupComplete != null)
 			{
 				onSetupComplete();
@@ -214,6 +214,8 @@ public class Match : MonoBehaviour, IMatchController
 			{
 				return;
 			}
+			// Gimmicks go in once everyone stands on their marker: a tie joins the wrestlers it finds there.
+			progress.SetupGimmicks(this);
 			if (bossRound)
 			{
 				stingers.HideBossStinger();

@@ -56,8 +56,9 @@ namespace Play
 			new GameObject("EventSystem").AddComponent<EventSystem>();
 			Physics();
 
-			var arena = Arena();
+			// Match wakes first: the arena's SpeechBubbleController closes its bubbles on Match.instance's fling start
 			var match = Match();
+			var arena = Arena();
 			Attacks();
 			Pickups(match);
 			var hud = Overlay("HUD");

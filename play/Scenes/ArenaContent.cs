@@ -224,7 +224,7 @@ namespace Play
 			arena.moneyTemplate = money;
 			arena.damageZoneTemplateNames = new[] { "barbedwire" };
 			arena.damageZoneTemplates = new[] { barbedWire };
-			// the gimmick configuration "gimmicks": two barriers, a flaming rope, barbed wire, money
+			// the gimmick configuration "gimmicks": two barriers, a flaming rope, barbed wire, money, a tie
 			var gimmicks = Child(arena.configurationPrefabs, "gimmicks");
 			Child(gimmicks, "barrier").AddComponent<BarrierMarker>().transform.position = new Vector2(-120, 0);
 			Child(gimmicks, "hardbarrier").AddComponent<BarrierMarker>().transform.position = new Vector2(120, 0);
@@ -234,6 +234,8 @@ namespace Play
 			Child(ropeMarker, "end").transform.position = new Vector2(-300, -80);
 			Child(gimmicks, "wire").AddComponent<DamageZoneMarker>().transform.localPosition = new Vector2(0, -100);
 			Child(gimmicks, "money").AddComponent<MoneyMarker>().transform.position = new Vector2(300, -100);
+			// and a tie between the two opponents on their round markers (set up once they have landed there)
+			Child(gimmicks, "tie").AddComponent<TieMarker>().wrestlerMarkerNames = new[] { "ai1", "ai2" };
 			foreach (var c in configurations)
 			{
 				var config = Child(arena.configurationPrefabs, c.id);
