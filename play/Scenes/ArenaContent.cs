@@ -17,7 +17,7 @@ namespace Play
 				new[] { new Vector2(-200, -200), new Vector2(0, -250), new Vector2(200, -200), new Vector2(0, 220), new Vector2(-220, 200), new Vector2(300, 0) }),
 		};
 
-		static GameObject heart, chair, charm, money, barrier, hardBarrier, rope, tie, barbedWire, scenario;
+		static GameObject heart, chair, charm, money, barrier, hardBarrier, rope, tie, barbedWire, scenario, interferer;
 
 
 		/// <summary>After Prefabs(): the abilities' parts, the pickups and the gimmick templates.</summary>
@@ -88,6 +88,34 @@ namespace Play
 			tie.AddComponent<RectTransform>();
 			tie.AddComponent<LineRenderer>();
 			tie.AddComponent<Tie>();
+
+			// an interferer: a ringside puck (the wrestler's token, with no wrestler) whose trigger circle is its reach
+			var puck = EngineHost.CreatePrefab("InterfererPuck");
+			puck.AddComponent<RectTransform>();
+			var token = puck.AddComponent<Puck>();
+			token.wrestlerDeath = puck.AddComponent<WrestlerDeath>();
+			EngineHost.LeaveEmpty(token.wrestlerDeath, "wrestler");
+			token.rectTransform = (RectTransform)puck.transform;
+			token.puckAnimator = puck.AddComponent<Animator>();
+			token.puckAnimator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "Idle" } } };
+			token.shadow = (RectTransform)Child(puck, "Shadow").transform;
+			token.healthBar = Child(puck, "HealthBar").AddComponent<HealthBar>();
+			token.puckAbilitySpotImages = new Image[0];
+			token.puckShapeMasks = new Sprite[10];
+			token.puckShapeOutlines = new Sprite[10];
+			EngineHost.LeaveEmpty(token, "wrestler", "health", "puckShaker");
+			interferer = EngineHost.CreatePrefab("Interferer");
+			interferer.AddComponent<RectTransform>();
+			interferer.layer = LayerUtils.LayerArena;
+			var reach = interferer.AddComponent<CircleCollider2D>();
+			reach.radius = 150;
+			reach.isTrigger = true;
+			var meddler = interferer.AddComponent<Interferer>();
+			meddler.puckTemplate = puck;
+			EngineHost.LeaveEmpty(meddler, "team");
+			meddler.grabParticle = Particle("GrabEffect").gameObject;
+			meddler.indicators = new[] { (RectTransform)Child(interferer, "Reach").transform };
+			meddler.impactAudio = Child(interferer, "Impact").AddComponent<AudioSequence>();
 
 			barbedWire = EngineHost.CreatePrefab("barbedwire");
 			barbedWire.AddComponent<RectTransform>();
@@ -221,10 +249,11 @@ namespace Play
 			arena.hardBarrierTemplate = hardBarrier;
 			arena.ropeTemplate = rope;
 			arena.tieTemplate = tie;
+			arena.interfererTemplate = interferer;
 			arena.moneyTemplate = money;
 			arena.damageZoneTemplateNames = new[] { "barbedwire" };
 			arena.damageZoneTemplates = new[] { barbedWire };
-			// the gimmick configuration "gimmicks": two barriers, a flaming rope, barbed wire, money, a tie
+			// the gimmick configuration "gimmicks": two barriers, a flaming rope, barbed wire, money, a tie, an interferer
 			var gimmicks = Child(arena.configurationPrefabs, "gimmicks");
 			Child(gimmicks, "barrier").AddComponent<BarrierMarker>().transform.position = new Vector2(-120, 0);
 			Child(gimmicks, "hardbarrier").AddComponent<BarrierMarker>().transform.position = new Vector2(120, 0);
@@ -236,6 +265,10 @@ namespace Play
 			Child(gimmicks, "money").AddComponent<MoneyMarker>().transform.position = new Vector2(300, -100);
 			// and a tie between the two opponents on their round markers (set up once they have landed there)
 			Child(gimmicks, "tie").AddComponent<TieMarker>().wrestlerMarkerNames = new[] { "ai1", "ai2" };
+			// and the opponents' interferer by the ring, the wrestler the spec names (id=), grabbing bumping foes too
+			var meddlerMarker = Child(gimmicks, "interferer").AddComponent<InterfererMarker>();
+			meddlerMarker.transform.position = new Vector2(0, 480);
+			meddlerMarker.duringTurnInterference = true;
 			foreach (var c in configurations)
 			{
 				var config = Child(arena.configurationPrefabs, c.id);

@@ -165,13 +165,17 @@ public class ArenaContentTests
 		{
 			PlayBout(2, 12);
 			Arena arena = Arena.instance;
-			// round 1: gimmicks(hits=2) and the referee
+			// round 1: gimmicks(hits=2; id=8) and the referee
 			Assert.Equal(2, arena.barriers.GetComponentInChildren<BreakableBarrier>().hits);
 			Assert.Single(arena.barriers.GetComponentsInChildren<Barrier>(), b => !(b is BreakableBarrier));
 			Assert.Equal(120, arena.barriers.GetComponentInChildren<Rope>().damage);
 			Assert.NotNull(arena.barriers.GetComponentInChildren<DamageZone>());
 			Assert.NotNull(arena.pickupLayer.GetComponentInChildren<Pickup>());
 			Assert.True(arena.referee.activeSelf);
+			// the tie holds the two opponents it found on its markers once they had landed there
+			Tie tie = arena.barriers.GetComponentInChildren<Tie>();
+			Assert.Equal(new[] { Find("Sly"), Find("Glitz") }, tie.wrestlers);
+			Assert.NotNull(Find("Sly").GetComponent<DistanceJoint2D>());
 			// a wrestler flung through the flaming rope is burnt
 			Wrestler sly = Find("Sly");
 			int before = sly.health.hitPoints;
@@ -184,6 +188,21 @@ public class ArenaContentTests
 			Assert.True(Fast(() => arena.ring.sprite != null && arena.ring.sprite.name == "ring_cage", 10), "the ring's new art");
 			Assert.True(Fast(() => Match.instance.activeWrestler != null, 30), "the round starts after the scenario");
 			SingletonClass<DebugSettings>.instance.autoPlay = false;
+		}
+	}
+
+	[Fact]
+	public void AFlingClosesTheOpenSpeechBubbles()
+	{
+		using (new Booted())
+		{
+			PlayBout(2, 7);
+			Wrestler w = Match.instance.activeWrestler;
+			var bubble = Arena.instance.speechBubbleController.SpawnSpeechBubble(w, w.def.abilities[0]);
+			Assert.True(bubble.gameObject.activeSelf);
+			w.AutoFling();
+			Assert.True(Fast(() => w.flung, 2));
+			Assert.False(bubble.gameObject.activeSelf);
 		}
 	}
 
