@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -194,7 +195,9 @@ namespace Play
 
 		static void Attacks()
 		{
-			new GameObject("Attacks").AddComponent<Attacks>().attacks = new[] { bumpAttackPrefab };
+			// the plain bump and every countdown ability's own bump (a replayed bump names its attack by id)
+			new GameObject("Attacks").AddComponent<Attacks>().attacks = new[] { bumpAttackPrefab }.Concat(typeof(CountdownAbility).Assembly.GetTypes()
+				.Where(t => t.IsSubclassOf(typeof(CountdownAbility)) && !t.IsAbstract).Select(t => Resources.Load<CountdownAbility>(t.Name).bumpAttack.gameObject)).ToArray();
 		}
 
 		static void Pickups(Match match)

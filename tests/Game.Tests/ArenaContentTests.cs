@@ -149,6 +149,30 @@ public class ArenaContentTests
 	}
 
 	[Fact]
+	public void AHeartDropsAtTheRateOfTheTeamsHealthBand()
+	{
+		using (new Booted())
+		{
+			PlayBout(2, 10);
+			Wrestler viper = Find("Viper"), brick = Find("Brick");
+			Team team = SingletonComponent<BoutProgress>.instance.playerTeam;
+			float chair = SingletonComponent<BoutProgress>.instance.pickupRateDef.chairRate;
+			// data/constants.csv: thresholds 30,60, heart drop rates 50,25,10; a seed whose chair roll misses and heart roll is 25..50
+			int seed = Enumerable.Range(0, 1000).First(s => { UnityEngine.Random.seed = s; float c = UnityEngine.Random.Range(0f, 100f), h = UnityEngine.Random.Range(0f, 100f); return c >= chair && h >= 25 && h < 50; });
+			Func<int, int> heartsAt = hp => {
+				viper.health.SetHitPointsNoReadability(1);
+				brick.health.SetHitPointsNoReadability(brick.health.hitPoints + hp - team.HitPoints);
+				int before = Arena.instance.pickupLayer.GetComponentsInChildren<HeartPickup>().Length;
+				UnityEngine.Random.seed = seed;
+				Match.instance.onAddMiniRoundPickups(Match.instance.activeWrestler);
+				return Arena.instance.pickupLayer.GetComponentsInChildren<HeartPickup>().Length - before;
+			};
+			Assert.Equal(0, heartsAt((team.MaxHitPoints * 30 + 99) / 100));
+			Assert.Equal(1, heartsAt(team.MaxHitPoints * 28 / 100));
+		}
+	}
+
+	[Fact]
 	public void GimmickArgumentsAreParsedFromTheConfigurationSpec()
 	{
 		var args = new Dictionary<string, string>();
