@@ -705,7 +705,7 @@ public class Puck : MonoBehaviour
             countdownActive.SetActive(true);
             // The cache is remembered so HideCountdownActive can hand the particle back to the
             // same cache.
-            countdownActiveParticle = particleCache.Spawn(countdownActive.transform.position, Quaternion.identity);
+            countdownActiveParticle = particleCache.Spawn(countdownActive.transform.position, Quaternion.identity, false);
             countdownActiveParticle.transform.SetParent(countdownActive.transform);
         }
     }

@@ -809,7 +809,7 @@ public class ReplayController : MonoBehaviour
         activeWrestler = match.activeWrestler;
         // Saved before scaling. With mass 2 and a factor of 0.5 the replay uses 1, and 2 is
         // restored afterwards.
-        startMass = activeWrestler.rigidbody.mass;
+        startMass = activeWrestler.NormalMass;
         activeWrestler.rigidbody.mass *= SingletonClass<DebugSettings>.instance.massReductionFactor;
     }
 

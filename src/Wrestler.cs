@@ -146,6 +146,7 @@ public class Wrestler : MonoBehaviour
 	public float radius { get { return physicsCollider.radius; } }
 	public float Size { get { return puck.Size; } }
 	public float NormalSize { get { return stats.size; } }
+	public float NormalMass { get { return stats.weight; } }
 
 	public float chairPickupChance
 	{

@@ -2,9 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Diagnostics;
+using System.Text;
+using System.Threading;
 using System.Reflection;
 using System.Runtime.Serialization;
 using Brameren;
+using GameServer;
 using Play;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -158,6 +162,65 @@ public class ReplayTests
 			var back = (Handshake)SerializedData.Read(new BinaryReader(new MemoryStream(received)));
 			Assert.True(back.setting.players[0].IsLocalPlayer);
 			Assert.True(channel.IsHandshaking());
+		}
+	}
+	/// <summary>
+	/// Job 3, the hand-over: two players, each a play process of its own (one process holds one player: Match,
+	/// the channel's uid and the metagame are static), challenge each other through one server. Each side's move
+	/// goes out as TurnData and is played back on the other side, which then moves, until a team is out: each side
+	/// names the other's result and reads the other's Goodbye.
+	/// </summary>
+	[Fact]
+	public void TurnsPassBetweenTwoPlayersThroughTheChannel()
+	{
+		var server = new Server();
+		server.Start();
+		string dir = Path.Combine(Path.GetTempPath(), "pvp-" + Guid.NewGuid().ToString("N"));
+		var players = new List<(Process process, StringBuilder log)>();
+		try
+		{
+			foreach (string other in new[] { "100002", "100001" })
+			{
+				Directory.CreateDirectory(dir);
+				string script = Path.Combine(dir, other + ".txt");
+				File.WriteAllText(script, "wait 5\ncall \"Canvas(tabstartscreen)\" StartScreen OnOpenDevTools\nwait 1\n" +
+					"call matchNum InputField set_text 1\ncall boutNum InputField set_text 11\ncall pvpUserId InputField set_text " + other +
+					"\ncall DebugMenu DebugMenu OnPvpChallenge\nwait 3\nkey tab\nwait 150\nquit\n");
+				var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+				foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "play.dll"), "--server", server.url,
+					"--data", Path.Combine(dir, other), "--tables", Game.FindTables(), "--script", script })
+					start.ArgumentList.Add(arg);
+				var log = new StringBuilder();
+				var process = new Process { StartInfo = start };
+				process.OutputDataReceived += (o, e) => { lock (log) log.AppendLine(e.Data); };
+				process.ErrorDataReceived += (o, e) => { lock (log) log.AppendLine(e.Data); };
+				process.Start();
+				process.BeginOutputReadLine();
+				process.BeginErrorReadLine();
+				players.Add((process, log));
+				// the first to connect is uid 100001
+				Assert.True(SpinWait.SpinUntil(() => { lock (log) return log.ToString().Contains("MetaGame: ready"); }, 60000));
+			}
+			Func<int, string> text = i => { lock (players[i].log) return players[i].log.ToString(); };
+			Assert.True(SpinWait.SpinUntil(() => text(0).Contains("transmission data received: AQA=") && text(1).Contains("transmission data received: AQA="), 170000),
+				"each side reads the other's Goodbye");
+			foreach (int i in new[] { 0, 1 })
+			{
+				Assert.DoesNotContain("Exception", text(i));
+				Assert.Contains("transition.To=WaitingForTurnData, using RecordingComplete", text(i));
+				Assert.Contains("transition.From=WaitingForTurnData, transition.To=StartPlayback, using FoundTurn", text(i));
+			}
+			var results = new[] { 0, 1 }.Select(i => text(i).Contains("Game Over! Player1 wins!") ? 1 : text(i).Contains("Game Over! Player2 wins!") ? 2 : 0);
+			Assert.Equal(new[] { 1, 2 }, results.OrderBy(r => r));
+		}
+		finally
+		{
+			foreach (var player in players)
+				if (!player.process.HasExited)
+					player.process.Kill(true);
+			server.Stop();
+			if (Directory.Exists(dir))
+				Directory.Delete(dir, true);
 		}
 	}
 }
