@@ -113,13 +113,18 @@ namespace Play
 			}, (err, result, changes) => Console.WriteLine(command + ": " + (err ?? "ok")));
 		}
 
-		/// <summary>A tap on OBJECT's Button: everything the scene wired to its onClick runs.</summary>
+		/// <summary>A tap on OBJECT's Button, if it is shown: everything the scene wired to its onClick runs.</summary>
 		static void Click(string obj)
 		{
 			var go = Find(obj);
 			var button = go != null ? go.GetComponent<Button>() : null;
 			if (button == null)
 				throw new ArgumentException("no button " + obj);
+			if (!go.activeInHierarchy)
+			{
+				Console.WriteLine(obj + " is hidden: the tap does nothing");
+				return;
+			}
 			if (!button.interactable)
 			{
 				Console.WriteLine(obj + " is not interactable: the tap does nothing");

@@ -21,7 +21,7 @@ public class LocalPvPGamesMaster : GamesMasterBase
         _match.SetupScenario(SingletonComponent<BoutProgress>.instance.roundDef.scenario);
 
         Player1Team = bout.SetupPlayerWrestlers(_match, 1, "1p");
-        bout.playerTeam = null;
+        bout.playerTeam = Player2Team;
         Player2Team = bout.SetupPlayerWrestlers(_match, 2, "2p");
         bout.opposingTeam = Player2Team;
         bout.playerTeam = Player1Team;
@@ -69,7 +69,7 @@ public class LocalPvPGamesMaster : GamesMasterBase
 
     public override bool HaveNextRound()
     {
-        return SingletonComponent<BoutProgress>.instance.roundNumber == -1;
+        return SingletonComponent<BoutProgress>.instance.HaveNextRound();
     }
 
     public override MetaGame.Round.ResultType GetRoundCompletionState()

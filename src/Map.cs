@@ -638,6 +638,7 @@ public class Map : MonoBehaviour
 		// progress counts completed bouts, so the shown index is one-based: progress 2 of total 5
 		// displays "3/5".
 		selectedWidget.SetSelectedWidget(currentMatch, bout, (progress + 1) + "/" + total);
+		SquadSelection.boutDef = bout;
 
 		UpdateRightBottomButton(!IsBoutLocked(SquadSelection.boutDef));
 	}

@@ -659,17 +659,16 @@ public class Match : MonoBehaviour, IMatchController
 		{
 			activeWrestler.Select(false);
 		}
+		bool won = result == MetaGame.Round.ResultType.Win || result == MetaGame.Round.ResultType.PvPLocalPlayerWin;
+		if (won && onWin != null)
+		{
+			onWin();
+		}
 		if (Simulation.Exists)
 		{
 			Simulation.instance.currentRound.win = MetaGame.Round.ResultType.Win == result ? 1 : 0;
 			Simulation.instance.currentRound.knockedOutWrestlersAtEnd = GetTeam(1).GetWrestlerCount(false) - GetTeam(1).GetWrestlerCount(true);
 			Simulation.instance.SendMessage("ReportLastRecordedRound");
-		}
-
-		bool won = result == MetaGame.Round.ResultType.Win || result == MetaGame.Round.ResultType.PvPLocalPlayerWin;
-		if (won && onWin != null)
-		{
-			onWin();
 		}
 		Arena.BoutTypeConfiguration config = Arena.instance.GetBoutTypeConfiguration(SingletonComponent<BoutProgress>.instance.boutDef.type);
 		if (won && !endBout && gamesMaster.HaveNextRound())
@@ -736,7 +735,11 @@ public class Match : MonoBehaviour, IMatchController
 			AcquireFans(best, null, MetaGame.meta.mvpFans, "mvp");
 		}
 
-		SingletonComponent<BoutProgress>.instance.BoutComplete();
+		// A bout quit before its teams were set up (PvP, waiting for the opponent) has no teams to take down.
+		if (gamesMaster != null)
+		{
+			SingletonComponent<BoutProgress>.instance.BoutComplete();
+		}
 		complete = true;
 		if (onComplete != null)
 		{

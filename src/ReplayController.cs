@@ -807,8 +807,8 @@ public class ReplayController : MonoBehaviour
         Physics2D.IgnoreLayerCollision(LayerUtils.LayerDefault, LayerUtils.LayerThrown);
         Physics2D.IgnoreLayerCollision(LayerUtils.LayerDefault, LayerUtils.LayerPickups);
         activeWrestler = match.activeWrestler;
-        // Saved before scaling. With mass 2 and a factor of 0.5 the replay uses 1, and 2 is
-        // restored afterwards.
+        // The wrestler's own mass, not its current one (a recorded first frame may have reduced it).
+        // With mass 2 and a factor of 0.5 the replay uses 1, and 2 is restored afterwards.
         startMass = activeWrestler.NormalMass;
         activeWrestler.rigidbody.mass *= SingletonClass<DebugSettings>.instance.massReductionFactor;
     }

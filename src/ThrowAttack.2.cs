@@ -20,7 +20,7 @@ public partial class ThrowAttack
 
 			Wrestler target = targets[0];
 			attacker.velocity = (target.position - attacker.position).normalized * attack.swingVelocity;
-			attack.swingAnimationAttacker.Perform(attacker, target, 360f, null, 0, true, null, () =>
+			attack.swingAnimationAttacker.Perform(attacker, target, 360f, null, 0, true, Caught, () =>
 				EventUtils.CallAfter(attack.delayAfterAttackerLanding, false, () => Throw(target)));
 		}
 
@@ -30,7 +30,7 @@ public partial class ThrowAttack
 			Wrestler eventualTarget;
 			Vector2 eventualPos = SelectEventualTarget(_targets, out eventualTarget);
 			target.velocity = (target.position - _attacker.position).normalized * _attack.swingVelocity;
-			_attack.swingAnimationDefender.Perform(target, _attacker, 360f, () => eventualPos - target.position, 0, RestoreLayers, null, () =>
+			_attack.swingAnimationDefender.Perform(target, _attacker, 360f, () => eventualPos - target.position, 0, RestoreLayers, Caught, () =>
 				_attack.defenderThrow.Perform(target, eventualTarget, eventualPos,
 					RestoreLayers ? PointToPointAnimation.LayerRestorationType.Default : PointToPointAnimation.LayerRestorationType.None,
 					() => Impact(target, eventualTarget),
@@ -41,6 +41,14 @@ public partial class ThrowAttack
 							_onComplete();
 						}
 					})));
+		}
+
+		/// <summary>
+		/// A wrestler caught in either swing is hurt if the attacker can attack it; the swing then throws it aside.
+		/// </summary>
+		void Caught(Wrestler caught)
+		{
+			WrestlerHealth.DamageMessage.Hurt(_attack, _attacker, caught, 1f, _damageType, 0, _attack.impactAudio, false, false, _abilityContext, null);
 		}
 
 		void Impact(Wrestler target, Wrestler eventualTarget)

@@ -64,6 +64,7 @@ namespace Play
 			Pickups(match);
 			var hud = Overlay("HUD");
 			match.toolTips = Inactive(hud, "ToolTips").AddComponent<ToolTips>();
+			arena.wrestlerStats.toolTips = match.toolTips;
 			var tray = Tray(hud, match);
 			match.stingers = Stingers(hud);
 			arena.abilityTutorialHelper = Go(hud, "AbilityTutorialHelper").AddComponent<AbilityTutorialHelper>();
@@ -114,6 +115,9 @@ namespace Play
 			arena.hitCount = Inactive(go, "HitCount").AddComponent<HitCount>();
 			arena.damageCount = Inactive(go, "DamageCount").AddComponent<DamageCount>();
 			arena.wrestlerStats = Inactive(go, "WrestlerStats").AddComponent<WrestlerStats>();
+			// a slot for each of a wrestler's abilities (three at most), and the close
+			arena.wrestlerStats.abilities = Enumerable.Range(1, 3).Select(i => Go(arena.wrestlerStats.gameObject, "Ability" + i).AddComponent<AbilityContainer>()).ToArray();
+			Button(arena.wrestlerStats.gameObject, "Close", arena.HideWrestlerStats);
 			arena.vhsGlitch = Inactive(go, "VHSGlitch");
 			arena.damageNumberTemplate = damageNumberPrefab;
 			arena.bumpImpactCameraShaker = shaker;
@@ -132,8 +136,9 @@ namespace Play
 			referee.AddComponent(typeof(MetaGame).Assembly.GetType("Referee", true));
 			arena.referee = referee;
 
-			// the corners name-sorted (Corner1..4), clockwise from top left
+			// the corners name-sorted (Corner1..4), clockwise from top left, each with its turnbuckle (a throw with nobody to hit aims at one)
 			var corners = new[] { new Vector2(-1, 1), new Vector2(1, 1), new Vector2(1, -1), new Vector2(-1, -1) };
+			arena.turnbuckles = new Image[corners.Length];
 			for (int i = 0; i < corners.Length; i++)
 			{
 				var corner = Go(go, "Corner" + (i + 1));
@@ -141,6 +146,7 @@ namespace Play
 				var trigger = corner.AddComponent<CircleCollider2D>();
 				trigger.isTrigger = true;
 				corner.AddComponent<CornerBumper>().turnbuckleIndicator = Inactive(corner, "TurnbuckleIndicator");
+				arena.turnbuckles[i] = Go(corner, "Turnbuckle").AddComponent<Image>();
 			}
 			// the four ropes: top, bottom, left, right
 			float length = 2 * (ringHalf + ropeWidth), middle = ringHalf + ropeWidth / 2;
@@ -302,7 +308,10 @@ namespace Play
 			dialog.free = Inactive(go, "Free");
 			Go(dialog.free, "FreeText").AddComponent<Text>().text = "FREE";
 			dialog.errorPopup = Popup(go, "ErrorPopup");
-			dialog.insufficientFunds = Inactive(go, "InsufficientFunds").AddComponent<InsufficientFunds>();
+			// the metagame's store popups: "get more" opens the gold store
+			dialog.insufficientFunds = Scenes.StorePopups(go).insufficientFunds;
+			Button(dialog.insufficientFunds.gameObject, "Yes", dialog.insufficientFunds.OnAccept);
+			Button(dialog.insufficientFunds.gameObject, "No", dialog.insufficientFunds.OnCancel);
 			Button(go, "Comeback", dialog.OnAccept);
 			dialog.giveUpButton = Button(go, "GiveUp", dialog.OnDismiss);
 			dialog.giveUpText = Go(dialog.giveUpButton.gameObject, "GiveUpText").AddComponent<Text>();

@@ -158,13 +158,23 @@ namespace Play
 			return go;
 		}
 
-		/// <summary>The ability prefabs' parts the code reads: particles with a glow child (HypeMan), attack components.</summary>
+		/// <summary>The ability prefabs' parts the code reads: particles with a glow child (HypeMan), attack components, tuning.</summary>
 		static void Abilities()
 		{
 			var hype = Resources.Load<HypeMan>("HypeMan");
 			hype.hypedParticlePrefab = Particle("Hyped", true);
 			hype.hyperParticlePrefab = Particle("Hyper", true);
 			hype.responseParticlePrefab = Particle("HypeResponse", true);
+			// the hits a bump ability makes harder, and the boosters' top speed (above a fling's boosted speed)
+			hype.damageMultiplier = 1.5f;
+			Resources.Load<ComboBump>("ComboBump").damageMultiplier = 1.5f;
+			Resources.Load<StandardCountdown>("StandardCountdown").damageMultiplier = 1.5f;
+			var boost = Resources.Load<Boost>("Boost");
+			boost.damageMultiplier = 1.5f;
+			boost.maxSpeed = 1500;
+			var slingshot = Resources.Load<Slingshot>("Slingshot");
+			slingshot.damageMultiplier = 1.5f;
+			slingshot.maxSpeed = 1500;
 
 			// the countdown abilities' moves: a leap onto a foe, a spin-and-kick, a throw, a slide out of the ring
 			var jump = Resources.Load<JumpAttack>("JumpAttack");
@@ -297,10 +307,11 @@ namespace Play
 			return go;
 		}
 
-		/// <summary>A thrown object (chair): ThrownObject with its trigger circle.</summary>
+		/// <summary>A thrown object (chair): ThrownObject with its trigger circle, inactive until SimpleThrow shows it as it is thrown.</summary>
 		static GameObject Thrown(string name)
 		{
 			var go = EngineHost.CreatePrefab(name);
+			go.SetActive(false);
 			go.AddComponent<RectTransform>();
 			var circle = go.AddComponent<CircleCollider2D>();
 			circle.radius = 30;

@@ -3,17 +3,13 @@ using UnityEngine.UI;
 
 namespace Play
 {
-	/// <summary>The horizontal layout of the old card's list (no layout is computed here).</summary>
-	public class CardListLayout : LayoutGroup
-	{
-	}
-
 	public static partial class Scenes
 	{
 		/// <summary>
 		/// infocard (screen): the older one-card view. The front (header, stats, abilities, sell and belt
-		/// buttons) and the back (abilities list, personal info); the list of cards to page through, one
-		/// a prefab; the sprite tables indexed by alignment, role and tier; popups start hidden.
+		/// buttons) and the back (abilities list, personal info); the list of cards to page through (laid
+		/// out in a scroll one card wide), one a prefab; the sprite tables indexed by alignment, role and
+		/// tier; popups start hidden.
 		/// </summary>
 		static void InfoCardScreen()
 		{
@@ -54,7 +50,10 @@ namespace Play
 			card.trainPromoteButton = Child(front, "trainPromoteButton").AddComponent<Button>();
 			card.trainPromoetButtonText = Label(card.trainPromoteButton.gameObject, "text");
 			card.abilityContainers = Abilities(front, 3);
-			card.list = Child(front, "list").AddComponent<CardListLayout>();
+			card.scroll = Child(front, "scroll").AddComponent<ScrollRect>();
+			((RectTransform)card.scroll.transform).sizeDelta = new Vector2(600, 900);
+			card.list = Child(card.scroll.gameObject, "list").AddComponent<HorizontalLayoutGroup>();
+			card.scroll.content = (RectTransform)card.list.transform;
 			var page = EngineHost.CreatePrefab("inspectInfo");
 			page.AddComponent<RectTransform>().sizeDelta = new Vector2(600, 900);
 			page.AddComponent<ScrollItem>();

@@ -10,7 +10,7 @@ namespace Play
 		/// currency store (gold from the phone's store, cash for gold) with its button prefabs, the
 		/// insufficient-funds popup that opens it, the price confirmation and a one-button popup.
 		/// </summary>
-		static CurrencyStore StorePopups(GameObject parent)
+		internal static CurrencyStore StorePopups(GameObject parent)
 		{
 			var store = Hidden<CurrencyStore>(parent, "currencyStore");
 			store.goldStore = Child(store.gameObject, "goldStore");

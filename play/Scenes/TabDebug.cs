@@ -42,7 +42,7 @@ namespace Play
 			Child(settings.explanationPanel.gameObject, "ExplanationText").AddComponent<Text>();
 		}
 
-		/// <summary>The prefabs the debug settings panel is made of: a row, and a labelled slider with its explanation.</summary>
+		/// <summary>The prefabs the debug settings panel is made of: a row, and a labelled slider or toggle with its explanation.</summary>
 		static void DebugSettingsPrefabs()
 		{
 			var row = EngineHost.CreatePrefab("DebugControlContainer");
@@ -57,6 +57,14 @@ namespace Play
 			Child(slider, "Slider").AddComponent<Slider>();
 			Child(slider, "ValueText").AddComponent<Text>();
 			EngineHost.RegisterResource("FloatSliderPanel", slider);
+
+			var toggle = EngineHost.CreatePrefab("TogglePanel");
+			toggle.AddComponent<RectTransform>();
+			toggle.AddComponent<Explicable>();
+			Child(toggle, "Label").AddComponent<Text>();
+			Child(toggle, "ExplanationButton").AddComponent<Button>();
+			Child(toggle, "Toggle").AddComponent<Toggle>();
+			EngineHost.RegisterResource("TogglePanel", toggle);
 		}
 	}
 }

@@ -7,13 +7,14 @@ namespace Play
 	{
 		/// <summary>
 		/// tabstartscreen: the start screen's canvas. What its boot shows (play, accept, terms, privacy,
-		/// settings) and its popups start hidden, as the screen expects.
+		/// settings) and its popups start hidden, as the screen expects; the back key leaves the game.
 		/// </summary>
 		static void TabStartScreen()
 		{
 			var go = new GameObject("Canvas(tabstartscreen)");
 			go.AddComponent<Canvas>();
 			var screen = go.AddComponent<StartScreen>();
+			Helper(go, ScreenHelper.Action.Exit).showBackButton = false;
 			screen.play = Child(go, "play", false);
 			screen.play.AddComponent<Button>();
 			screen.accept = Child(go, "accept", false);

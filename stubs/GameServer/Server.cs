@@ -30,6 +30,8 @@ namespace GameServer
 		internal readonly Random random = new Random();
 		internal int counter;
 		readonly List<Connection> connections = new List<Connection>();
+		// the last connection of each session id (sid): the client keeps its sid across reconnects
+		readonly Dictionary<string, Connection> sessions = new Dictionary<string, Connection>();
 		HttpServer wss;
 
 		public Server(string dataFolder = null)
@@ -108,6 +110,13 @@ namespace GameServer
 			switch (id) {
 				case "gu3session":
 					c.session = p;
+					// a reconnect resumes its session: the datasets it opened and its user stay
+					Connection last;
+					if (sessions.TryGetValue(Str(p["sid"]), out last)) {
+						c.open = last.open;
+						c.user = last.user;
+					}
+					sessions[Str(p["sid"])] = c;
 					error = sessionError;
 					// Buckets are numbers: ServerMessenger.ReadAbTests reads the node after every
 					// string of ab, so a string as the last value would throw.
@@ -301,7 +310,7 @@ namespace GameServer
 			internal Server server;
 			internal string user;
 			internal JsonObject session;
-			internal readonly HashSet<string> open = new HashSet<string>();
+			internal HashSet<string> open = new HashSet<string>();
 
 			protected override void OnOpen()
 			{

@@ -62,6 +62,24 @@ public class ArenaContentTests
 		return pickup;
 	}
 
+	/// <summary>w's turn (the turns before it skipped, as a replay's sync skips them): a full fling at target, put just ahead of it.</summary>
+	static void FlingInto(Wrestler w, Wrestler target)
+	{
+		Match.instance.SkipGosUntil(w);
+		Fast(() => false, 0.2f);
+		w.SetPosition(new Vector2(-250, 0));
+		target.SetPosition(new Vector2(-250 + w.radius + target.radius + 20, 0));
+		w.OnFlung(new Vector2(-280, 0), false);
+	}
+
+	/// <summary>The hit points foe loses to its next hit.</summary>
+	static int Hit(Wrestler foe)
+	{
+		int before = foe.health.hitPoints;
+		Assert.True(Fast(() => foe.health.hitPoints < before, 2), foe.name + " is hit");
+		return before - foe.health.hitPoints;
+	}
+
 	// ------------------------------------------------------------------ jobs
 
 	[Theory]
@@ -251,6 +269,73 @@ public class ArenaContentTests
 			Assert.True(Game.RunUntil(() => GameObject.Find("Canvas(tabeor)") != null, 20), "the bout is lost");
 			foreach (var card in MetaGame.round.tagTeam.wrestlers)
 				Assert.True(card.knockedOut);
+		}
+	}
+
+	[Fact]
+	public void ComboPowerMoveAndHypeManMakeABumpHitHarder()
+	{
+		using (new Booted())
+		{
+			PlayBout(2, 7);
+			Wrestler viper = Find("Viper"), brick = Find("Brick"), wall = Find("Brick Wall"), echo = Find("Bright Echo"), king = Find("King Viper");
+			// Combo: Viper's second foe in one fling takes more than his first
+			FlingInto(viper, wall);
+			Assert.Equal(viper.attack, Hit(wall));
+			echo.SetPosition(viper.position + viper.velocity.normalized * (viper.radius + echo.radius + 10));
+			Assert.True(Hit(echo) > viper.attack, "the combo's second bump");
+			Assert.True(Fast(() => Match.instance.activeWrestler != viper, 30));
+			// Power Move: Brick's charged fling
+			brick.SetCharge(0);
+			Match.instance.SkipGosUntil(brick);
+			brick.TogglePlayerCountdown(false);
+			FlingInto(brick, wall);
+			Assert.True(Hit(wall) > brick.attack, "the power move");
+			Assert.True(Fast(() => Match.instance.activeWrestler != brick, 30));
+			// Hype Man: Bright Echo bumps King Viper, whose next bump hits harder
+			FlingInto(echo, king);
+			Assert.True(Fast(() => king.FindCookie<HypeMan.HypeCookie>().hypeLevel > 0, 2), "King Viper is hyped");
+			Assert.True(Fast(() => Match.instance.activeWrestler != echo, 30));
+			FlingInto(king, brick);
+			Assert.True(Hit(brick) > (int)(king.attack * SingletonClass<DebugSettings>.instance.damageAiMultiplier), "the hyped bump");
+		}
+	}
+
+	[Theory]
+	// King Viper's Boost speeds up Brick Wall; Queen Kong's Slingshot The Warden (and the AI aims at them for it)
+	[InlineData(7, "King Viper", "Brick Wall")]
+	[InlineData(9, "Queen Kong", "The Warden")]
+	public void ATeamMateFlungIntoABoosterSpeedsUp(int bout, string holder, string flung)
+	{
+		using (new Booted())
+		{
+			PlayBout(2, bout);
+			Wrestler w = Find(flung), h = Find(holder);
+			Assert.True(h.GetAbilities().Sum(a => a.abilityPrefab.GetTargetAbilityHolderDesirabilityAdjustment(w, h)) > 0, "worth a bump");
+			FlingInto(w, h);
+			float speed = w.velocity.magnitude;
+			Assert.True(Fast(() => w.velocity.magnitude > speed * 1.1f, 2), "boosted from " + speed + " to " + w.velocity.magnitude);
+		}
+	}
+
+	[Fact]
+	public void TanksThrowHurtsAFoeCaughtInTheSwingThrowsItsTargetAndEnds()
+	{
+		using (new Booted())
+		{
+			PlayBout(2, 8);
+			// Tank's charged fling meets Brick: he swings round him, through Viper beside him, and throws Brick
+			Wrestler tank = Find("Tank"), brick = Find("Brick"), viper = Find("Viper");
+			int brickBefore = brick.health.hitPoints, viperBefore = viper.health.hitPoints;
+			tank.SetCharge(0);
+			Match.instance.SkipGosUntil(tank);
+			tank.TogglePlayerCountdown(false);
+			FlingInto(tank, brick);
+			viper.SetPosition(brick.position + new Vector2(0, brick.radius + viper.radius + 5));
+			Assert.True(Fast(() => tank.IsDoingAutomatedAttack, 2), "the throw starts");
+			Assert.True(Fast(() => Match.instance.activeWrestler != tank, 30), "the throw ends and so does the turn");
+			Assert.True(viper.health.hitPoints < viperBefore, "the foe caught in the swing is hurt");
+			Assert.True(brick.health.hitPoints < brickBefore, "the thrown foe is hurt");
 		}
 	}
 }

@@ -214,6 +214,42 @@ public class ArenaTests
 		}
 	}
 
+	[Fact]
+	public void AHotSeatBoutKeepsItsTwoTeamsIntoTheNextRound()
+	{
+		using (new Booted())
+		{
+			PlayBout(2, 13);
+			Match m = Match.instance;
+			Team second = m.GetTeam(2);
+			FlingUntil(() => m.activeWrestler.flung);
+			m.GetTeam(1).EachWrestler(true, w => w.health.Die());
+			Assert.True(Fast(() => SingletonComponent<BoutProgress>.instance.roundNumber == 1), "player 2 won round 1; round 2 begins");
+			Assert.Same(second, m.GetTeam(2));
+			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Team>().Length);
+		}
+	}
+
+	[Fact]
+	public void QuittingAnOnlineBoutStillWaitingForTheOpponentGoesBackToTheMetagame()
+	{
+		using (new Booted())
+		{
+			UnityEngine.Object.FindObjectOfType<StartScreen>().OnOpenDevTools();
+			Assert.True(Game.RunUntil(() => Commands.Find("DebugMenu") != null, 5));
+			Game.Run(1);
+			var menu = Commands.Find("DebugMenu").GetComponent<DebugMenu>();
+			menu.matchNum.text = "1";
+			menu.boutNum.text = "11";
+			menu.pvpUserId.text = "100099";
+			menu.OnPvpChallenge();
+			Assert.True(Game.RunUntil(() => Match.instance != null, 20), "the ring waits for the opponent");
+			Match.instance.Quit();
+			Assert.True(Game.RunUntil(() => Match.instance == null && GameObject.Find("Canvas(tabmap)") != null, 20), "back to the map");
+			Assert.Equal(MetaGame.Round.ResultType.Quit, MetaGame.round.result);
+		}
+	}
+
 	static string[] Names(Team team)
 	{
 		var names = new List<string>();

@@ -22,6 +22,8 @@ public sealed class Booted : IDisposable
 		StartScreen.alreadyIniatialized = false;
 		MetaGame.round = null;
 		SquadSelection.boutDef = null;
+		InfoCard.wrestlerCard = null;
+		MetaGame.gachaWrestlers = MetaGame.infoCardWrestlers = null;
 		PackDialog.timesShown = 0;
 		Map.currentMatch = Map.lastRecordedLastUnlockedMatch = null;
 		typeof(Map).GetField("lastSelectedBout", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, BoutType.Boss);

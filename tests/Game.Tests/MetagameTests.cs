@@ -46,6 +46,36 @@ public class MetagameTests
 	}
 
 	[Fact]
+	public void TheLadderChosenAfterTrainingIsTheBoutOfTheSquad()
+	{
+		using (new Booted())
+		{
+			var map = ToMap();
+			map.OnMapSelection(Named<MapButton>(map.gameObject, "Training"));
+			map.OnMapSelection(Named<MapButton>(map.gameObject, "Ladder"));
+			MetaGame.screens.OnRightTitleButton();
+			Assert.Equal("Ladder Rung 1", Open<SquadSelection>("squadselection").rightTitle.text);
+		}
+	}
+
+	[Fact]
+	public void TheOlderCardOpensOnTheInspectedCardAndItsScrollPagesThroughTheList()
+	{
+		using (new Booted())
+		{
+			MetaGame.inspectingWrestler = MetaGame.player.FindWrestlerById(2);
+			MetaGame.screens.ShowScreen("infocard");
+			Assert.True(Game.RunUntil(() => MetaGame.screens.currentScreenId == "infocard", 5));
+			var old = Object.FindObjectOfType<InfoCard>();
+			// the card screen takes the inspected card (and clears it) once its list is built
+			Assert.True(Game.RunUntil(() => MetaGame.inspectingWrestler == null, 2));
+			Assert.Equal("VIPER", old.wrestlerName.text);
+			old.scroll.horizontalNormalizedPosition = 1;
+			Assert.True(Game.RunUntil(() => old.wrestlerName.text == "ECHO", 2), "paged to Echo, shows " + old.wrestlerName.text);
+		}
+	}
+
+	[Fact]
 	public void ASwapMeetsTheBoutsPowerIsSavedAndStartingAsksForTheArena()
 	{
 		using (new Booted())

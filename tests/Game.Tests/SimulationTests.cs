@@ -88,6 +88,10 @@ public class SimulationTests
 				Assert.Equal("1", row.Get("match", ""));
 				Assert.Equal("1", row.Get("w1DefId", ""));
 				Assert.NotEqual("0", row.Get("numNormalPlayerFlings", ""));
+				// a won round reports what the win sets: the squad's health left and the player's cash
+				Assert.Equal("1", row.Get("win", ""));
+				Assert.NotEqual("0", row.Get("healthRemainingFraction", ""));
+				Assert.NotEqual("0", row.Get("startingCash", ""));
 
 				var difficulty = (BoutDifficultyScenario)SimulationMenu.GetScenario("BoutDifficultyScenario");
 				difficulty.startingPowersInput = file;

@@ -25,4 +25,19 @@ public class StartTests
 		using (new Booted("maintenance", false))
 			Assert.True(Game.RunUntil(() => GameObject.Find("Maintenance") != null, 10));
 	}
+
+	[Fact]
+	public void ACommandSentWhileTheConnectionIsRemadeSucceedsAfterTheReconnect()
+	{
+		using (new Booted())
+		{
+			int gold = MetaGame.player.gold;
+			bool? ok = null;
+			MetaGame.meta.messenger.Disconnect();
+			MetaGame.meta.TakeSurvey(done => ok = done);
+			Assert.True(Game.RunUntil(() => ok != null, 20));
+			Assert.True(ok);
+			Assert.True(MetaGame.player.gold > gold, "the survey is paid");
+		}
+	}
 }

@@ -344,6 +344,24 @@ public class ToolsTests
 	}
 
 	[Fact]
+	public void TheDebugSettingsPanelShowsItsSwitchesAndAFlipWritesTheSettingAndRunsItsHook()
+	{
+		using (new Booted())
+		{
+			Call(start, "StartScreen", "OnOpenDevTools");
+			Assert.True(Shows("debug"));
+			var toggles = Commands.Find("DebugSettings").GetComponentsInChildren<Toggle>();
+			var fps = toggles.Single(t => t.transform.parent.GetComponentInChildren<Text>().text == "FPS Counter:");
+			Assert.Equal(11, toggles.Length);
+			Assert.True(toggles[0].isOn); // Show Damage Numbers, on by default
+			Assert.False(fps.isOn);
+			fps.isOn = true;
+			Assert.True(DebugSettings.instance.fpsCounter);
+			Assert.True(MetaGame.meta.GetComponent<HUDFPS>().enabled);
+		}
+	}
+
+	[Fact]
 	public void TheArtToolsListTheCharactersExportTheCardsAndDebugTheCardScale()
 	{
 		using (new Booted())

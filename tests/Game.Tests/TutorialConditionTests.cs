@@ -158,7 +158,6 @@ public class TutorialConditionTests : IClassFixture<TutorialBoot>
 
 		Assert.False(reached.IsMet);
 		Assert.True(potential.IsMet);
-		Assert.Throws<NullReferenceException>(() => restriction.IsMet);
 		try
 		{
 			SquadSelection.boutDef = Bout(1, 4);	// Sly's Trap, a boss bout

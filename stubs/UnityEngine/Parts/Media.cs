@@ -1,4 +1,4 @@
-// Part of the stand-in of the Unity engine: animators, animations, particles and audio; they record what was asked, nothing is drawn or heard (an animator's clips only keep time and send their events).
+// Part of the stand-in of the Unity engine: animators, animations, particles and audio; nothing is drawn or heard. An animator's clips only keep time and send their events, an audio source counts as playing for its clip's length, and a particle system or a legacy animation does nothing when played or stopped (no particle is emitted).
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -105,12 +105,32 @@ namespace UnityEngine.UI
 		public string text { get; set; } = "";
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class ScrollRect : UIBehaviour
 	{
+		float h;
+		/// <summary>A child of the scroll, whose own rectangle is the view.</summary>
+		public RectTransform content { get; set; }
 		public Vector2 velocity { get; set; }
 		public bool horizontal { get; set; } = true;
-		public float horizontalNormalizedPosition { get; set; }
 		public float verticalNormalizedPosition { get; set; }
+
+		/// <summary>0 puts the content's left edge on the view's, 1 its right edge on the view's; the content, laid out
+		/// first, is moved there when it is set and every frame (nothing else moves it: no drag, no inertia).</summary>
+		public float horizontalNormalizedPosition
+		{
+			get { return h; }
+			set
+			{
+				h = value;
+				if (content == null) return;
+				content.GetComponent<HorizontalLayoutGroup>()?.Place();
+				Rect view = ((RectTransform)transform).rect, r = content.rect;
+				content.localPosition = new Vector3(view.xMin - h * (r.width - view.width) - r.xMin, content.localPosition.y, content.localPosition.z);
+			}
+		}
+
+		void LateUpdate() { horizontalNormalizedPosition = h; }
 	}
 
 	public class CanvasScaler : UIBehaviour
@@ -131,5 +151,28 @@ namespace UnityEngine.UI
 		public float minHeight { get; set; } = -1f;
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public abstract class LayoutGroup : UIBehaviour { }
+
+	/// <summary>Places its active children side by side from its left edge and is as wide as they are (what a content
+	/// size fitter beside it does), every frame and before a scroll moves it.</summary>
+	public class HorizontalLayoutGroup : LayoutGroup
+	{
+		void LateUpdate() { Place(); }
+
+		internal void Place()
+		{
+			RectTransform rt = (RectTransform)transform;
+			float x = 0;
+			foreach (Transform c in rt)
+				if (c.gameObject.activeSelf && c is RectTransform r) x += r.rect.width;
+			rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, x);
+			x = rt.rect.xMin;
+			foreach (Transform c in rt)
+				if (c.gameObject.activeSelf && c is RectTransform r) {
+					r.localPosition = new Vector3(x + r.pivot.x * r.rect.width, r.localPosition.y, r.localPosition.z);
+					x += r.rect.width;
+				}
+		}
+	}
 }
