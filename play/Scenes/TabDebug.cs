@@ -49,22 +49,24 @@ namespace Play
 			row.AddComponent<RectTransform>();
 			EngineHost.RegisterResource("DebugControlContainer", row);
 
-			var slider = EngineHost.CreatePrefab("FloatSliderPanel");
-			slider.AddComponent<RectTransform>();
-			slider.AddComponent<Explicable>();
-			Child(slider, "Label").AddComponent<Text>();
-			Child(slider, "ExplanationButton").AddComponent<Button>();
+			var slider = SettingPanel("FloatSliderPanel");
 			Child(slider, "Slider").AddComponent<Slider>();
 			Child(slider, "ValueText").AddComponent<Text>();
-			EngineHost.RegisterResource("FloatSliderPanel", slider);
 
-			var toggle = EngineHost.CreatePrefab("TogglePanel");
-			toggle.AddComponent<RectTransform>();
-			toggle.AddComponent<Explicable>();
-			Child(toggle, "Label").AddComponent<Text>();
-			Child(toggle, "ExplanationButton").AddComponent<Button>();
+			var toggle = SettingPanel("TogglePanel");
 			Child(toggle, "Toggle").AddComponent<Toggle>();
-			EngineHost.RegisterResource("TogglePanel", toggle);
+		}
+
+		/// <summary>A setting's panel as DebugSettingAttribute.AddUI fills it: its label and explanation button; registered by its name.</summary>
+		static GameObject SettingPanel(string name)
+		{
+			var panel = EngineHost.CreatePrefab(name);
+			panel.AddComponent<RectTransform>();
+			panel.AddComponent<Explicable>();
+			Child(panel, "Label").AddComponent<Text>();
+			Child(panel, "ExplanationButton").AddComponent<Button>();
+			EngineHost.RegisterResource(name, panel);
+			return panel;
 		}
 	}
 }
