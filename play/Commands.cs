@@ -180,6 +180,12 @@ namespace Play
 				return BoutDef.Find(int.Parse(s.Split('/')[0]) - 1, int.Parse(s.Split('/')[1]) - 1);
 			if (t == typeof(TagTeamCard) && s == "selected")
 				return MetaGame.player.selectedTagTeam;
+			// a point in the ring as X,Y
+			if (t == typeof(Vector2) || t == typeof(Vector3))
+			{
+				var point = new Vector2(F(s.Split(',')[0]), F(s.Split(',')[1]));
+				return t == typeof(Vector2) ? (object)point : (Vector3)point;
+			}
 			// a consumable by its id (data/consumables.csv), as a boost button hands it on
 			if (t == typeof(ConsumableDef))
 				return MetaGame.meta.consumables[s];

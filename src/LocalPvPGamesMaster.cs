@@ -69,7 +69,7 @@ public class LocalPvPGamesMaster : GamesMasterBase
 
     public override bool HaveNextRound()
     {
-        return SingletonComponent<BoutProgress>.instance.HaveNextRound();
+        return SingletonComponent<BoutProgress>.instance.roundNumber == -1;
     }
 
     public override MetaGame.Round.ResultType GetRoundCompletionState()

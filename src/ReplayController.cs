@@ -681,11 +681,12 @@ public class ReplayController : MonoBehaviour
         _stateMachine.Configure(FSMState.Playback)
             .Permit(FSMTrigger.Stall, FSMState.Stalled)
             .Permit(FSMTrigger.EndPlayback, FSMState.FinalizePlayback)
-            .OnEntry(() =>
+            .OnEntry(t =>
                 {
                     // The fling is applied with the replayed vector so the move starts from the
-                    // recorded input, not the local one.
-                    match.activeWrestler.OnFlung(replayContext.flingVector, true);
+                    // recorded input, not the local one. A resume from Stalled goes on with it.
+                    if(t.Source != FSMState.Stalled)
+                        match.activeWrestler.OnFlung(replayContext.flingVector, true);
                     if(onReplayStart != null)
                         onReplayStart();
                     if(debugAutoRemotePlayer)

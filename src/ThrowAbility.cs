@@ -64,7 +64,7 @@ public class ThrowAbility : CountdownAbility {
             if(wrestler && wrestler.physicsCollider) {
                 wrestler.otherTeam.EachWrestler(true, (w2) => {
                     if(w2.physicsCollider) {
-                        Physics2D.IgnoreCollision(wrestler.physicsCollider, w2.physicsCollider);
+                        Physics2D.IgnoreCollision(wrestler.physicsCollider, w2.physicsCollider, false);
                     }
                 });
             }

@@ -18,8 +18,9 @@ namespace Play
 	/// </summary>
 	public static class ArenaScene
 	{
-		// the ring: corners at (±ringHalf, ±ringHalf); ropes just outside, ropeWidth thick
-		public const float ringHalf = 380f, ropeWidth = 80f;
+		// the ring: corners at (±ringHalf, ±ringHalf); ropes just outside, ropeWidth thick, their colliders ropeDepth
+		// deep outward (past where a throw lands), so that a wrestler landing beyond a rope is pushed back into the ring
+		public const float ringHalf = 380f, ropeWidth = 80f, ropeDepth = 1000f;
 		// the round configurations (roundconfigurationid of data/rounds.csv): markers name -> position
 		public static readonly (string id, string[] markers, Vector2[] points)[] configurations = {
 			("default",
@@ -149,7 +150,7 @@ namespace Play
 				arena.turnbuckles[i] = Go(corner, "Turnbuckle").AddComponent<Image>();
 			}
 			// the four ropes: top, bottom, left, right
-			float length = 2 * (ringHalf + ropeWidth), middle = ringHalf + ropeWidth / 2;
+			float length = 2 * (ringHalf + ropeDepth), middle = ringHalf + ropeDepth / 2;
 			var ropes = new Ropes[4];
 			for (int i = 0; i < 4; i++)
 			{
@@ -158,7 +159,7 @@ namespace Play
 				rope.layer = LayerUtils.LayerArena;
 				rope.transform.position = horizontal ? new Vector2(0, i == 0 ? middle : -middle) : new Vector2(i == 2 ? -middle : middle, 0);
 				var box = rope.AddComponent<BoxCollider2D>();
-				box.size = horizontal ? new Vector2(length, ropeWidth) : new Vector2(ropeWidth, length);
+				box.size = horizontal ? new Vector2(length, ropeDepth) : new Vector2(ropeDepth, length);
 				box.sharedMaterial = arena.ropesMaterial;
 				ropes[i] = rope.AddComponent<Ropes>();
 			}

@@ -319,23 +319,43 @@ public class ArenaContentTests
 	}
 
 	[Fact]
-	public void TanksThrowHurtsAFoeCaughtInTheSwingThrowsItsTargetAndEnds()
+	public void TanksThrowHurtsAFoeCaughtInTheSwingThrowsItInsideTheRopesAndEnds()
 	{
 		using (new Booted())
 		{
 			PlayBout(2, 8);
-			// Tank's charged fling meets Brick: he swings round him, through Viper beside him, and throws Brick
+			// Tank's charged fling meets Brick near the bottom rope: he swings round him, through Viper between
+			// Brick and the rope, throws Viper aside towards the rope and Brick at a target
 			Wrestler tank = Find("Tank"), brick = Find("Brick"), viper = Find("Viper");
 			int brickBefore = brick.health.hitPoints, viperBefore = viper.health.hitPoints;
 			tank.SetCharge(0);
 			Match.instance.SkipGosUntil(tank);
 			tank.TogglePlayerCountdown(false);
 			FlingInto(tank, brick);
-			viper.SetPosition(brick.position + new Vector2(0, brick.radius + viper.radius + 5));
+			tank.SetPosition(tank.position + new Vector2(0, -250));
+			brick.SetPosition(brick.position + new Vector2(0, -250));
+			viper.SetPosition(brick.position - new Vector2(0, brick.radius + viper.radius + 5));
 			Assert.True(Fast(() => tank.IsDoingAutomatedAttack, 2), "the throw starts");
 			Assert.True(Fast(() => Match.instance.activeWrestler != tank, 30), "the throw ends and so does the turn");
 			Assert.True(viper.health.hitPoints < viperBefore, "the foe caught in the swing is hurt");
 			Assert.True(brick.health.hitPoints < brickBefore, "the thrown foe is hurt");
+			Assert.True(viper.position.y > -ArenaScene.ringHalf, "the foe thrown aside is inside the ring: " + viper.position);
+		}
+	}
+
+	[Fact]
+	public void TankIsBumpedAgainAfterAPlainFlingOfHis()
+	{
+		using (new Booted())
+		{
+			PlayBout(2, 8);
+			// Only the countdown's fling passes through foes: a plain fling's end leaves Tank solid
+			Wrestler tank = Find("Tank"), brick = Find("Brick");
+			Match.instance.SkipGosUntil(tank);
+			tank.OnFlung(new Vector2(0, 100), false);
+			Assert.True(Fast(() => Match.instance.activeWrestler != tank, 10), "Tank's fling ends and so does his turn");
+			FlingInto(brick, tank);
+			Hit(tank);
 		}
 	}
 }

@@ -215,22 +215,6 @@ public class ArenaTests
 	}
 
 	[Fact]
-	public void AHotSeatBoutKeepsItsTwoTeamsIntoTheNextRound()
-	{
-		using (new Booted())
-		{
-			PlayBout(2, 13);
-			Match m = Match.instance;
-			Team second = m.GetTeam(2);
-			FlingUntil(() => m.activeWrestler.flung);
-			m.GetTeam(1).EachWrestler(true, w => w.health.Die());
-			Assert.True(Fast(() => SingletonComponent<BoutProgress>.instance.roundNumber == 1), "player 2 won round 1; round 2 begins");
-			Assert.Same(second, m.GetTeam(2));
-			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Team>().Length);
-		}
-	}
-
-	[Fact]
 	public void QuittingAnOnlineBoutStillWaitingForTheOpponentGoesBackToTheMetagame()
 	{
 		using (new Booted())

@@ -47,20 +47,12 @@ public class ReplayTests
 	{
 		using (var game = new Booted())
 		{
-			DebugSettings.instance.recordAllMoves = true;
-			UnityEngine.Object.FindObjectOfType<StartScreen>().OnPlay();
-			Assert.True(Game.RunUntil(() => Match.instance != null, 10));
+			var ctx = RecordFirstMove(true);
 			Match m = Match.instance;
 			ReplayController c = m.replayController;
-			Assert.True(Fast(() => m.canFling && !m.stingers.playerTurnStinger.gameObject.activeSelf));
-			PointerInput.Drag(new Vector2(540, 1339), new Vector2(540, 581));
-			Assert.True(Fast(() => State(c) == ReplayController.FSMState.Recording));
-			m.activeWrestler.health.ApplyHeal(1, null, false);
-			Assert.True(Fast(() => State(c) == ReplayController.FSMState.Idle && m.canFling));
 			Wrestler sly = m.GetTeam(2).GetWrestler(0, false);
 			int hp = sly.health.hitPoints;
 
-			var ctx = (RecordingContext)typeof(ReplayController).GetField("recordingContext", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c);
 			var stream = new MemoryStream();
 			ctx.recordedTurn.WriteToStream(stream);
 			stream.Position = 0;
@@ -81,6 +73,50 @@ public class ReplayTests
 			Assert.True(Fast(() => c.IsReplaying, 2));
 			Assert.True(Fast(() => !c.IsReplaying && m.canFling));
 			Assert.Equal(hp, sly.health.hitPoints);
+		}
+	}
+
+	/// <summary>With recordAllMoves on, the first bout's first fling recorded (a heal during the move if heal); its recording.</summary>
+	static RecordingContext RecordFirstMove(bool heal)
+	{
+		DebugSettings.instance.recordAllMoves = true;
+		UnityEngine.Object.FindObjectOfType<StartScreen>().OnPlay();
+		Assert.True(Game.RunUntil(() => Match.instance != null, 10));
+		Match m = Match.instance;
+		ReplayController c = m.replayController;
+		Assert.True(Fast(() => m.canFling && !m.stingers.playerTurnStinger.gameObject.activeSelf));
+		PointerInput.Drag(new Vector2(540, 1339), new Vector2(540, 581));
+		Assert.True(Fast(() => State(c) == ReplayController.FSMState.Recording));
+		if (heal)
+			m.activeWrestler.health.ApplyHeal(1, null, false);
+		Assert.True(Fast(() => State(c) == ReplayController.FSMState.Idle && m.canFling));
+		return (RecordingContext)typeof(ReplayController).GetField("recordingContext", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c);
+	}
+
+	/// <summary>
+	/// A playback whose data runs out stalls, and resumes once the rest comes in (as a channel's next chunk
+	/// appends it): the resumed playback goes on with its move, so the mover is flung once.
+	/// </summary>
+	[Fact]
+	public void APlaybackResumedAfterAStallFlingsItsMoverOnce()
+	{
+		using (new Booted())
+		{
+			var events = RecordFirstMove(false).recordedTurn.events;
+			Match m = Match.instance;
+			ReplayController c = m.replayController;
+			int cut = events.FindIndex(e => e.frame > 3);
+			var rest = events.GetRange(cut, events.Count - cut);
+			events.RemoveRange(cut, rest.Count);
+			int flings = 0;
+			m.onFlingStart += (w, v, echo) => flings++;
+			EngineHost.PressKey(KeyCode.LeftControl);
+			EngineHost.PressKey(KeyCode.Space);
+			Assert.True(Fast(() => State(c) == ReplayController.FSMState.Stalled, 5), "the playback runs out of data");
+			var replay = (ReplayContext)typeof(ReplayController).GetField("replayContext", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c);
+			rest.ForEach(replay.recordedTurn.AppendEvent);
+			Assert.True(Fast(() => !c.IsReplaying && m.canFling));
+			Assert.Equal(1, flings);
 		}
 	}
 
