@@ -164,6 +164,15 @@ namespace Play
 				ropes[i] = rope.AddComponent<Ropes>();
 			}
 			arena.ropes = ropes;
+			// Hide's trigger along the inside of the bottom rope, the one the under-ropes markers lie beyond (HideAttack
+			// parks its wrestler at its own x past them), and the arrows shown while a hide is armed
+			var topRope = Go(go, "TopRopeTrigger");
+			topRope.transform.position = new Vector2(0, -ringHalf + 10);
+			var hideTrigger = topRope.AddComponent<BoxCollider2D>();
+			hideTrigger.size = new Vector2(2 * ringHalf, 20);
+			hideTrigger.isTrigger = true;
+			arena.topRopeTrigger = hideTrigger;
+			arena.topRopeArrows = Inactive(go, "TopRopeArrows");
 
 			arena.configurationPrefabs = Go(go, "Configurations");
 			foreach (var c in configurations)

@@ -358,4 +358,29 @@ public class ArenaContentTests
 			Hit(tank);
 		}
 	}
+
+	[Fact]
+	public void SlysHideSlidesHimOutUnderTheRopesAndBackInOnHisNextTurn()
+	{
+		using (new Booted())
+		{
+			PlayBout(2, 8);
+			// Sly's armed countdown fling meets the rope the under-ropes markers lie beyond: he slides out, is
+			// healed while hidden and leaps back into the ring on his next turn
+			Wrestler sly = Find("Sly");
+			sly.SetCharge(0);
+			Match.instance.SkipGosUntil(sly);
+			sly.TogglePlayerCountdown(false);
+			sly.SetPosition(new Vector2(100, -150));
+			sly.health.ApplyDamageWithoutDiscounting(20);
+			int hurt = sly.health.hitPoints;
+			sly.OnFlung(new Vector2(0, 400), false);
+			SingletonClass<DebugSettings>.instance.autoPlay = true;
+			Assert.True(Fast(() => sly.IsOutOfRing, 5), "Sly slides out under the ropes");
+			Assert.True(Fast(() => Match.instance.activeWrestler != sly, 10), "his turn ends");
+			Assert.True(sly.health.hitPoints > hurt, "hiding heals him");
+			Assert.True(Fast(() => !sly.IsOutOfRing, 60), "he is back on his next turn");
+			Assert.True(sly.position.y > -ArenaScene.ringHalf, "inside the ring: " + sly.position);
+		}
+	}
 }
