@@ -108,7 +108,7 @@ namespace Play
 			interferer.AddComponent<RectTransform>();
 			interferer.layer = LayerUtils.LayerArena;
 			var reach = interferer.AddComponent<CircleCollider2D>();
-			reach.radius = 150;
+			reach.radius = 250;
 			reach.isTrigger = true;
 			var meddler = interferer.AddComponent<Interferer>();
 			meddler.puckTemplate = puck;

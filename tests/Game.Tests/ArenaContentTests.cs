@@ -80,6 +80,18 @@ public class ArenaContentTests
 		return before - foe.health.hitPoints;
 	}
 
+	/// <summary>Bout 2/12's first turn, Brick's: round 1's interferer (Tank, id=8) brought to (250, 560) by the ring's top edge, and Brick put below it at y.</summary>
+	static Interferer UnderTheInterferer(float y)
+	{
+		PlayBout(2, 12);
+		Interferer meddler = UnityEngine.Object.FindObjectOfType<Interferer>();
+		Fast(() => false, 2);
+		meddler.MoveToNewLocation(new Vector2(250, 560), Geometry.Edge.Top, null);
+		Fast(() => false, 1);
+		Find("Brick").SetPosition(new Vector2(250, y));
+		return meddler;
+	}
+
 	// ------------------------------------------------------------------ jobs
 
 	[Theory]
@@ -381,6 +393,36 @@ public class ArenaContentTests
 			Assert.True(sly.health.hitPoints > hurt, "hiding heals him");
 			Assert.True(Fast(() => !sly.IsOutOfRing, 60), "he is back on his next turn");
 			Assert.True(sly.position.y > -ArenaScene.ringHalf, "inside the ring: " + sly.position);
+		}
+	}
+
+	[Fact]
+	public void TheInterfererHurtsAFoeWhoseFlingEndsInItsReach()
+	{
+		using (new Booted())
+		{
+			// a gentle fling up ends just inside the top rope: the interferer meets Brick halfway and deals Tank's attack times atkMultiplier
+			Interferer meddler = UnderTheInterferer(250);
+			Wrestler brick = Find("Brick");
+			int before = brick.health.hitPoints;
+			brick.OnFlung(new Vector2(0, -150), false);
+			Assert.True(Fast(() => brick.health.hitPoints < before, 10), "the interferer reaches Brick at " + brick.position);
+			Assert.Equal(WrestlerDef.FindById("8").attack * meddler.atkMultiplier, before - brick.health.hitPoints, 0);
+		}
+	}
+
+	[Fact]
+	public void TheInterfererGrabsAFoeBumpingIntoItsReachAndStopsHimDead()
+	{
+		using (new Booted())
+		{
+			// a hard fling at the top rope takes Brick into the reach while his bump is on: he is grabbed on his way back
+			UnderTheInterferer(150);
+			Wrestler brick = Find("Brick");
+			brick.OnFlung(new Vector2(0, -700), false);
+			Assert.True(Fast(() => UnityEngine.Object.FindObjectsOfType<ParticleSystem>().Any(p => p.name.StartsWith("GrabEffect")), 2), "the grab");
+			Assert.False(brick.bumpInProgress, "his bump is cancelled");
+			Assert.Equal(Vector2.zero, brick.velocity);
 		}
 	}
 }
