@@ -404,10 +404,8 @@ public class ArenaContentTests
 			// a gentle fling up ends just inside the top rope: the interferer meets Brick halfway and deals Tank's attack times atkMultiplier
 			Interferer meddler = UnderTheInterferer(250);
 			Wrestler brick = Find("Brick");
-			int before = brick.health.hitPoints;
 			brick.OnFlung(new Vector2(0, -150), false);
-			Assert.True(Fast(() => brick.health.hitPoints < before, 10), "the interferer reaches Brick at " + brick.position);
-			Assert.Equal(WrestlerDef.FindById("8").attack * meddler.atkMultiplier, before - brick.health.hitPoints, 0);
+			Assert.Equal(WrestlerDef.FindById("8").attack * meddler.atkMultiplier, Hit(brick), 0);
 		}
 	}
 
