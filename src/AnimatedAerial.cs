@@ -60,11 +60,14 @@ public class AnimatedAerial : TurnbuckleAttack {
                 if (_targets[0]) _targets[0].SetLayer(origTargetLayer);
                 if (attacker) attacker.SetLayer(LayerUtils.LayerDefault);
                 if (onComplete != null) onComplete();
-                if (!attacker.puck) Debug.LogWarningf("({0}): AnimatedAerialEnactment puck is null", this);
-                // After the warning the puck is still used, so a missing puck throws here.
-                attacker.puck.height = attacker.puck.normalHeight;
-                attacker.puck.transform.localScale = Vector3.one;
-                attacker.puck.transform.rotation = Quaternion.identity;
+                if (!attacker || !attacker.puck) {
+                    Debug.LogWarningf("({0}): AnimatedAerialEnactment puck is null", this);
+                } else {
+                    // The puck is only reset when it is still present.
+                    attacker.puck.height = attacker.puck.normalHeight;
+                    attacker.puck.transform.localScale = Vector3.one;
+                    attacker.puck.transform.rotation = Quaternion.identity;
+                }
                 _complete = true;
             });
         }
