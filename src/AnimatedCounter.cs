@@ -149,9 +149,19 @@ public class AnimatedCounter : MonoBehaviour
 
 	public void Skip()
 	{
-		// Skipping clears the delay and ends the time, so the next Update shows the final value
-		// and fires the callbacks.
+		// Skipping clears the delay and ends the time, then shows the final value and fires the
+		// callbacks at once.
 		delay = -1;
+		if(currentTime < animationTime)
+		{
+			int before = current;
+			currentTime = animationTime;
+			current = countTo;
+			Animationdone();
+			SetCounter (current);
+			if(before != current)
+				OnValueChanged();
+		}
 		currentTime = animationTime;
 	}
 }
