@@ -7,12 +7,12 @@ public static class AudioReplacementsSequenceExtensions {
         // Male wrestlers, or a scene without AudioReplacements, play the sequence with no clip
         // substitution.
         if (w.def.infoGender == "M" || replacements == null) {
-            seq.Play(null, null);
+            seq.Play(null, mixer);
         }
         else {
             seq.Play(delegate(AudioClip clip) {
                 return replacements.GetReplacement(clip);
-            }, null);
+            }, mixer);
         }
     }
 }
