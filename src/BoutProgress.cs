@@ -57,9 +57,8 @@ public class BoutProgress : SingletonComponent<BoutProgress>
 	///
 	public void Configure( BoutDef boutDef )
 	{
-		// Stores the argument before the fallback below, so when null is passed the field stays
-		// null even if a fallback bout is found.
-		this.boutDef = boutDef;
+		// The field is stored after the fallback below, so when null is passed a fallback bout
+		// is kept if one is found.
 
 		if( hustles == null )
 		{
@@ -69,6 +68,7 @@ public class BoutProgress : SingletonComponent<BoutProgress>
 		{
 			boutDef = MetaGame.meta.bouts[ 0 ];
 		}
+		this.boutDef = boutDef;
 		if( boutDef != null )
 		{
 			// Set only when a bout exists; StartNextRound increments before indexing, so -1
@@ -126,7 +126,10 @@ public class BoutProgress : SingletonComponent<BoutProgress>
 	public void StartNextRound()
 	{
 		++roundNumber;
-		MetaGame.round.roundNumber = roundNumber;
+		if( MetaGame.round != null )
+		{
+			MetaGame.round.roundNumber = roundNumber;
+		}
 		// Throws if roundNumber has passed the last round; callers check HaveNextRound first.
 		roundDef = boutDef.rounds[ roundNumber ];
 
@@ -184,9 +187,9 @@ public class BoutProgress : SingletonComponent<BoutProgress>
 		// opposing team is left alone here.
 		SelfDestruct();
 
-		playerTeam.EachWrestler( true, ( Wrestler wrestler ) =>{ UnityEngine.Object.Destroy( wrestler ); } );
+		playerTeam.EachWrestler( true, ( Wrestler wrestler ) =>{ UnityEngine.Object.Destroy( wrestler.gameObject ); } );
 		
-		UnityEngine.Object.Destroy( playerTeam );
+		UnityEngine.Object.Destroy( playerTeam.gameObject );
 	}
 	
 	/// Create PlayerData wrestler Teams
