@@ -167,7 +167,9 @@ namespace Brameren {
 			if (reply == "gu3pong") {
 				return;
 			}
-			pendingReplies.Add(reply);
+			lock (pendingReplies) {
+				pendingReplies.Add(reply);
+			}
 		}
 
 		void OnReply(string reply) {
@@ -320,9 +322,15 @@ namespace Brameren {
 		}
 
 		void Update() {
-			while (pendingReplies.Count > 0) {
-				var reply = pendingReplies[0];
-				pendingReplies.RemoveAt(0);
+			while (true) {
+				string reply;
+				lock (pendingReplies) {
+					if (pendingReplies.Count == 0) {
+						break;
+					}
+					reply = pendingReplies[0];
+					pendingReplies.RemoveAt(0);
+				}
 				OnReply(reply);
 			}
 
