@@ -150,6 +150,11 @@ public class CornerBumper : MonoBehaviour
                         }
                         else
                         {
+                            if (occupant)
+                            {
+                                occupant.SetLayer(LayerUtils.LayerDefault);
+                                occupant = null;
+                            }
                             onComplete();
                         }
                         return true;
