@@ -56,8 +56,8 @@ public class DamageZone : NonAttackDamager
 		RectTransform component = GetComponent<RectTransform>();
 		Vector3[] array = new Vector3[4];
 		component.GetWorldCorners(array);
-		// Axis-aligned bounds of the three used world corners, so rotated zones are still covered.
-		this.rect = Rect.MinMaxRect(Mathf.Min(array[0].x, Mathf.Min(array[1].x, array[2].x)), Mathf.Min(array[0].y, Mathf.Min(array[1].y, array[2].y)), Mathf.Max(array[0].x, Mathf.Max(array[1].x, array[2].x)), Mathf.Max(array[0].y, Mathf.Max(array[1].y, array[2].y)));
+		// Axis-aligned bounds of the four world corners, so rotated zones are still covered.
+		this.rect = Rect.MinMaxRect(Mathf.Min(array[0].x, Mathf.Min(array[1].x, Mathf.Min(array[2].x, array[3].x))), Mathf.Min(array[0].y, Mathf.Min(array[1].y, Mathf.Min(array[2].y, array[3].y))), Mathf.Max(array[0].x, Mathf.Max(array[1].x, Mathf.Max(array[2].x, array[3].x))), Mathf.Max(array[0].y, Mathf.Max(array[1].y, Mathf.Max(array[2].y, array[3].y))));
 		if (deathOutsideArea)
 		{
 			deathOutsideArea.rect = this.rect;
