@@ -87,6 +87,8 @@ public class HouseAdDialog : MonoBehaviour {
         {
             WWW www = new WWW(url);
             yield return www;
+            if (!string.IsNullOrEmpty(www.error))
+                yield break;
             tex = www.texture;
             MetaGame.meta.AddTextureToCache(url, tex);
         }
