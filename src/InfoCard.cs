@@ -291,6 +291,7 @@ public class InfoCard : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 		
 		if(wrestlerCard!=null)
 		{
+			currentWrestler = wrestlerCard;
 			UpdateInfo(wrestlerCard);
 			SetCardImage(wrestlerCard.def);
 		}

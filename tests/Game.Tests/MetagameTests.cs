@@ -72,6 +72,19 @@ public class MetagameTests
 			Assert.Equal("VIPER", old.wrestlerName.text);
 			old.scroll.horizontalNormalizedPosition = 1;
 			Assert.True(Game.RunUntil(() => old.wrestlerName.text == "ECHO", 2), "paged to Echo, shows " + old.wrestlerName.text);
+
+			// opened again on one card, as a long press opens it, it sells that card and not the one it showed before
+			Execute("debug add wrestler", j => j.Name("id").Value(8));
+			MetaGame.screens.CloseScreen();
+			InfoCard.wrestlerCard = MetaGame.player.FindWrestlerById(1);
+			MetaGame.screens.ShowScreen("infocard");
+			Assert.True(Game.RunUntil(() => MetaGame.screens.currentScreenId == "infocard", 5));
+			Game.Frames(2);
+			old.OnSellButton();
+			old.popup.OnAccept();
+			Assert.True(Game.RunUntil(() => MetaGame.player.wrestlersCount == 3, 5), "a card is sold");
+			Assert.Null(MetaGame.player.FindWrestlerById(1));
+			Assert.NotNull(MetaGame.player.FindWrestlerById(3));
 		}
 	}
 
