@@ -147,7 +147,7 @@ public class InfoCardTabPromote : InfoCardTab
 			beltIcon.sprite = beltIcons[w.belt.tier - 1];
 			beltTitle.text = w.belt.name;
 		}
-		else if (PlayerHasRequiredBelt(w.def.tier))
+		else if (flag)
 		{
 			beltTitle.text = noBeltSelectedText;
 		}
@@ -258,6 +258,11 @@ public class InfoCardTabPromote : InfoCardTab
 				PromotionStinger.oldWrestler = oldWrestler;
 				PromotionStinger.newWrestler = promotedWrestler;
 				MetaGame.screens.ShowScreen("tabpromotionstinger", null, false);
+				dialog.Hide();
+			}
+			else
+			{
+				dialog.EnableButtons(true);
 				dialog.Hide();
 			}
 		});
