@@ -98,10 +98,10 @@ public class JumpBumpAttack : BumpAttack
             // to the edge of the arena so that the jump animation feels more natural.
 
             Bounds bounds = Arena.instance.GetPlayArea();
-            // Stretching the bounds along z to both float extremes makes the ray test depend only
-            // on x and y.
-            bounds.Encapsulate(new Vector3(bounds.min.x, bounds.min.y, float.MaxValue));
-            bounds.Encapsulate(new Vector3(bounds.min.x, bounds.min.y, float.MinValue));
+            // Stretching the bounds along z to half the float extremes makes the ray test depend only
+            // on x and y, while keeping the size finite.
+            bounds.Encapsulate(new Vector3(bounds.min.x, bounds.min.y, float.MaxValue * 0.5f));
+            bounds.Encapsulate(new Vector3(bounds.min.x, bounds.min.y, float.MinValue * 0.5f));
             // The ray goes toward the target, so it meets the play-area edge along the jump path.
             Ray ray = new Ray(attacker.position3, ((Vector2)(attacker.position3 - target)).normalized);
             float dist;
