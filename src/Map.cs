@@ -646,6 +646,7 @@ public class Map : MonoBehaviour
 	//Update Event Button and Selection only once in a second
 	void Update() 
 	{
+		if(!initialized) return;
 		if(updateTime > 0) 
 		{
 			updateTime -= Time.deltaTime;
