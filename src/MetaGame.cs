@@ -1146,9 +1146,9 @@ public class MetaGame : MonoBehaviour
                 }
             },
             (err, res, ch) => {
-                // The "wid" value is read before err is checked. The card is looked up by that id
+                // The "wid" value is read only when err is null. The card is looked up by that id
                 // after promotion.
-                string wid = (string)res["wid"].value;
+                string wid = err == null ? (string)res["wid"].value : null;
 				MetaAnalytics.OnPromoteWrestler(oldDefId, oldLevel, wrestler.def.id);
                 AllowConnectionErrors(false);
                 if (err == null) {
@@ -1158,7 +1158,7 @@ public class MetaGame : MonoBehaviour
                 }
                 var card = null as WrestlerCard;
                 foreach (WrestlerCard w in MetaGame.player.wrestlers) {
-                    if (w.id == int.Parse(wid)) {
+                    if (wid != null && w.id == int.Parse(wid)) {
                         card = w;
                         break;
                     }    
