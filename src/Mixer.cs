@@ -228,6 +228,7 @@ public class Mixer : MonoBehaviour {
 	public bool Play(AudioClip toPlay, float intrinsicLevel, float levelVariation, float pitch, float pitchVariation, string tag, bool loop = false, float fadeInTime = 0, float triggerTime = -1) {
 		if (toPlay == null) {
 			Debug.LogErrorf(this, "({0}): null AudioClip", this);
+			return false;
 		}
 		Channel channel = ChannelForTag(tag);
 		if (channel.serial && channel.busy) {
@@ -337,9 +338,8 @@ public class Mixer : MonoBehaviour {
 	}
 	
 	public void PlayMusic(AudioClip clip, string tag, float onTrackFinishingAdvanceTime = 0f, Action onTrackFinishing = null) {
-		// Because of operator precedence, a null MusicManager.instance still reaches the tag
-		// comparison.
-		if (MusicManager.instance && MusicManager.instance.music != clip || MusicManager.instance.audioTag != tag) {
+		// Nothing is switched when there is no MusicManager.instance.
+		if (MusicManager.instance && (MusicManager.instance.music != clip || MusicManager.instance.audioTag != tag)) {
 			MusicManager.instance.SwitchTracks(clip, tag, true, onTrackFinishingAdvanceTime, onTrackFinishing);
 		}
 	}
