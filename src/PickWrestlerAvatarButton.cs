@@ -315,12 +315,12 @@ public class PickWrestlerAvatarButton : MonoBehaviour
 
 	public void SetSelected(bool selected)
 	{
-		// Add is not guarded against duplicates, so selecting twice adds the card twice.
+		// Add is guarded against duplicates, so selecting twice keeps a single entry.
 		if (!selected && PickWrestler.selectedCards.Contains(wrestler))
 		{
 			PickWrestler.selectedCards.Remove(wrestler);
 		}
-		else if (selected)
+		else if (selected && !PickWrestler.selectedCards.Contains(wrestler))
 		{
 			PickWrestler.selectedCards.Add(wrestler);
 		}
