@@ -265,9 +265,12 @@ public class PlayerProfile : MonoBehaviour
 			}
 			else if (ds.type == "w")
 			{
-				// If the id is unknown, FindWrestlerById returns null and RemoveWrestler then
-				// dereferences it.
-				this.RemoveWrestler(this.FindWrestlerById(int.Parse(ds.id)));
+				// If the id is unknown, FindWrestlerById returns null and nothing is removed.
+				WrestlerCard wrestlerCard = this.FindWrestlerById(int.Parse(ds.id));
+				if (wrestlerCard != null)
+				{
+					this.RemoveWrestler(wrestlerCard);
+				}
 			}
 			else if (ds.type == "survey")
 			{
