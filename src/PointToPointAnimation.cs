@@ -100,9 +100,9 @@ public class PointToPointAnimation : MonoBehaviour
 				for(int i = 0; i < events.Length; ++i)
 				{
 					// check if we should fire this event
-					if(lastTime <= events[i].when)
+					if(lastTime <= events[i].when*jumpDuration)
 					{
-						if(time > events[i].when || complete)
+						if(time > events[i].when*jumpDuration || complete)
 						{
 							// Persistent listeners are invoked by reflection with the wrestler as
 							// the sole argument, so each target method must take one parameter.
