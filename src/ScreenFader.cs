@@ -48,8 +48,8 @@ public class ScreenFader : MonoBehaviour
     rectTransform.anchorMax = new Vector2(1, 1);
     rectTransform.localScale = Vector3.one;
     
-    rectTransform.offsetMin = Vector2.one * 20;
-    rectTransform.offsetMax = Vector2.one * 20;
+    rectTransform.offsetMin = Vector2.zero;
+    rectTransform.offsetMax = Vector2.zero;
   }
   
   public void Fade(Color newColor, float fadeTime, System.Action onComplete)
