@@ -176,7 +176,8 @@ public class ScreenManager
             // In other modes the top entry is dropped because the arena reuses that sequence.
             savedStack = new List<TabMeta>(instance.tabStack);
             // Remove sequence_arena because we are going to use the same sequence
-            savedStack.RemoveAt(savedStack.Count - 1);
+            if (savedStack.Count > 0)
+                savedStack.RemoveAt(savedStack.Count - 1);
         }
         else
         {
@@ -343,7 +344,7 @@ public class ScreenManager
 
         }
 
-        if (!tabs.ContainsKey(id))
+        if (!tabs.ContainsKey(id) || tabs[id].gameObject == null)
             RegisterTab(id);
 
         OnTabLoaded(id, back, cb);
