@@ -174,9 +174,8 @@ public class SimpleThrow : AutomatedAttack
         }
         public override bool Update()
         {
-            // Returns true only after completion, the opposite of the other enactments, which
-            // return true while still running.
-            return complete;
+            // Returns true while still running, like the other enactments.
+            return !complete;
         }
     }
 
