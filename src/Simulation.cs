@@ -272,9 +272,14 @@ public class Simulation : SingletonComponent<Simulation>
             {
                 wrestlersCanRecover = wrestlersCanRecover.Where(wc => !MetaGame.player.IsExcludedByRestriction(scenarioContext.CurrentBout(), wc));
             }
-            // First throws if nothing is knocked out or nothing passes the restriction filter,
-            // which can happen when the team is short for other reasons.
-            WrestlerCard best = wrestlersCanRecover.OrderByDescending(wc => wc.statsPoints).First();
+            // If nothing is knocked out or nothing passes the restriction filter, which can happen
+            // when the team is short for other reasons, the chain goes on with the team as it is.
+            WrestlerCard best = wrestlersCanRecover.OrderByDescending(wc => wc.statsPoints).FirstOrDefault();
+            if (best == null)
+            {
+                onComplete();
+                return;
+            }
             // Any recover currency other than "cash" (in any case) is treated as premium.
             bool premium = MetaGame.meta.knockoutRecoverCurrency.ToLower() != "cash";
             if (!MetaGame.player.HasSufficientCurrency(best.ComputeRecoverCost(), premium))
@@ -427,29 +432,27 @@ public class Simulation : SingletonComponent<Simulation>
 
     void PromoteIfPossible(Action onComplete)
     {
-        bool invokedEx = false;
+        int pending = 1;
+        Action done = () => { if (--pending == 0) onComplete(); };
         foreach (WrestlerCard card in MetaGame.player.wrestlers)
         {
             // A null result from CanBePromoted means the card can be promoted. Every such card is
-            // promoted, and each promotion calls onComplete again, so onComplete can run more than
-            // once in one pass.
+            // promoted, and onComplete runs once after all of them have finished.
             if (card.CanBePromoted() == null)
             {
-                Promote(card, onComplete);
+                pending++;
+                Promote(card, done);
             }
             else if (card.CanPromoteWhenBeltAssigned())
             {
-                invokedEx = true;
                 // Only the first card that needs a belt is handled, and the loop stops there.
                 // Promotion goes ahead in the callback whatever error the equip call reports.
-                MetaGame.meta.EquipBelt(card, card.EquippableBelt(), (err) => Promote(card, onComplete));
+                pending++;
+                MetaGame.meta.EquipBelt(card, card.EquippableBelt(), (err) => Promote(card, done));
                 break;
             }
         }
-        if (!invokedEx)
-        {
-            onComplete();
-        }
+        done();
     }
 
     void Promote(WrestlerCard card, Action onComplete)
