@@ -24,6 +24,7 @@ public class SpotAbility : Ability {
         while (spotAngleMin < 0) spotAngleMin += 360;
         var spotAngleMax = spotAngle + (spotWidth * 180);
         while (spotAngleMax < 0) spotAngleMax += 360;
+        while (spotAngleMax >= 360) spotAngleMax -= 360;
         while (angle < 0) angle += 360;
 
         // When the range wraps past 0 (for example min 315 and max 45), the test becomes a union
