@@ -337,9 +337,9 @@ public class SquadSelection : MonoBehaviour
 
 			if ( w != null )
 			{
-				// Counts as the same team whenever both wrestlers have a tag team, whichever it
-				// is; then the warning is skipped.
-				isSameTagTeam = w1.tagTeam != null && w.tagTeam != null;
+				// Counts as the same team only when both wrestlers belong to the same tag team;
+				// then the warning is skipped.
+				isSameTagTeam = w1.tagTeam != null && w1.tagTeam == w.tagTeam;
 			}
 
 			willShowConsumableWarning = !isSameTagTeam;
@@ -536,7 +536,7 @@ public class SquadSelection : MonoBehaviour
 		}
 		else if ( !hasMetRestrictions )
 		{
-			otherRequirementText.text = string.Format( TextDef.Get( "squadselection", "notier" ), boutDef.GetRestrictionDescription() );
+			otherRequirementText.text = string.Format( TextDef.Get( "squadselection", "notier" ), boutDef != null ? boutDef.GetRestrictionDescription() : string.Empty );
 		}
 		else if ( !hasOneOrMoreWrestlers )
 		{
