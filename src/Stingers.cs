@@ -31,6 +31,8 @@ public class Stingers : MonoBehaviour
     public Action onTrainingCompleteStingerDismissed;
     public Action onResultStingerDismissedOneShot;
 
+    private int resultStingerDismissCount;
+
     [Button("ShowBossStingerDebug")]
     public bool debugShowBossStinger;
     [Button("HideBossStingerDebug")]
@@ -143,7 +145,7 @@ public class Stingers : MonoBehaviour
             {
                 // Autoplay cuts the wait to 0.05 seconds; an autoDismissTime of zero or less
                 // leaves dismissal to ResultStingerDismissed being called elsewhere.
-                EventUtils.CallAfter(SingletonClass<DebugSettings>.instance.autoPlay ? 0.05f : autoDismissTime, true, () => ResultStingerDismissed());
+                ScheduleResultStingerDismiss();
             }
         }
         else
@@ -160,8 +162,7 @@ public class Stingers : MonoBehaviour
 
 		        if (autoDismissTime > 0.0f)
 		        {
-			        EventUtils.CallAfter(SingletonClass<DebugSettings>.instance.autoPlay ? 0.05f : autoDismissTime,
-				        true, () => ResultStingerDismissed());
+			        ScheduleResultStingerDismiss();
 		        }
 	        }
         }
@@ -175,7 +176,7 @@ public class Stingers : MonoBehaviour
 
         if (autoDismissTime > 0.0f)
         {
-            EventUtils.CallAfter(SingletonClass<DebugSettings>.instance.autoPlay ? 0.05f : autoDismissTime, true, () => ResultStingerDismissed());
+            ScheduleResultStingerDismiss();
         }
     }
 
@@ -196,7 +197,7 @@ public class Stingers : MonoBehaviour
 
         if (autoDismissTime > 0.0f)
         {
-            EventUtils.CallAfter(SingletonClass<DebugSettings>.instance.autoPlay ? 0.05f : autoDismissTime, true, () => ResultStingerDismissed());
+            ScheduleResultStingerDismiss();
         }
     }
 
@@ -222,8 +223,21 @@ public class Stingers : MonoBehaviour
             // on a fresh action and a second dismissal call does nothing.
             Action action = onResultStingerDismissedOneShot;
             onResultStingerDismissedOneShot = null;
+            resultStingerDismissCount++;
             action();
         }
+    }
+
+    private void ScheduleResultStingerDismiss()
+    {
+        int dismissCount = resultStingerDismissCount;
+        EventUtils.CallAfter(SingletonClass<DebugSettings>.instance.autoPlay ? 0.05f : autoDismissTime, true, () =>
+        {
+            if (dismissCount == resultStingerDismissCount)
+            {
+                ResultStingerDismissed();
+            }
+        });
     }
 
     public void FadeWinStinger()
