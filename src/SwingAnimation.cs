@@ -241,17 +241,22 @@ public class SwingAnimation : MonoBehaviour
 					endAudio.Play(swinger);
 				}
 
-				swinger.puck.HideCountdownActive();
+				if(swinger && swinger.puck)
+					swinger.puck.HideCountdownActive();
 				swinger.onTrigger -= triggerHandler;
 				// The release velocity is the last step divided by the frame time, so the swinger
 				// keeps the speed of the swing.
-				swinger.velocity = (lastPos - prevPos) / Time.deltaTime;
+				if(swinger)
+					swinger.velocity = (lastPos - prevPos) / Time.deltaTime;
 
 				Match.instance.RegisterAutomatedAttackEnd(swinger);
 				
-				swinger.puck.height = swinger.puck.normalHeight;
-				swinger.puck.transform.localScale = Vector3.one;
-				swinger.puck.transform.rotation = Quaternion.identity;
+				if(swinger && swinger.puck)
+				{
+					swinger.puck.height = swinger.puck.normalHeight;
+					swinger.puck.transform.localScale = Vector3.one;
+					swinger.puck.transform.rotation = Quaternion.identity;
+				}
 				
 				// The list is returned to the pool, so the trigger handler must already be
 				// removed.
