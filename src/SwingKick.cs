@@ -50,6 +50,12 @@ public class SwingKick : CountdownAbility {
 
         Match.instance.onActiveWrestlerChanged += (Wrestler newActive, Wrestler oldActive) => {
             context.used = false;
+            wrestler.team.EachWrestler(true, (w2) => {
+                if(w2 == wrestler) return;
+                if(w2 && wrestler && w2.physicsCollider && wrestler.physicsCollider) {
+                    Physics2D.IgnoreCollision(wrestler.physicsCollider, w2.physicsCollider, false);
+                }
+            });
         };
 
         Match.instance.onSetupComplete += () => {
