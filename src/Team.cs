@@ -172,9 +172,11 @@ public class Team : MonoBehaviour
 	// Removes all wrestlers eg. for turnaugment.
 	public void Clear()
 	{
-		// Only the list is emptied. The hit point totals and the health handlers added in
+		// The list is emptied and the hit point totals are reset. The health handlers added in
 		// AddWrestler stay in place.
 		wrestlers.Clear();
+		_maxHitPoints = 0;
+		_hitPoints = 0;
 	}
 
 
@@ -343,6 +345,7 @@ public class Team : MonoBehaviour
 			w.SetLayer( LayerUtils.LayerDisposal );
 			if( !w.isBoss )
 				wrestlerNum++;
+			var entranceNum = wrestlerNum;
 			// Wrestlers start one after another. The third selected one starts at jumpDelay + 2 *
 			// jumpInterval.
 			EventUtils.CallAfter( jumpDelay + jumpInterval * index++, false, () =>
@@ -360,7 +363,7 @@ public class Team : MonoBehaviour
 						// The position we are about to jump to:
 						var p = Arena.instance.WrestlerLeapPoint( w );
 						if( !w.isBoss )
-							p += ( ( 1 - wrestlers.Count ) / 2f + wrestlerNum ) * wrestlerEntranceSpacing * Vector2.right;
+							p += ( ( 1 - wrestlers.Count ) / 2f + entranceNum ) * wrestlerEntranceSpacing * Vector2.right;
 
 						// Enter playing area
 						enterAnimation.Perform( w, null, p, PointToPointAnimation.LayerRestorationType.None, () =>
