@@ -168,6 +168,10 @@ public class ThrowOpponent : AutomatedAttack
 				this._thisPosition = _targets[0].puck.twodee.transform.position;
 			}).OnExit(delegate
 			{
+				if (!_targets[0])
+				{
+					return;
+				}
 				// The wrestler is moved to the puck's world position before the puck is
 				// re-parented and zeroed, so the visual does not snap back.
 				_targets[0].SetPosition(_targets[0].puck.transform.position);
@@ -199,9 +203,9 @@ public class ThrowOpponent : AutomatedAttack
 			// stasis callback, does not throw an error.
 			_throwStateMachine.Configure(FSMState.Done).Ignore(FSMTrigger.Abort).Ignore(FSMTrigger.StasisReached).Ignore(FSMTrigger.Release).OnEntry(delegate
 			{
-				_targets[0].puck.PlayIdle(true);
 				if (_targets[0])
 				{
+					_targets[0].puck.PlayIdle(true);
 					_targets[0].onCollision -= this.TargetCollision;
 				}
 				// Cleared after the call so onComplete runs at most once.
@@ -225,8 +229,6 @@ public class ThrowOpponent : AutomatedAttack
 
 		public override bool Update()
 		{		
-			_throwStateMachine.Update();
-
 			// Abort if any of targets have gone.
 			for (int i = 0; i < _numTargets; i++)
 			{
@@ -236,6 +238,8 @@ public class ThrowOpponent : AutomatedAttack
 					_throwStateMachine.Fire(FSMTrigger.Abort);
 				}
 			}
+
+			_throwStateMachine.Update();
 
 			return !(_throwStateMachine.State == FSMState.Done);
 		}
