@@ -28,6 +28,11 @@ public class TieMarker : GimmickMarker
 			}
 		    });
 
+		if (tie.wrestlers[0] == null || tie.wrestlers[1] == null) {
+			Object.Destroy(obj);
+			return;
+		}
+
 		tie.Initialise();
 	}
 }
