@@ -220,7 +220,7 @@ public class TrainWrestler : MonoBehaviour
         if (trainWrestler == null)
             return;
 
-        WrestlerCard previewWrestler = null;
+        WrestlerCard previewWrestler = trainWrestler;
 
         HP.text = string.Format("HP: <color={0}>{1}</color><color={2}>  {3}</color>", 
             highlightColor, trainWrestler.hp, improveColor, GetModifiedValue(trainWrestler.hp, previewWrestler.hp));
