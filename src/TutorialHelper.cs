@@ -285,7 +285,7 @@ public class TutorialHelper : MonoBehaviour
                 break;
             case ButtonType.FirstGacha:
                 GachaItem item = ScreenManager.instance.gameObject.GetComponentInChildren<GachaItem> ();
-                tapButton = item.transform.GetComponentInChildren<UnityEngine.UI.Button>();
+                tapButton = (item != null) ? item.transform.GetComponentInChildren<UnityEngine.UI.Button>() : null;
                 foundButton = (tapButton != null);
                 break;
         }
@@ -293,6 +293,10 @@ public class TutorialHelper : MonoBehaviour
         // Runs for every button type and replaces both areas with the button's own rect.
         if(takeTapAndIndicatorFromButton)
         {
+            if (tapButton == null)
+            {
+                return false;
+            }
             tapArea = indicatorArea = tapButton.GetComponent<RectTransform>();
         }
 
