@@ -144,7 +144,7 @@ public class WrestlerCard : IWrestlerStats
 
     public int attackBonus => GetBonusStat(def.attack, MetaGame.meta.atkIncreasePerPoint);
 
-    public float constitution => consumable == null ? def.constitution : Mathf.RoundToInt(def.constitution * consumable.constitutionMult);
+    public float constitution => consumable == null ? def.constitution : def.constitution * consumable.constitutionMult;
 
     public int chargeTime => consumable == null ? (int) def.chargeTime : (int) (def.chargeTime * consumable.countdownReduceMult);
 

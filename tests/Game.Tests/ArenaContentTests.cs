@@ -137,14 +137,16 @@ public class ArenaContentTests
 			MetaGame.meta.Consume(protein.id, ok => consumed = ok);
 			Assert.True(Game.RunUntil(() => consumed, 10), "the server spends the shake");
 			// as the squad page's boost assignment leaves it: the card carries its boost into the bout
-			var card = MetaGame.player.selectedTagTeam.wrestlers[0];
+			var card = MetaGame.player.selectedTagTeam.wrestlers[2];
 			card.consumable = protein;
 			MetaGame.player.SaveSquad();
 			Assert.Equal(0, MetaGame.player.consumablesInventory["protein"]);
 			PlayBout(2, 10);
-			Wrestler brick = Find("Brick");
-			Assert.Equal(Mathf.RoundToInt(card.def.attack * protein.attackMult), brick.attack);
-			Assert.NotNull(brick.GetComponentInChildren<AttackBoostEffect>());
+			Wrestler echo = Find("Echo");
+			Assert.Equal(Mathf.RoundToInt(card.def.attack * protein.attackMult), echo.attack);
+			Assert.NotNull(echo.GetComponentInChildren<AttackBoostEffect>());
+			// the shake leaves his constitution (1.2), and so the reach of his fling, as it was
+			Assert.Equal(card.def.constitution * protein.constitutionMult, echo.constitution);
 		}
 	}
 
