@@ -49,8 +49,9 @@ public class WrestlerDeath : MonoBehaviour
 	{
 		if(onAnimationCompleteOneShot != null)
 		{
-			onAnimationCompleteOneShot(wrestler);
+			Action<Wrestler> handler = onAnimationCompleteOneShot;
 			onAnimationCompleteOneShot = null;
+			handler(wrestler);
 		}
 	}
 	
@@ -58,8 +59,9 @@ public class WrestlerDeath : MonoBehaviour
 	{
 		if(onPlayerThrowOneShot != null)
 		{
-			onPlayerThrowOneShot(wrestler);
+			Action<Wrestler> handler = onPlayerThrowOneShot;
 			onPlayerThrowOneShot = null;
+			handler(wrestler);
 		}
 	}
 	
@@ -67,8 +69,9 @@ public class WrestlerDeath : MonoBehaviour
     {
         if (onObjectThrowOneShot != null)
         {
-            onObjectThrowOneShot(wrestler);
+            Action<Wrestler> handler = onObjectThrowOneShot;
             onObjectThrowOneShot = null;
+            handler(wrestler);
         }
     }
 }
