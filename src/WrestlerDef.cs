@@ -160,10 +160,12 @@ public class WrestlerDef : MetaDef, IWrestlerStats
 				{
 					// Seeding with the id hash makes the replacement ability the same for this
 					// wrestler on every load.
+					int previousSeed = UnityEngine.Random.seed;
 					UnityEngine.Random.seed = this.id.GetHashCode ();
 					// Passing countdownAbilityFound stops a second countdown ability being handed
 					// out as a replacement.
 					abilities[i] = AbilityDef.GetRandomImplementedAbility (countdownAbilityFound, abilities);
+					UnityEngine.Random.seed = previousSeed;
 					if (abilities[i].abilityPrefab.IsCountdownAbility ())
 					{
 						countdownAbilityFound = true;
