@@ -382,7 +382,7 @@ public class WrestlerHealth : MonoBehaviour
             int changeInHitPoints = _hitPoints - oldHitPoints;
 
             // Record damage dealt by the active wrestler's team.
-            if (wrestler.match.activeWrestler.team != wrestler.team)
+            if (wrestler.match.activeWrestler && wrestler.match.activeWrestler.team != wrestler.team)
             {
                 Arena.instance.damageCount.AddDamage(-changeInHitPoints);
             }
