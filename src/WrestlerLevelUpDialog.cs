@@ -18,30 +18,30 @@ public class WrestlerLevelUpDialog : PopupDialog
 	public Text range;
 	public Text power;
 
-	public void Show(WrestlerCard w, WrestlerCard startWrestler, int newLevel, Callback onAccept)
+	public void Show(WrestlerCard oldWrestler, WrestlerCard newWrestler, int newLevel, Callback onAccept)
 	{
 		Show(null, null, onAccept);
 
-		if(w != null)
+		if(oldWrestler != null)
 		{
-			wrestlerContainer.SetWrestler(w, false);
+			wrestlerContainer.SetWrestler(oldWrestler, false);
 
 			level.text = newLevel.ToString();
-			maxLevel.text = w.def.maxLevel.ToString();
+			maxLevel.text = oldWrestler.def.maxLevel.ToString();
 
-			if(startWrestler != null)
+			if(newWrestler != null)
 			{
-				health.text = GetAddedValue(w.hp, startWrestler.hp);
-				attack.text = GetAddedValue(w.attack, startWrestler.attack);
-				range.text = GetAddedValue(w.range, startWrestler.range);
-				power.text = GetAddedValue(w.power, startWrestler.power);
+				health.text = GetAddedValue(oldWrestler.hp, newWrestler.hp);
+				attack.text = GetAddedValue(oldWrestler.attack, newWrestler.attack);
+				range.text = GetAddedValue(oldWrestler.range, newWrestler.range);
+				power.text = GetAddedValue(oldWrestler.power, newWrestler.power);
 			}
 		}
 	}
 
 	/// <summary>
-	/// The call passes the new card first, so oldValue holds the current stat, and the result is
-	/// startWrestler's value minus it.
+	/// Show passes the card before the level-up first, so the result is newWrestler's value minus
+	/// oldWrestler's.
 	/// </summary>
 	private string GetAddedValue(int oldValue, int newValue)
 	{
