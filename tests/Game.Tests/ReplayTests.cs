@@ -38,7 +38,7 @@ public class ReplayTests
 	}
 
 	/// <summary>
-	/// Job 1: with recordAllMoves on, the first fling of the first bout is recorded; a heal during the move
+	/// With recordAllMoves on, the first fling of the first bout is recorded; a heal during the move
 	/// (no attack, no damage message) is recorded too; the move written out and read back gives the same records,
 	/// and Ctrl+Space plays it back to the same end (Sly's health).
 	/// </summary>
@@ -201,7 +201,7 @@ public class ReplayTests
 		}
 	}
 	/// <summary>
-	/// Job 3, the hand-over: two players, each a play process of its own (one process holds one player: Match,
+	/// The hand-over: two players, each a play process of its own (one process holds one player: Match,
 	/// the channel's uid and the metagame are static), challenge each other through one server. Each side's move
 	/// goes out as TurnData and is played back on the other side, which then moves, until a team is out: each side
 	/// names the other's result and reads the other's Goodbye.
