@@ -162,6 +162,5 @@ public class AnimatedCounter : MonoBehaviour
 			if(before != current)
 				OnValueChanged();
 		}
-		currentTime = animationTime;
 	}
 }
