@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 /// <summary>
@@ -48,14 +49,18 @@ public class SwingKick : CountdownAbility {
     public override Ability.Context InitialiseCountdown(Wrestler wrestler) {
         var context = new SwingKickContext(this, wrestler);
 
-        Match.instance.onActiveWrestlerChanged += (Wrestler newActive, Wrestler oldActive) => {
-            context.used = false;
+        Action<bool> ignoreTeammates = (ignore) => {
             wrestler.team.EachWrestler(true, (w2) => {
                 if(w2 == wrestler) return;
                 if(w2 && wrestler && w2.physicsCollider && wrestler.physicsCollider) {
-                    Physics2D.IgnoreCollision(wrestler.physicsCollider, w2.physicsCollider, false);
+                    Physics2D.IgnoreCollision(wrestler.physicsCollider, w2.physicsCollider, ignore);
                 }
             });
+        };
+
+        Match.instance.onActiveWrestlerChanged += (Wrestler newActive, Wrestler oldActive) => {
+            context.used = false;
+            ignoreTeammates(false);
         };
 
         Match.instance.onSetupComplete += () => {
@@ -66,12 +71,7 @@ public class SwingKick : CountdownAbility {
         // reaches their triggers instead of bumping them.
         wrestler.onFling += (w, v, isRemoteEcho) => { 
             if(!wrestler.usingCountdown || isRemoteEcho) return;
-            wrestler.team.EachWrestler(true, (w2) => {
-                if(w2 == wrestler) return;
-                if(w2 && wrestler && w2.physicsCollider && wrestler.physicsCollider) {
-                    Physics2D.IgnoreCollision(wrestler.physicsCollider, w2.physicsCollider);
-                }
-            });
+            ignoreTeammates(true);
         };
       
         wrestler.onTrigger += (Collider2D collider)  => {
