@@ -77,13 +77,13 @@ public class LocalPvPGamesMaster : GamesMasterBase
         if (Player1Team.AllDead)
         {
             Debug.Logf("({0}): Game Over! Player2 wins!", this);
-            return MetaGame.Round.ResultType.PvPLocalPlayerWin;
+            return MetaGame.Round.ResultType.PvPRemotePlayerWin;
         }
 
         if (Player2Team.AllDead)
         {
             Debug.Logf("({0}): Game Over! Player1 wins!", this);
-            return MetaGame.Round.ResultType.PvPRemotePlayerWin;
+            return MetaGame.Round.ResultType.PvPLocalPlayerWin;
         }
         return MetaGame.Round.ResultType.InProgress;
     }

@@ -234,6 +234,20 @@ public class ArenaTests
 		}
 	}
 
+	[Fact]
+	public void AHotSeatBoutIsLostForTheFirstSeatWhenItsTeamIsKnockedOut()
+	{
+		using (new Booted())
+		{
+			PlayBout(1, 11);
+			Match m = Match.instance;
+			FlingUntil(() => m.activeWrestler.flung);
+			m.GetTeam(1).EachWrestler(true, w => w.health.Die());
+			Assert.True(Game.RunUntil(() => MetaGame.round.result != MetaGame.Round.ResultType.InProgress, 30), "the bout ends");
+			Assert.Equal(MetaGame.Round.ResultType.PvPRemotePlayerWin, MetaGame.round.result);
+		}
+	}
+
 	static string[] Names(Team team)
 	{
 		var names = new List<string>();
