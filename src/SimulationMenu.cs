@@ -222,11 +222,14 @@ public class SimulationMenu : MonoBehaviour
   {
     currentSlot.SetWrestler (w, true);
 
-    // Assumes the text has at least as many ids as there are slots and each slot holds a card.
+    // Pads the id list to the slot count; an empty slot leaves its id empty.
     var ids = wrestlerIdsInput.text.Split (",".ToCharArray());
+    while (ids.Length < wrestlerComponents.Length) {
+      ids = ArrayEx.Add (ids, null);
+    }
     for (int i = 0; i < wrestlerComponents.Length; ++i) {
       var component = wrestlerComponents[i];
-      ids [i] = component.wrestler.selectedCard.def.id.ToString ();
+      ids [i] = component.wrestler.selectedCard == null ? null : component.wrestler.selectedCard.def.id.ToString ();
     }
     wrestlerIdsInput.text = ArrayEx.JoinStrings (ids, ",");
 
@@ -255,6 +258,7 @@ public class SimulationMenu : MonoBehaviour
         else {
           Debug.LogWarningf(this, "({0}): Failed to find wrestler: {1}", this, id);
           ok = false;
+          --updatesInProgress;
           if (onComplete != null) {
             onComplete();
           }
@@ -319,7 +323,7 @@ public class SimulationMenu : MonoBehaviour
   }
   static void ResetTeam(List<KeyValuePair<WrestlerDef, int>> wrestlers, Action onComplete)
   {
-    // With fewer than three wrestlers nothing happens and onComplete is never called.
+    // With fewer than three wrestlers the team is left as it is and onComplete is called at once.
     if (wrestlers.Count >= 3) {
       MetaGame.player.Reset(wrestlers,
         () => {
@@ -332,6 +336,9 @@ public class SimulationMenu : MonoBehaviour
           onComplete();
         }
       );
+    }
+    else {
+      onComplete();
     }
   }
 

@@ -49,6 +49,35 @@ public class SimulationTests
 	}
 
 	[Fact]
+	public void ShortOrUnknownIdsLeaveTheTeamAndAPickThatCompletesItIsSaved()
+	{
+		using (var game = new Booted())
+		{
+			var menu = OpenMenu();
+			// two ids, then an unknown one: the team stays, and the slot of the unknown id is left empty
+			foreach (var ids in new[] { "4,5", "4,999,6" })
+			{
+				menu.wrestlerIdsInput.text = ids;
+				menu.OnWrestlerIdsChanged();
+				Game.Frames(5);
+			}
+			// picks while the field holds fewer ids than slots and the second slot is empty
+			Action<Action, string> pick = (openSlot, id) =>
+			{
+				openSlot();
+				Assert.True(Game.RunUntil(() => MetaGame.screens.currentTabId == "dlg_pickwrestler", 5));
+				UnityEngine.Object.FindObjectOfType<PickWrestler>().OnWrestlerPicked(new WrestlerCard(null, WrestlerDef.FindById(id)));
+				Assert.True(Game.RunUntil(() => MetaGame.screens.currentTabId == "simulation", 10), "back to the menu");
+			};
+			menu.wrestlerIdsInput.text = "4";
+			pick(menu.OnChangeTeamSlot1, "7");
+			Assert.Equal("7,,6", menu.wrestlerIdsInput.text);
+			pick(menu.OnChangeTeamSlot2, "5");
+			Assert.Equal("5", MetaGame.player.selectedTagTeam.wrestlers[1].def.id);
+		}
+	}
+
+	[Fact]
 	public void OneBoutLinearRunWritesARowARoundAndBoutDifficultyReadsItBack()
 	{
 		using (var game = new Booted())
