@@ -408,9 +408,10 @@ public class FlingEventData : RecordedTurn.EventData
                 wrestler.TogglePlayerCountdown(false);
             }
 
-            // This handler is added on every replay of this event. Each replay therefore leaves
-            // one more restore callback on the controller.
-            context.controller.onReplayComplete += delegate { wrestler.SetCharge(wrestler.chargeTime); };
+            // The restore callback removes itself, so each replay leaves none behind.
+            System.Action restore = null;
+            restore = delegate { context.controller.onReplayComplete -= restore; wrestler.SetCharge(wrestler.chargeTime); };
+            context.controller.onReplayComplete += restore;
         }
     }
 

@@ -63,6 +63,7 @@ namespace Brameren {
 		}
 
 		public void CloseChannel() {
+			dset.Unsubscribe(OnDsetChange);
 			Destroy(this);
 		}
 

@@ -120,6 +120,39 @@ public class ReplayTests
 		}
 	}
 
+	/// <summary>
+	/// A countdown fling played back restores its mover's charge when that playback completes, and not again
+	/// when a later playback completes.
+	/// </summary>
+	[Fact]
+	public void ACountdownPlaybackRestoresItsMoversChargeOnlyAtItsOwnEnd()
+	{
+		using (new Booted())
+		{
+			var fling = RecordFirstMove(false).recordedTurn.events.OfType<FlingEventData>().Single();
+			Match m = Match.instance;
+			ReplayController c = m.replayController;
+			Wrestler mover = null;
+			m.onFlingStart += (w, v, echo) => mover = w;
+			Action playBack = () =>
+			{
+				EngineHost.PressKey(KeyCode.LeftControl);
+				EngineHost.PressKey(KeyCode.Space);
+				Assert.True(Fast(() => c.IsReplaying, 2));
+				Assert.True(Fast(() => !c.IsReplaying && m.canFling));
+			};
+			playBack();
+			int plain = mover.charge;
+			fling.usingCountdown = true;
+			playBack();
+			Assert.Equal(mover.chargeTime, mover.charge);
+
+			fling.usingCountdown = false;
+			playBack();
+			Assert.Equal(plain, mover.charge);
+		}
+	}
+
 	/// <summary>Sample values for a record's fields (cards left out: they need the game's tables).</summary>
 	static object Sample(Type t)
 	{
@@ -198,13 +231,29 @@ public class ReplayTests
 			var back = (Handshake)SerializedData.Read(new BinaryReader(new MemoryStream(received)));
 			Assert.True(back.setting.players[0].IsLocalPlayer);
 			Assert.True(channel.IsHandshaking());
+
+			// closed, the channel hears no more of the dataset that a channel opened again on it still hears
+			int heardWhenClosed = 0;
+			channel.onSessionData += (ours, data) => heardWhenClosed++;
+			channel.CloseChannel();
+			var again = WTChannel.CreateChannel(MetaGame.meta.messenger, "999999", true);
+			int heard = 0;
+			again.onSessionData += (ours, data) => heard++;
+			again.OpenChannel();
+			Assert.True(Game.RunUntil(() => again.ready, 10));
+			heard = 0;
+			shake.WriteToChannel(again);
+			again.NewSession(null);
+			Assert.True(Game.RunUntil(() => heard > 0, 10));
+			Assert.Equal(0, heardWhenClosed);
 		}
 	}
 	/// <summary>
 	/// The hand-over: two players, each a play process of its own (one process holds one player: Match,
 	/// the channel's uid and the metagame are static), challenge each other through one server. Each side's move
 	/// goes out as TurnData and is played back on the other side, which then moves, until a team is out: each side
-	/// names the other's result and reads the other's Goodbye.
+	/// names the other's result and sends its Goodbye, which the side still in the ring reads (a side that has left the
+	/// ring has closed its channel).
 	/// </summary>
 	[Fact]
 	public void TurnsPassBetweenTwoPlayersThroughTheChannel()
@@ -238,8 +287,10 @@ public class ReplayTests
 				Assert.True(SpinWait.SpinUntil(() => { lock (log) return log.ToString().Contains("MetaGame: ready"); }, 60000));
 			}
 			Func<int, string> text = i => { lock (players[i].log) return players[i].log.ToString(); };
-			Assert.True(SpinWait.SpinUntil(() => text(0).Contains("transmission data received: AQA=") && text(1).Contains("transmission data received: AQA="), 170000),
-				"each side reads the other's Goodbye");
+			Assert.True(SpinWait.SpinUntil(() => text(0).Contains("transmission data sent: AQA=") && text(1).Contains("transmission data sent: AQA="), 170000),
+				"each side sends its Goodbye");
+			Assert.True(text(0).Contains("transmission data received: AQA=") || text(1).Contains("transmission data received: AQA="),
+				"the side still in the ring reads the other's Goodbye");
 			foreach (int i in new[] { 0, 1 })
 			{
 				Assert.DoesNotContain("Exception", text(i));
