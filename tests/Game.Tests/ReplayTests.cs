@@ -49,7 +49,6 @@ public class ReplayTests
 		{
 			var ctx = RecordFirstMove(true);
 			Match m = Match.instance;
-			ReplayController c = m.replayController;
 			Wrestler sly = m.GetTeam(2).GetWrestler(0, false);
 			int hp = sly.health.hitPoints;
 
@@ -68,12 +67,18 @@ public class ReplayTests
 				Assert.Contains(t, types);
 			Assert.Contains(back.events.OfType<HealthEventData>(), h => h.attackId == "");
 
-			EngineHost.PressKey(KeyCode.LeftControl);
-			EngineHost.PressKey(KeyCode.Space);
-			Assert.True(Fast(() => c.IsReplaying, 2));
-			Assert.True(Fast(() => !c.IsReplaying && m.canFling));
+			PlayBackLastMove(m);
 			Assert.Equal(hp, sly.health.hitPoints);
 		}
+	}
+
+	/// <summary>Ctrl+Space plays the last recorded move back, until the playback is over and the next fling is awaited.</summary>
+	static void PlayBackLastMove(Match m)
+	{
+		EngineHost.PressKey(KeyCode.LeftControl);
+		EngineHost.PressKey(KeyCode.Space);
+		Assert.True(Fast(() => m.replayController.IsReplaying, 2));
+		Assert.True(Fast(() => !m.replayController.IsReplaying && m.canFling));
 	}
 
 	/// <summary>With recordAllMoves on, the first bout's first fling recorded (a heal during the move if heal); its recording.</summary>
@@ -131,24 +136,16 @@ public class ReplayTests
 		{
 			var fling = RecordFirstMove(false).recordedTurn.events.OfType<FlingEventData>().Single();
 			Match m = Match.instance;
-			ReplayController c = m.replayController;
 			Wrestler mover = null;
 			m.onFlingStart += (w, v, echo) => mover = w;
-			Action playBack = () =>
-			{
-				EngineHost.PressKey(KeyCode.LeftControl);
-				EngineHost.PressKey(KeyCode.Space);
-				Assert.True(Fast(() => c.IsReplaying, 2));
-				Assert.True(Fast(() => !c.IsReplaying && m.canFling));
-			};
-			playBack();
+			PlayBackLastMove(m);
 			int plain = mover.charge;
 			fling.usingCountdown = true;
-			playBack();
+			PlayBackLastMove(m);
 			Assert.Equal(mover.chargeTime, mover.charge);
 
 			fling.usingCountdown = false;
-			playBack();
+			PlayBackLastMove(m);
 			Assert.Equal(plain, mover.charge);
 		}
 	}

@@ -51,7 +51,7 @@ public class SimulationTests
 	[Fact]
 	public void ShortOrUnknownIdsLeaveTheTeamAndAPickThatCompletesItIsSaved()
 	{
-		using (var game = new Booted())
+		using (new Booted())
 		{
 			var menu = OpenMenu();
 			// two ids, then an unknown one: the team stays, and the slot of the unknown id is left empty
